@@ -1,0 +1,79 @@
+using HidLibrary;using System;
+
+using System.Collections.Generic;
+
+
+
+
+using System.Windows;
+
+
+
+namespace TormeLia.SaitekPanels
+{
+    /// <summary>
+    /// Panel type with no default assignments, no variables and no input or display handling; every
+    /// override is a no-op.
+    /// </summary>
+    public class FlightInformationPanel : SaitekPanel
+    {
+        /// <summary>
+        /// The base flags are both false here, and baseFolder is never read.
+        /// </summary>
+        public FlightInformationPanel(HidDevice device,string baseFolder):base(device,false,false)
+        {
+            firstInput = true;
+            firstOutput = true;
+        }
+
+        /// <summary>
+        /// Revive restores the same first-pass flags the constructor sets.
+        /// </summary>
+        protected override void Revive()
+        {
+            firstInput = true;
+            firstOutput = true;
+        }
+
+        public override List<SaitekEvent> GetDefaultAssignments()
+        {
+            List<SaitekEvent> ret = new List<SaitekEvent>();
+            return ret;
+        }
+
+        public override List<SaitekVariable> GetAvailableVariables()
+        {
+            List<SaitekVariable> ret = new List<SaitekVariable>();
+            return ret;
+        }
+
+       
+
+       
+
+        protected override void ClearDisplay()
+        {
+            return;
+        }
+
+        protected override void ProcessInput(byte[] data)
+        {
+            return;
+        }
+
+        protected override void SetDisplayBuffer()
+        {
+            return;
+        }
+
+        protected override void TurnOffDisplay()
+        {
+            return;
+        }
+        
+        protected override void ShutDown()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Microsoft.FlightSimulator.SimConnect;
+
+namespace TormeLia.SimConnectDefinitions
+{
+    /// <summary>
+    /// Defines how an event entry is dispatched; the underlying numbers depend on member order.
+    /// </summary>
+    public enum FS_EVENT_TYPE
+    {
+        SINGLE,
+        SCRIPT,
+        HTML,
+        LVAR,
+        BVAR,
+        XPLANE_COMMAND,
+        XPLANE_DATAREF,
+        INPUT_EVENT,
+        RPN,
+        LVARINT
+    }
+
+    /// <summary>
+    /// Role given to mouse input; NONE means no mapping.
+    /// </summary>
+    public enum MOUSE_ACTION
+	{
+		NONE,
+        YOKE,
+        CYCLIC,
+        RUDDER,
+        THROTTLE,
+        SPOILERS
+	}
+}

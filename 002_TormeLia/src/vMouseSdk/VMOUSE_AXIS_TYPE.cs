@@ -1,0 +1,11 @@
+namespace TormeLia.vMouseSdk
+{
+	public enum VMOUSE_AXIS_TYPE
+	{
+		/// <summary>
+		/// Pointer axis for the virtual mouse.
+		/// </summary>
+		X,
+		Y
+	}
+}
