@@ -767,7 +767,7 @@ namespace TormeLia
                 {
                     return keyEvent.ValueToSet.ToString() + " (>L:" + keyEvent.SimulatorEventName + ")";
                 }
-                else if (keyEvent.type == SimConnectDefinitions.FS_EVENT_TYPE.KVAR && keyEvent.Index > 0)
+                else if (keyEvent.type == SimConnectDefinitions.FS_EVENT_TYPE.SINGLE && keyEvent.Index > 0)
                 {
                     // Example: value 5, Index 2, name E gives "5 2 (>K:2:E)".
                     return keyEvent.ValueToSet.ToString() + " " + keyEvent.Index.ToString() + " (>K:2:" + keyEvent.SimulatorEventName + ")";

@@ -1,4 +1,3 @@
-using MobiFlight;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

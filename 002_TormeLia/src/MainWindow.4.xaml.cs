@@ -629,11 +629,11 @@ namespace TormeLia
                 if (ghk.deviceAttached)
                 {
                     //All buttons must bind their Events
-                    if (ghk.downEvent != null && ghk.downEvent.type == SimConnectDefinitions.EVENT_TYPE.SIMCONNECT)
+                    if (ghk.downEvent != null && ghk.downEvent.type == SimConnectDefinitions.FS_EVENT_TYPE.SINGLE)
                     {
                         ghk.downEvent.Bind(Sim, this.currentEvent++);
                     }
-                    if (ghk.upEvent != null && ghk.upEvent.type == SimConnectDefinitions.EVENT_TYPE.SIMCONNECT)
+                    if (ghk.upEvent != null && ghk.upEvent.type == SimConnectDefinitions.FS_EVENT_TYPE.SINGLE)
                     {
                         ghk.upEvent.Bind(Sim, this.currentEvent++);
                     }

@@ -843,7 +843,7 @@ namespace TormeLia
                             {
                                 XPlaneInterface.Instance.SetDataRef(keyEvent.SimulatorEventName, Convert.ToInt32(keyEvent.ValueToSet));
                             }
-                            else if (keyEvent.type == FS_EVENT_TYPE.NORMAL)
+                            else if (keyEvent.type == FS_EVENT_TYPE.SINGLE)
                             {
                                 // A positive Index uses the extended transmit call, which carries
                                 // the value and the index as separate parameters. Without an

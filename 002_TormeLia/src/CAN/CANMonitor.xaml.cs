@@ -113,7 +113,7 @@ namespace TormeLia.CAN
             }
         }   
 
-        private USBDeviceInfo GetUSBDevice(string devid)
+        internal static USBDeviceInfo GetUSBDevice(string devid)
         {
             USBDeviceInfo wmiInfo = null;
             ManagementObjectCollection searcher;

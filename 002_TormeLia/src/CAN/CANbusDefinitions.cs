@@ -1,5 +1,4 @@
 using System;
-using Candle.NET;
 using System.Windows;
 using Newtonsoft.Json;
 using System.Windows.Threading;

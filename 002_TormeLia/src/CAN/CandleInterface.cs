@@ -137,7 +137,7 @@ namespace TormeLia.CAN
                             else if(canId[0] >= 0x30 && canId[0] <= 0x3F)
                             {
                                 // numerical
-                                NumericalData n = new NumericalData(frame.Data);
+                                NumericalData n = new NumericalData((short)canId[0], frame.Data);
                                 SimVarCache.AddOrUpdateLvar(n.GetLVar());
                             }
                         }

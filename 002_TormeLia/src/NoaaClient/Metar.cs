@@ -1,5 +1,3 @@
-using TormeLia.ViewModels;
-using TormeLia.Views.Main.TabDataSources.NoaaClient;
 using System;
 using System.Collections.Generic;
 using System.IO;

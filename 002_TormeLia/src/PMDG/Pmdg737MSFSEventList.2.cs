@@ -8,7 +8,7 @@ namespace TormeLia.PMDG {
     /// entry pairs a code with a name, and every entry uses the same "PMDG_737_MSFS" group string.
     /// The list is not sorted by code, and some codes appear under more than one name.
     /// </summary>
-    public class Pmdg737MSFSEventList {
+    public partial class Pmdg737MSFSEventList {
         /// <summary>
         /// This is a public, mutable field. Callers can add or remove entries after construction,
         /// and each new instance builds its own copy of the list.

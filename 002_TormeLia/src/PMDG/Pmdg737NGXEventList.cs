@@ -3,7 +3,7 @@ using Microsoft.FlightSimulator.SimConnect;
 
 namespace TormeLia.PMDG
 {
-    public class Pmdg737NGXEventList
+    public partial class Pmdg737NGXEventList
     {
         // 737 NGX Data area and definition values
         public static string PMDG_DATA_NAME = "PMDG_NGX_Data";

@@ -5,9 +5,8 @@ using System.Windows;
 
 namespace TormeLia.PMDG
 {
-    public class Pmdg777MSFSEventList {
+    public partial class Pmdg777MSFSEventList {
 
-        public List<FlightSimEvent> simEvents;
         // Get the sim event value by its description
         private int getEvtVal(string evtStr) {
             foreach (FlightSimEvent evt in simEvents) {

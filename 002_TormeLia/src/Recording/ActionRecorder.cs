@@ -107,7 +107,7 @@ namespace TormeLia.Recording
             {
                 str = str + " " + keyEvent.ValueToSet.ToString(CultureInfo.InvariantCulture) + " " + "(>DREF:" + keyEvent.SimulatorEventName + ")";
             }
-            else if (keyEvent.type == FS_EVENT_TYPE.KEYEVENT && !keyEvent.IsAaoVirtualEvent ||
+            else if (keyEvent.type == FS_EVENT_TYPE.SINGLE && !keyEvent.IsAaoVirtualEvent ||
                      keyEvent.type == FS_EVENT_TYPE.SCRIPT        && !keyEvent.IsAaoVirtualEvent)
             {
                 // A multiplier below 1 counts as 1, and this also changes the event itself. The K:

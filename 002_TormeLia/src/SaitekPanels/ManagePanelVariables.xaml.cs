@@ -1,5 +1,4 @@
 using TormeLia.SimConnectDefinitions;
-using TormeLia.UserProfile;
 using System;
 using System.Collections.Generic;
 using System.Linq;

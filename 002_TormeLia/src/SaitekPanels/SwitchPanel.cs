@@ -1,6 +1,5 @@
 using HidLibrary;
 using TormeLia;
-using TormeLia.Simconnect;
 using Microsoft.FlightSimulator.SimConnect;
 using System;
 using System.Collections.Generic;

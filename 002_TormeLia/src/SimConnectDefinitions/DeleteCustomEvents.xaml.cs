@@ -55,7 +55,7 @@ namespace TormeLia.SimConnectDefinitions {
                     if (assignment.type == FS_EVENT_TYPE.BVAR) {
                         tvi.Header = "(B:" + assignment.SimulatorEventName + ")";
                     }
-                    else if (assignment.type == FS_EVENT_TYPE.KEY) {
+                    else if (assignment.type == FS_EVENT_TYPE.SINGLE) {
                         tvi.Header = "(K:" + assignment.SimulatorEventName + ")";
                     }
                     else {

@@ -13,7 +13,6 @@ namespace TormeLia.SimConnectDefinitions
     {
         private static EventIdList _instance;
 
-        private static Dictionary<int, string> evtDefs;
 
         private int KEY_ID_MIN = 0x00010000;
 

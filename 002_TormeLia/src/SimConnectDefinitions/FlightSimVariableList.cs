@@ -1,5 +1,3 @@
-using TormeLia.SimConnectDefinitions.events;
-using TormeLia.SimConnectDefinitions.vars;
 using System.Collections.Generic;
 
 namespace TormeLia.SimConnectDefinitions

@@ -58,7 +58,7 @@ namespace TormeLia.SimConnectDefinitions {
                             // falls back to the text box name.
                             if (len == 4) s = values[3];
                             FlightSimEvent fse = new FlightSimEvent(s, values[1], d);
-                            fse.type = (values[0].Equals("K")) ? FS_EVENT_TYPE.DATA_TYPE_LVAR : FS_EVENT_TYPE.DATA_TYPE_BIT;
+                            fse.type = (values[0].Equals("K")) ? FS_EVENT_TYPE.SINGLE : FS_EVENT_TYPE.BVAR;
                             events.Add(fse);
                         } else if (values[0].Equals("A") || values[0].Equals("L") || values[0].Equals("H") || values[0].Equals("E") || values[0].Equals("P") || values[0].Equals("C") || values[0].Equals("Z")) {
                             // a line with a variable

@@ -31,4 +31,13 @@ namespace TormeLia.SimConnectDefinitions
         THROTTLE,
         SPOILERS
 	}
+
+    /// <summary>
+    /// Names of the AAO virtual events that are compared by name (FlightSimEvent.SimulatorEventName).
+    /// </summary>
+    public enum AAO_VIRTUAL_EVENT
+    {
+        AAO_VOICEREC_ON,
+        AAO_VOICEREC_TOGGLE
+    }
 }

@@ -1,10 +1,5 @@
 using TormeLia.Plugins;
-using TormeLia.SaitekPanels.Output;
-using TormeLia.SaitekPanels.Output.FlightSims;
-using TormeLia.SaitekPanels.Output.FlightSims.FS2020;
-using TormeLia.SaitekPanels.SimPanels;
 using TormeLia.SaitekPanels.XmlConfiguration;
-using TormeLia.TouchPoints;
 using TormeLia.VirtualGauges.Editor;
 using Microsoft.FlightSimulator.SimConnect;
 using Microsoft.Win32;

@@ -1,5 +1,6 @@
 using TormeLia.Scripting;
 using TormeLia.SaitekPanels.XmlConfiguration;
+using XmlConfiguration = TormeLia.SaitekPanels.XmlConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -10,8 +11,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Globalization;
-using TormeLia.SimConnectMSFS.SimVars;
-using TormeLia.SimConnectMSFS.SimVars.Definitions;
 
 namespace TormeLia.VirtualGauges
 {
@@ -909,8 +908,8 @@ namespace TormeLia.VirtualGauges
                                 }
                             }
                             else {
-                                TormeLia.Scripting.LVarValue simVarVal;
-                                if (TormeLia.Scripting.SimVarCache.LocalVariables.TryGetValue(v, out simVarVal)) {
+                                TormeLia.LVarValue simVarVal;
+                                if (TormeLia.SimVarCache.LocalVariables.TryGetValue(v, out simVarVal)) {
                                     // a local Saitek or an L variable
                                     if (simVarVal.strVal != null) {
                                         doubleResult = false;
@@ -921,7 +920,7 @@ namespace TormeLia.VirtualGauges
                                     }
                                 }
                                 else {
-                                    if (TormeLia.Scripting.SimVarCache.SimulatorVariablesByName.TryGetValue(v, out simVarVal)) {
+                                    if (TormeLia.SimVarCache.SimulatorVariablesByName.TryGetValue(v, out simVarVal)) {
                                         // a simulator simvar or a simulator var (K event)
                                         if (simVarVal.strVal != null) {
                                             doubleResult = false;

@@ -17,7 +17,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 
-using static TormeLia.VirtualGauges.CockpitInstrumentsHandler;
 
 using MessageBox = System.Windows.MessageBox;
 
@@ -718,7 +717,7 @@ namespace TormeLia.VirtualGauges
         private void WebFIPHandler_Closing( object sender, CancelEventArgs e )
             {
             if( !AppIsStopping )
-                MainWindow._InputEventQueue.Enqueue( new InputEvents.AaoVirtualEvent( "WEBFIPHANDLERCLOSED" ) );
+                MainWindow._InputEventQueue.Enqueue( new AaoVirtualEvent( "WEBFIPHANDLERCLOSED" ) );
             dataTimer.Stop();
             displayTimer.Stop();
 

@@ -1,0 +1,63 @@
+// Stand-in for SharpDX.XInput (Windows' XInput for Xbox controllers); the real assembly isn't
+// served here. Controllers are hardware: none is connected, so reading one fails as the real
+// library does for an empty slot.
+using System;
+
+namespace SharpDX.XInput
+{
+    public enum UserIndex { One = 0, Two = 1, Three = 2, Four = 3, Any = 255 }
+
+    [Flags]
+    public enum GamepadButtonFlags : short
+    {
+        None = 0, DPadUp = 1, DPadDown = 2, DPadLeft = 4, DPadRight = 8, Start = 16, Back = 32,
+        LeftThumb = 64, RightThumb = 128, LeftShoulder = 256, RightShoulder = 512,
+        A = 4096, B = 8192, X = 16384, Y = -32768
+    }
+
+    public struct Gamepad
+    {
+        public GamepadButtonFlags Buttons;
+        public byte LeftTrigger;
+        public byte RightTrigger;
+        public short LeftThumbX;
+        public short LeftThumbY;
+        public short RightThumbX;
+        public short RightThumbY;
+    }
+
+    public struct State
+    {
+        public int PacketNumber;
+        public Gamepad Gamepad;
+    }
+
+    public class Controller
+    {
+        // ERROR_DEVICE_NOT_CONNECTED as an HRESULT.
+        private static readonly Result DeviceNotConnected = new Result(unchecked((int)0x8007048F));
+
+        public Controller(UserIndex userIndex = UserIndex.Any)
+        {
+            UserIndex = userIndex;
+        }
+
+        public UserIndex UserIndex { get; private set; }
+
+        /// <summary>No controller is connected to any slot here.</summary>
+        public bool IsConnected => false;
+
+        public bool GetState(out State state)
+        {
+            state = new State();
+            return IsConnected;
+        }
+
+        public State GetState()
+        {
+            if (!GetState(out State state))
+                throw new SharpDXException(DeviceNotConnected);
+            return state;
+        }
+    }
+}
