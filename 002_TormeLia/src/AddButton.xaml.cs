@@ -12,7 +12,6 @@ using TormeLia.Hotkeys;
 using TormeLia.Scripting;
 using TormeLia.Properties;
 using TormeLia.SimConnectDefinitions;
-using TormeLia.X_Plane;
 using NAudio.Midi;
 using SharpDX.DirectInput;
 using SharpDX.XInput;

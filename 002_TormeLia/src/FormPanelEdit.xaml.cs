@@ -13,6 +13,11 @@ namespace TormeLia
         public System.Windows.Media.Brush TextColor { get; set; }
         public List<AircraftConfiguration> acfg = new List<AircraftConfiguration>();
 
+        protected AvailableJoystick()
+        {
+            TextColor = System.Windows.Media.Brushes.White;
+        }
+
         public AvailableJoystick(ActiveJoystick aj)
         {
             // With neither joystick nor gamepad set, both fields stay null, so DisplayText takes

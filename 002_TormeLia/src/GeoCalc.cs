@@ -4,13 +4,13 @@ namespace TormeLia
 {
     /// <summary>
     /// Great-circle maths on a spherical earth: distances in feet, bearings in degrees
-    /// (0..360, true), FindPointAtDistanceFrom takes its distance in kilometres.
+    /// (0..360, true), FindPointAtDistanceFrom takes its distance in nautical miles like the
+    /// distances the scripts and maps work with.
     /// </summary>
     public static class GeoCalc
     {
         public const double EarthRadiusKm = 6371.0;
         public const double FeetInKm = 3280.839895;
-        public const double FeetInNm = 6076.115486;
 
         public static double DegreesToRadians(double degrees)
         {
@@ -69,21 +69,21 @@ namespace TormeLia
             return diff;
         }
 
-        public static GeoLocation FindPointAtDistanceFrom(GeoLocation start, double bearingDegrees, double distanceKm)
+        public static GeoLocation FindPointAtDistanceFrom(GeoLocation start, double bearingDegrees, double distanceNm)
         {
-            return FindPointAtDistanceFrom(start, bearingDegrees, distanceKm, start.Altitude);
+            return FindPointAtDistanceFrom(start, bearingDegrees, distanceNm, start.Altitude);
         }
 
         /// <summary>
-        /// Destination reached from start on the given true bearing after distanceKm along the
+        /// Destination reached from start on the given true bearing after distanceNm along the
         /// great circle; the new point gets the given altitude.
         /// </summary>
-        public static GeoLocation FindPointAtDistanceFrom(GeoLocation start, double bearingDegrees, double distanceKm, double altitude)
+        public static GeoLocation FindPointAtDistanceFrom(GeoLocation start, double bearingDegrees, double distanceNm, double altitude)
         {
             double phi1 = DegreesToRadians(start.Latitude);
             double lambda1 = DegreesToRadians(start.Longitude);
             double brg = DegreesToRadians(bearingDegrees);
-            double delta = distanceKm / EarthRadiusKm;
+            double delta = distanceNm * Definitions.NmInFeet / (EarthRadiusKm * FeetInKm);
             double phi2 = Math.Asin(Math.Sin(phi1) * Math.Cos(delta) + Math.Cos(phi1) * Math.Sin(delta) * Math.Cos(brg));
             double lambda2 = lambda1 + Math.Atan2(Math.Sin(brg) * Math.Sin(delta) * Math.Cos(phi1), Math.Cos(delta) - Math.Sin(phi1) * Math.Sin(phi2));
             double lon = (RadiansToDegrees(lambda2) + 540.0) % 360.0 - 180.0;
@@ -96,7 +96,7 @@ namespace TormeLia
         /// </summary>
         public static TCASRES GetTCAS(GeoLocation own, GeoLocation other)
         {
-            double distNm = distanceFeet(own, other) / FeetInNm;
+            double distNm = distanceFeet(own, other) / Definitions.NmInFeet;
             double vert = Math.Abs(own.Altitude - other.Altitude);
             if (distNm < 2.0 && vert < 600.0)
             {

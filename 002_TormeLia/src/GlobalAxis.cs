@@ -43,7 +43,9 @@ namespace TormeLia
         [XmlIgnore]
         public List<int> valueStack;
         [XmlIgnore]
-        public JoystickAxisControl myControl;
+        public JoystickAxisControl myControl { get { return (JoystickAxisControl)control; } set { control = value; } }
+        // Held as object so the axis (and the profile holding it) loads without the WPF assemblies, as under Mono in the tests.
+        private object control;
         [XmlIgnore]
         public bool active;
         [XmlIgnore]
@@ -116,7 +118,7 @@ namespace TormeLia
 
         public GlobalAxis(FlightSimAxis assignedAxis, string joystickStateProperty, Guid joystickGuid, 
             string joystickName, int midiDevice, int midiChannel, int midiEvent, GlobalHotkey comboKey,
-            int filterValue, List<Detent> detents)
+            int filterValue, List<Detent> detents = null)
         {
             this.assignedAxis = assignedAxis;
             if (assignedAxis != null)

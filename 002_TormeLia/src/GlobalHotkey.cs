@@ -101,7 +101,9 @@ namespace TormeLia
         [XmlIgnore]
         public bool fromTemplate;
         [XmlIgnore]
-        public ButtonEventControl myControl = null;
+        public ButtonEventControl myControl { get { return (ButtonEventControl)control; } set { control = value; } }
+        // Held as object so the hotkey (and the profile holding it) loads without the WPF assemblies, as under Mono in the tests.
+        private object control;
         public List<Keys> assignedKeys;
         public List<VirtualKey> vkModifiers;
         public List<VirtualKey> vkKeys;
@@ -119,9 +121,11 @@ namespace TormeLia
         [XmlIgnore]
         public GlobalHotkey masterHotkey = null;
         [XmlIgnore]
-        public MainWindow.INPUT_EVENTS downEv = MainWindow.INPUT_EVENTS.NOOP;
+        public MainWindow.INPUT_EVENTS downEv { get { return (MainWindow.INPUT_EVENTS)downInputEvent; } set { downInputEvent = (int)value; } }
         [XmlIgnore]
-        public MainWindow.INPUT_EVENTS upEv = MainWindow.INPUT_EVENTS.NOOP;
+        public MainWindow.INPUT_EVENTS upEv { get { return (MainWindow.INPUT_EVENTS)upInputEvent; } set { upInputEvent = (int)value; } }
+        // Held as int for the same reason as myControl.
+        private int downInputEvent = (int)MainWindow.INPUT_EVENTS.NOOP, upInputEvent = (int)MainWindow.INPUT_EVENTS.NOOP;
 
         public int ControlLayer { get; set; }
         [XmlIgnore]

@@ -724,7 +724,7 @@ namespace TormeLia
 
         private void bShowSoundDevices_Click(object sender, RoutedEventArgs e)
         {
-            Settings.SoundDevices sdev = new Settings.SoundDevices();
+            SoundDevices sdev = new SoundDevices();
             sdev.Owner = this;
             sdev.Show();
         }

@@ -97,6 +97,24 @@ namespace TormeLia
             DISPLAY_FLIGHTPLAN,
             OFFLINE_MODE_DUMMY_EVENT,
             /// <summary>
+            /// Names the receiving handlers use for the events subscribed and bound above.
+            /// </summary>
+            AIRCRAFT_LOADED = AIRCRAFTLOAD,
+            FLIGHT_PLAN_ACTIVATED = FLIGHTPLANLOAD,
+            PAUSE_EX1 = PAUSE,
+            AORMFDANGLE_START = MFD_ZOOM_IN,
+            AORMFDANGLE_STOP = MFD_ZOOM_OUT,
+            AORMFDMENU = MFD_PAGE_UP,
+            AORMFDBACK = MFD_PAGE_DOWN,
+            AORMFDAIRPORT = MFD_SHOW_APTS,
+            AORMFDVOR = MFD_SHOW_VORS,
+            AORMFDNDB = MFD_SHOW_NDBS,
+            AORMFDWAYPOINT = MFD_SHOW_WPTS,
+            AORMFDTCAS = MFD_SHOW_TCAS,
+            RELOAD_FLIGHTPLAN = GPS_FLIGHTPLAN_BUTTON,
+            PRINT_SCREEN = SCREENSHOT,
+            ACTIVATE_FLIGHTPLAN = DISPLAY_FLIGHTPLAN,
+            /// <summary>
             /// Values from ASSIGNED_EVENT_BASE to ASSIGNED_EVENT_END are a reserved range, so the
             /// fixed events above must stay below 1000 or their IDs would collide with assigned
             /// ones.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Windows;
-using TormeLia.model;
 using TormeLia.Scripting;
 using TormeLia.SimConnectDefinitions;
 using TormeLia.WebAPI.JSON;
@@ -52,30 +51,30 @@ namespace TormeLia
 
                 // MFD Zoom In/Out bindings and Interception:
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_ZOOMIN_BUTTON",
-                    EVENTS.MFD_ZOOM_IN);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_ZOOM_IN);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_ZOOMOUT_BUTTON",
-                    EVENTS.MFD_ZOOM_OUT);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_ZOOM_OUT);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_PAGE_KNOB_INC",
-                    EVENTS.MFD_PAGE_UP);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_PAGE_UP);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_PAGE_KNOB_DEC",
-                    EVENTS.MFD_PAGE_DOWN);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_PAGE_DOWN);
                 // GPS FLIGHTPLAN BINDING:
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "GPS_FLIGHTPLAN_BUTTON",
-                    EVENTS.GPS_FLIGHTPLAN_BUTTON);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.GPS_FLIGHTPLAN_BUTTON);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_FLIGHTPLAN_BUTTON",
-                    EVENTS.DISPLAY_FLIGHTPLAN);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.DISPLAY_FLIGHTPLAN);
 
                 // Bind SoftkeyFunctions:
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY1",
-                    EVENTS.MFD_SHOW_APTS);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_APTS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY2",
-                    EVENTS.MFD_SHOW_VORS);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_VORS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY3",
-                    EVENTS.MFD_SHOW_NDBS);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_NDBS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY4",
-                    EVENTS.MFD_SHOW_WPTS);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_WPTS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY5",
-                    EVENTS.MFD_SHOW_TCAS);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_TCAS);
 
                 // Attach softkey events to notification group:
                 Sim.Connect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GPS_GROUP, EVENTS.MFD_ZOOM_IN, false);
@@ -98,7 +97,7 @@ namespace TormeLia
 
                 // Handle Screenshot events
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "CAPTURE_SCREENSHOT",
-                    EVENTS.SCREENSHOT);
+                    (ScriptHandlerWorker.EVENTS)EVENTS.SCREENSHOT);
                 Sim.Connect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENT_GROUP, 
                     EVENTS.SCREENSHOT, false);
 

@@ -246,11 +246,11 @@ namespace TormeLia
                     }
                 }
 
-                // X360_X gets the signed 16-bit range, -32768 to 32767. Every other GEM axis type
+                // A stick axis gets the signed 16-bit range, -32768 to 32767. A trigger (slider)
                 // gets 0 to 255.
                 if (globalAxis.assignedAxis.vGEmAxis != null)
                 {
-                    if (globalAxis.assignedAxis.vGEmAxis.type == GEM_AXIS.X360_X)
+                    if (globalAxis.assignedAxis.vGEmAxis.type == ViGEmSdk.VIGEM_AXIS_TYPE.AXIS)
                     {
                         globalAxis.assignedAxis.MinValue = short.MinValue;
                         globalAxis.assignedAxis.MaxValue = short.MaxValue;
@@ -270,12 +270,12 @@ namespace TormeLia
                     globalAxis.assignedAxis.triggerHotkey.SetHashcode(this.controlsHashCode++);
                     globalAxis.assignedAxis.triggerHotkey.downEvent = new SimConnectDefinitions.FlightSimEvent();
                     globalAxis.assignedAxis.triggerHotkey.downEvent.SimulatorEventName = globalAxis.assignedAxis.SimulatorEventName;
-                    // NO_REPEAT stores 0x4000 in repeat. Every other trigger repeat setting stores
+                    // NONE (repeat off) stores 0x4000 in repeat. Every other trigger repeat setting stores
                     // 0.
-                    globalAxis.assignedAxis.triggerHotkey.repeat = globalAxis.assignedAxis.triggerRepeat == TRIGGER_REPEAT.NO_REPEAT ? 0x4000 : 0;
+                    globalAxis.assignedAxis.triggerHotkey.repeat = globalAxis.assignedAxis.triggerRepeat == TRIGGER_REPEAT.NONE ? 0x4000 : 0;
                     globalAxis.assignedAxis.triggerHotkey.adaptiveRepeat = globalAxis.assignedAxis.triggerRepeat == TRIGGER_REPEAT.PROGRESSIVE;
                     // SLOW, MEDIUM and FAST set repeatFrequency to 8, 4 and 1. PROGRESSIVE and
-                    // NO_REPEAT leave the default.
+                    // NONE leave the default.
                     switch (globalAxis.assignedAxis.triggerRepeat)
                     {
                         case TRIGGER_REPEAT.SLOW:

@@ -32,7 +32,6 @@ namespace TormeLia
         private bool voiceRecognitionOn;
         private bool voiceRecognitionRelease;
         private DateTime releaseVoiceRecognition;
-        public static readonly ConcurrentQueue<InputEvent> _InputEventQueue = new ConcurrentQueue<InputEvent>();
         public List<GlobalHotkey> activeHotkeys;
         public List<string> pressedComboHotkeys;
         public List<MidiEvent> midiEventList;
@@ -43,6 +42,7 @@ namespace TormeLia
         public static MainWindow Instance
         {
             get;
+            private set;
         }
         public SimConnectWrapper Sim;
         /// <summary>

@@ -14,19 +14,15 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using HidLibrary;
 using TormeLia.EPM;
-using TormeLia.Miscellaneous;
 using TormeLia.Plugins;
 using TormeLia.SaitekPanels;
 using TormeLia.Scripting;
-using TormeLia.StreamDeck;
 using TormeLia.Templates;
 using TormeLia.VirtualGauges;
 using Microsoft.FlightSimulator.SimConnect;
 using NAudio.Midi;
 using Nefarius.ViGEm.Client;
 using Newtonsoft.Json;
-using WpfAnimatedGif;
-using Panels;
 using Formsx = System.Windows.Forms;
 using NAud = NAudio.Wave;
 using Color = System.Windows.Media.Color;
@@ -36,7 +32,6 @@ using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using Screen = System.Windows.Forms.Screen;
 using Rectangle = System.Drawing.Rectangle;
-using AaoPolly;
 
 namespace TormeLia
 {

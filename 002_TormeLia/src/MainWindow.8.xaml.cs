@@ -1,12 +1,9 @@
 using Candle;
 using TormeLia.Helpers;
-using TormeLia.MidiToSim;
 using TormeLia.SaitekPanels;
 using TormeLia.Scripting;
 using TormeLia.SimConnectDefinitions;
-using TormeLia.Variables;
 using TormeLia.WebAPI;
-using TormeLia.WebMCDU;
 using Microsoft.FlightSimulator.SimConnect;
 using Microsoft.Win32;
 using NAudio.Midi;

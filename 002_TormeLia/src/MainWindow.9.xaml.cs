@@ -124,7 +124,7 @@ namespace TormeLia
             }
 
             // show device manager dialog
-            Settings.ManageDeviceBlacklist dlg = new Settings.ManageDeviceBlacklist(allJoysticks, this.midiInputDevices);
+            ManageDeviceBlacklist dlg = new ManageDeviceBlacklist(allJoysticks, this.midiInputDevices);
             dlg.Closed += BlMngDlg_Closed;
             dlg.Owner = this;
             dlg.ShowDialog();
@@ -464,7 +464,7 @@ namespace TormeLia
                 // engine value that none of the branches match starts no thread.
                 if (voiceRecognizerThread == null)
                 {
-                    if (profile.VoiceRecEngine == VOICE_REC_ENGINE.DEFAULT)
+                    if (profile.VoiceRecEngine == VOICE_REC_ENGINE.WINDOWS)
                     {
                         ThreadStart ts = new ThreadStart(ThreadProcDefaultVoiceRecognizerThread);
                         voiceRecognizerThread = new System.Threading.Thread(ts);

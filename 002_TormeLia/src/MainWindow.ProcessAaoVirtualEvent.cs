@@ -668,7 +668,7 @@ namespace TormeLia
                     mouseYokeActive = TormeLia.SimConnectDefinitions.MOUSE_ACTION.NONE;
                     try
                     {
-                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.NORMAL)
+                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.DEFAULT)
                         {
                             if (InvisibleCursor != IntPtr.Zero)
                             {
@@ -732,7 +732,7 @@ namespace TormeLia
                             TormeLia.Helpers.MouseHook.OnMouseYokeAction += MouseHook_MouseAction;
                         }
 
-                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.NORMAL && simulatorhWnd != IntPtr.Zero)
+                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.DEFAULT && simulatorhWnd != IntPtr.Zero)
                         {
                             SetForegroundWindow(simulatorhWnd);
                         }
@@ -763,7 +763,7 @@ namespace TormeLia
                     mouseYokeActive = TormeLia.SimConnectDefinitions.MOUSE_ACTION.NONE;
                     try
                     {
-                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.NORMAL)
+                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.DEFAULT)
                         {
                             if (InvisibleCursor != IntPtr.Zero)
                             {
@@ -817,7 +817,7 @@ namespace TormeLia
                             TormeLia.Helpers.MouseHook.OnMouseYokeAction += MouseHook_MouseAction;
                         }
 
-                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.NORMAL && simulatorhWnd != IntPtr.Zero)
+                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.DEFAULT && simulatorhWnd != IntPtr.Zero)
                         {
                             SetForegroundWindow(simulatorhWnd);
                         }
@@ -846,7 +846,7 @@ namespace TormeLia
                     mouseYokeActive = TormeLia.SimConnectDefinitions.MOUSE_ACTION.NONE;
                     try
                     {
-                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.NORMAL)
+                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.DEFAULT)
                         {
                             if (InvisibleCursor != IntPtr.Zero)
                             {
@@ -900,7 +900,7 @@ namespace TormeLia
                             TormeLia.Helpers.MouseHook.OnMouseYokeAction += MouseHook_MouseAction;
                         }
 
-                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.NORMAL && simulatorhWnd != IntPtr.Zero)
+                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.DEFAULT && simulatorhWnd != IntPtr.Zero)
                         {
                             SetForegroundWindow(simulatorhWnd);
                         }
@@ -930,7 +930,7 @@ namespace TormeLia
                     mouseYokeActive = TormeLia.SimConnectDefinitions.MOUSE_ACTION.NONE;
                     try
                     {
-                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.NORMAL)
+                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.DEFAULT)
                         {
                             if (InvisibleCursor != IntPtr.Zero)
                             {
@@ -984,7 +984,7 @@ namespace TormeLia
                             TormeLia.Helpers.MouseHook.OnMouseYokeAction += MouseHook_MouseAction;
                         }
 
-                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.NORMAL && simulatorhWnd != IntPtr.Zero)
+                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.DEFAULT && simulatorhWnd != IntPtr.Zero)
                         {
                             SetForegroundWindow(simulatorhWnd);
                         }
@@ -1013,7 +1013,7 @@ namespace TormeLia
                     mouseYokeActive = TormeLia.SimConnectDefinitions.MOUSE_ACTION.NONE;
                     try
                     {
-                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.NORMAL)
+                        if (profile.MouseYokeCursor != MOUSE_YOKE_CURSOR.DEFAULT)
                         {
                             if (InvisibleCursor != IntPtr.Zero)
                             {
@@ -1067,7 +1067,7 @@ namespace TormeLia
                             TormeLia.Helpers.MouseHook.OnMouseYokeAction += MouseHook_MouseAction;
                         }
 
-                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.NORMAL && simulatorhWnd != IntPtr.Zero)
+                        if (profile.MouseYokeCursor == MOUSE_YOKE_CURSOR.DEFAULT && simulatorhWnd != IntPtr.Zero)
                         {
                             SetForegroundWindow(simulatorhWnd);
                         }

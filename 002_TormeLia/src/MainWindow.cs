@@ -30,7 +30,7 @@ namespace TormeLia
                 {
                     // For a POV, povVal is the direction held. Release sets it to -1, which
                     // centres the POV.
-                    if (ghk.vButton.type == vButtonType.Button)
+                    if (ghk.vButton.type == vJoySdk.VJOY_BUTTON_TYPE.BUTTON)
                         this.vJoystick.SetBtn(true, (int)ghk.vButton.deviceId, (uint)ghk.vButton.buttonId);
                     else
                         this.vJoystick.SetDiscPov(ghk.vButton.povVal, (int)ghk.vButton.deviceId, (uint)ghk.vButton.buttonId);
@@ -120,7 +120,7 @@ namespace TormeLia
             {
                 try
                 {
-                    if (ghk.vButton.type == vButtonType.Button)
+                    if (ghk.vButton.type == vJoySdk.VJOY_BUTTON_TYPE.BUTTON)
                         this.vJoystick.SetBtn(false, (int)ghk.vButton.deviceId, (uint)ghk.vButton.buttonId);
                     else
                         this.vJoystick.SetDiscPov(-1, (int)ghk.vButton.deviceId, (uint)ghk.vButton.buttonId);
@@ -167,7 +167,7 @@ namespace TormeLia
             {
                 try
                 {
-                    if (fsa.vButton.type == vButtonType.Button)
+                    if (fsa.vButton.type == vJoySdk.VJOY_BUTTON_TYPE.BUTTON)
                         this.vJoystick.SetBtn(true, (int)fsa.vButton.deviceId, (uint)fsa.vButton.buttonId);
                     else
                         this.vJoystick.SetDiscPov(fsa.vButton.povVal, (int)fsa.vButton.deviceId, (uint)fsa.vButton.buttonId);
@@ -253,7 +253,7 @@ namespace TormeLia
             {
                 try
                 {
-                    if (fsa.vButton.type == vButtonType.Button)
+                    if (fsa.vButton.type == vJoySdk.VJOY_BUTTON_TYPE.BUTTON)
                         this.vJoystick.SetBtn(false, (int)fsa.vButton.deviceId, (uint)fsa.vButton.buttonId);
                     else
                         this.vJoystick.SetDiscPov(-1, (int)fsa.vButton.deviceId, (uint)fsa.vButton.buttonId);

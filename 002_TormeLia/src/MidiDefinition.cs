@@ -2,9 +2,9 @@ namespace TormeLia
 {
 	public enum OUTPUT_TYPE { FLOAT, INT };
 
-	public enum AXIS_TYPE { JOYSTICK, MIDI };
+	public enum AXIS_TYPE { JOYSTICK, MIDI, HID };
 
-	public enum BUTTON_TYPE { KEYBOARD, JOYSTICK, MIDI, VOICE };
+	public enum BUTTON_TYPE { KEYBOARD, JOYSTICK, MIDI, VOICE, HOTKEY, NONE, EVENT, UNKNOWN };
 
 	public enum BUTTON_ACTION { DOWN, UP };
 

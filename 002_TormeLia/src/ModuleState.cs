@@ -6,6 +6,13 @@ namespace TormeLia
     public class ModuleState
     {
         /// <summary>
+        /// State values the modules report: 0 running, 1 interrupted, 2 unstable.
+        /// </summary>
+        public const int GREEN = 0;
+        public const int YELLOW = 1;
+        public const int RED = 2;
+
+        /// <summary>
         /// The module.
         /// </summary>
         public AAO_MODULES module;

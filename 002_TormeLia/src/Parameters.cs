@@ -8,8 +8,6 @@ using TormeLia.VirtualGauges;
 using TormeLia.Scripting;
 using System.Windows;
 using System.Net.NetworkInformation;
-using TormeLia.URLInterception;
-using static TormeLia.WebAPI.WebAPIServer;
 using System.Security.Cryptography;
 using SharpDX.XInput;
 

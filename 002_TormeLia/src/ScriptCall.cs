@@ -54,6 +54,16 @@ namespace TormeLia
             this._scriptCode = scriptCode;
         }
 
+        /// <summary>
+        /// A stored script, prepared with its id, code and repeat flag.
+        /// </summary>
+        public ScriptCall(Scripting.Script script) {
+            this.direct = false;
+            this.scriptId = script.scriptId;
+            this._scriptCode = script.script;
+            this.repeating = script.repeat;
+        }
+
         public ScriptCall(double varVal, string scriptId, bool repeating) {
             direct = false;
             scriptVarValue=varVal;

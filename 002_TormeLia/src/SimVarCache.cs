@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TormeLia.CommandExecution;
-using TormeLia.CommandText;
 using Newtonsoft.Json;
 using TormeLia.Properties;
 using TormeLia.Scripting;
 using TormeLia.WebAPI.JSON;
-using TormeLia.CommandText.Operators;
 
 namespace TormeLia
 {

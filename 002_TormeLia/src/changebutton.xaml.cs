@@ -1,12 +1,7 @@
-using TormeLia.ControlLayers;
 using TormeLia.Helpers;
 using TormeLia.Hotkeys;
-using TormeLia.MobiFlight;
-using TormeLia.MSFSInputEvents;
-using TormeLia.OpenHornetInterface;
 using TormeLia.Scripting;
 using TormeLia.SimConnectDefinitions;
-using TormeLia.vJoy;
 using Microsoft.Win32;
 using SharpDX.DirectInput;
 using SharpDX.XInput;
@@ -26,12 +21,10 @@ using KeyEventHandler = System.Windows.Input.KeyEventHandler;
 using MouseEventHandler = System.Windows.Input.MouseEventHandler;
 using MouseButtonEventHandler = System.Windows.Input.MouseButtonEventHandler;
 using MouseWheelEventHandler = System.Windows.Input.MouseWheelEventHandler;
-using SimConnectMSFS;
 using System.Windows.Threading;
 using NAudio.Midi;
 using Microsoft.CognitiveServices.Speech.Audio;
 using Microsoft.CognitiveServices.Speech;
-using static TormeLia.TCP.WebSocketServer;
 using SharpDX.Multimedia;
 
 namespace TormeLia

@@ -462,7 +462,7 @@ namespace TormeLia
                         // HTML-group picks that are tags or contain "#" keep the window open.
                         // Every other single pick closes it.
                         if(!treeSelection.group.StartsWith("HTML")  // don't close if we select an existing #tag or another keyword (which might contain a #tag)
-                            || (!treeSelection.selection.StartsWith("Tag") && !treeSelection.selection.Contains("#"))) {
+                            || (!treeSelection.eventId.StartsWith("Tag") && !treeSelection.eventId.Contains("#"))) {
                             Close();
                         }
                     }

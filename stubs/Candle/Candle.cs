@@ -10,12 +10,7 @@ namespace Candle
     {
         public enum candle_mode_t : uint
         {
-            CANDLE_MODE_NORMAL = 0x00,
-            CANDLE_MODE_LISTEN_ONLY = 0x01,
-            CANDLE_MODE_LOOP_BACK = 0x02,
-            CANDLE_MODE_TRIPLE_SAMPLE = 0x04,
-            CANDLE_MODE_ONE_SHOT = 0x08,
-            CANDLE_MODE_HW_TIMESTAMP = 0x10
+            CANDLE_MODE_NORMAL = 0x00
         }
     }
 
@@ -23,40 +18,35 @@ namespace Candle
     {
         public uint Identifier { get; set; }
         public bool Extended { get; set; }
-        public bool RTR { get; set; }
-        public bool Error { get; set; }
         public byte[] Data { get; set; } = new byte[0];
-        public uint Timestamp { get; set; }
     }
 
     public class Channel
     {
         private readonly Device device;
 
-        internal Channel(Device device, int number)
+        internal Channel(Device device)
         {
             this.device = device;
-            Number = number;
         }
 
-        public int Number { get; }
-        public bool IsStarted { get; private set; }
+        private bool started;
 
         public void Start(uint bitrate, NativeFunctions.candle_mode_t mode = NativeFunctions.candle_mode_t.CANDLE_MODE_NORMAL)
         {
             if (!device.IsOpen)
                 throw new InvalidOperationException("The CAN adapter is not open.");
-            IsStarted = true;
+            started = true;
         }
 
         public void Stop()
         {
-            IsStarted = false;
+            started = false;
         }
 
         public void Send(Frame frame, bool blocking = false)
         {
-            if (!IsStarted)
+            if (!started)
                 throw new InvalidOperationException("The CAN channel is not started.");
         }
 
@@ -67,7 +57,7 @@ namespace Candle
         }
     }
 
-    public class Device : IDisposable
+    public class Device
     {
         /// <summary>Adapters plugged into this machine: none here.</summary>
         private static readonly List<Device> present = new List<Device>();
@@ -83,7 +73,7 @@ namespace Candle
         }
 
         public string Path { get; }
-        public bool IsOpen { get; private set; }
+        internal bool IsOpen { get; private set; }
         public Dictionary<int, Channel> Channels { get; } = new Dictionary<int, Channel>();
 
         public void Open()
@@ -99,11 +89,6 @@ namespace Candle
             foreach (Channel channel in Channels.Values)
                 channel.Stop();
             IsOpen = false;
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 }

@@ -26,16 +26,6 @@ namespace HidLibrary
             return present.Where(d => d.Attributes.VendorId == vendorId
                 && (productIds.Length == 0 || productIds.Contains(d.Attributes.ProductId))).ToList();
         }
-
-        public static IEnumerable<HidDevice> Enumerate(string devicePath)
-        {
-            return present.Where(d => d.DevicePath == devicePath).ToList();
-        }
-
-        public static bool IsConnected(string devicePath)
-        {
-            return present.Any(d => d.DevicePath == devicePath);
-        }
     }
 
     public class HidDeviceAttributes
@@ -47,14 +37,7 @@ namespace HidLibrary
 
     public class HidDeviceCapabilities
     {
-        public short InputReportByteLength { get; internal set; }
-        public short OutputReportByteLength { get; internal set; }
         public short FeatureReportByteLength { get; internal set; }
-    }
-
-    public class HidDeviceData
-    {
-        public enum ReadStatus { Success, WaitTimedOut, WaitFail, NoDataRead, ReadError, NotConnected }
     }
 
     public class HidReport
@@ -66,8 +49,6 @@ namespace HidLibrary
 
         public byte ReportId { get; set; }
         public byte[] Data { get; set; }
-        public bool Exists { get; set; }
-        public HidDeviceData.ReadStatus ReadStatus { get; set; }
     }
 
     public class HidDevice : IDisposable
@@ -83,10 +64,6 @@ namespace HidLibrary
         public HidDeviceAttributes Attributes { get; } = new HidDeviceAttributes();
         public HidDeviceCapabilities Capabilities { get; } = new HidDeviceCapabilities();
         public bool IsOpen { get; private set; }
-
-        /// <summary>The device is gone: it never reports as connected.</summary>
-        public bool IsConnected => false;
-
         public bool MonitorDeviceEvents { get; set; }
 
 #pragma warning disable CS0067 // raised when the device is plugged in or out, which never happens here
@@ -94,11 +71,8 @@ namespace HidLibrary
         public event RemovedEventHandler Removed;
 #pragma warning restore CS0067
 
-        public void OpenDevice()
-        {
-            // A device that is not connected can't be opened.
-            IsOpen = IsConnected;
-        }
+        /// <summary>An unplugged device can't be opened: it stays closed.</summary>
+        public void OpenDevice() { }
 
         public void CloseDevice()
         {
@@ -111,10 +85,7 @@ namespace HidLibrary
             return false;
         }
 
-        public bool WriteFeatureData(byte[] data)
-        {
-            return false;
-        }
+        public bool WriteFeatureData(byte[] data) => false;
 
         public bool ReadProduct(out byte[] data)
         {
@@ -137,19 +108,13 @@ namespace HidLibrary
         /// <summary>Reads the next input report; from an unplugged device none ever arrives.</summary>
         public void ReadReport(ReadReportCallback callback) { }
 
+        /// <summary>Reads an input report at once; an unplugged device gives an empty one.</summary>
         public HidReport ReadReportSync(byte reportId)
         {
-            return new HidReport(Capabilities.InputReportByteLength)
-            {
-                ReportId = reportId,
-                ReadStatus = HidDeviceData.ReadStatus.NotConnected
-            };
+            return new HidReport(0) { ReportId = reportId };
         }
 
-        public bool WriteReport(HidReport report)
-        {
-            return false;
-        }
+        public bool WriteReport(HidReport report) => false;
 
         public void Dispose()
         {

@@ -4,20 +4,21 @@ using System;
 
 namespace Microsoft.FlightSimulator.SimConnect
 {
-    public enum SIMCONNECT_DATATYPE { INVALID, INT32, INT64, FLOAT32, FLOAT64, STRING8, STRING32, STRING64, STRING128, STRING256, STRING260, STRINGV, INITPOSITION, MARKERSTATE, WAYPOINT, LATLONALT, XYZ }
-    public enum SIMCONNECT_PERIOD { NEVER, ONCE, VISUAL_FRAME, SIM_FRAME, SECOND }
-    public enum SIMCONNECT_CLIENT_DATA_PERIOD { NEVER, ONCE, VISUAL_FRAME, ON_SET, SECOND }
-    [Flags] public enum SIMCONNECT_DATA_REQUEST_FLAG : uint { DEFAULT = 0, CHANGED = 1, TAGGED = 2 }
-    [Flags] public enum SIMCONNECT_CLIENT_DATA_REQUEST_FLAG : uint { DEFAULT = 0, CHANGED = 1, TAGGED = 2 }
-    [Flags] public enum SIMCONNECT_DATA_SET_FLAG : uint { DEFAULT = 0, TAGGED = 1 }
-    [Flags] public enum SIMCONNECT_CLIENT_DATA_SET_FLAG : uint { DEFAULT = 0, TAGGED = 1 }
-    [Flags] public enum SIMCONNECT_CREATE_CLIENT_DATA_FLAG : uint { DEFAULT = 0, READ_ONLY = 1 }
-    [Flags] public enum SIMCONNECT_EVENT_FLAG : uint { DEFAULT = 0, FAST_REPEAT_TIMER = 1, SLOW_REPEAT_TIMER = 2, GROUPID_IS_PRIORITY = 0x10 }
-    public enum SIMCONNECT_FACILITY_LIST_TYPE { AIRPORT, WAYPOINT, NDB, VOR, COUNT }
-    public enum SIMCONNECT_SIMOBJECT_TYPE { USER, ALL, AIRCRAFT, HELICOPTER, BOAT, GROUND }
-    public enum SIMCONNECT_TEXT_TYPE { SCROLL_BLACK, PRINT_BLACK = 0x100 }
-    [Flags] public enum SIMCONNECT_WAYPOINT_FLAGS : uint { NONE = 0, SPEED_REQUESTED = 0x04, THROTTLE_REQUESTED = 0x08, COMPUTE_VERTICAL_SPEED = 0x10, ALTITUDE_IS_AGL = 0x20, ON_GROUND = 0x00100000, REVERSE = 0x00200000, WRAP_TO_FIRST = 0x00400000 }
-    public enum SIMCONNECT_INPUT_EVENT_TYPE { DOUBLE, STRING }
+    // The values the program names, with the numbers the simulator gives them.
+    public enum SIMCONNECT_DATATYPE { INT64 = 2, FLOAT64 = 4, STRING32 = 6, STRING64 = 7, STRING256 = 9, WAYPOINT = 14 }
+    public enum SIMCONNECT_PERIOD { NEVER = 0, ONCE = 1, VISUAL_FRAME = 2, SECOND = 4 }
+    public enum SIMCONNECT_CLIENT_DATA_PERIOD { NEVER = 0, ONCE = 1, VISUAL_FRAME = 2, ON_SET = 3, SECOND = 4 }
+    [Flags] public enum SIMCONNECT_DATA_REQUEST_FLAG : uint { DEFAULT = 0, TAGGED = 2 }
+    [Flags] public enum SIMCONNECT_CLIENT_DATA_REQUEST_FLAG : uint { DEFAULT = 0, CHANGED = 1 }
+    [Flags] public enum SIMCONNECT_DATA_SET_FLAG : uint { DEFAULT = 0 }
+    [Flags] public enum SIMCONNECT_CLIENT_DATA_SET_FLAG : uint { DEFAULT = 0 }
+    [Flags] public enum SIMCONNECT_CREATE_CLIENT_DATA_FLAG : uint { DEFAULT = 0 }
+    [Flags] public enum SIMCONNECT_EVENT_FLAG : uint { DEFAULT = 0, GROUPID_IS_PRIORITY = 0x10 }
+    public enum SIMCONNECT_FACILITY_LIST_TYPE { AIRPORT = 0, WAYPOINT = 1, NDB = 2, VOR = 3 }
+    public enum SIMCONNECT_SIMOBJECT_TYPE { AIRCRAFT = 2 }
+    public enum SIMCONNECT_TEXT_TYPE { PRINT_WHITE = 0x101 }
+    [Flags] public enum SIMCONNECT_WAYPOINT_FLAGS : uint { SPEED_REQUESTED = 0x04, ON_GROUND = 0x00100000, WRAP_TO_FIRST = 0x00400000 }
+    public enum SIMCONNECT_INPUT_EVENT_TYPE { DOUBLE = 0 }
 
     public struct SIMCONNECT_DATA_INITPOSITION
     {
@@ -38,7 +39,6 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double Altitude;
         public uint Flags;
         public double ktsSpeed;
-        public double percentThrottle;
     }
 
     public struct SIMCONNECT_DATA_FACILITY_AIRPORT
@@ -55,7 +55,6 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double Latitude;
         public double Longitude;
         public double Altitude;
-        public float fMagVar;
     }
 
     public struct SIMCONNECT_DATA_FACILITY_NDB
@@ -64,7 +63,6 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double Latitude;
         public double Longitude;
         public double Altitude;
-        public float fMagVar;
         public uint fFrequency;
     }
 
@@ -74,9 +72,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double Latitude;
         public double Longitude;
         public double Altitude;
-        public float fMagVar;
         public uint fFrequency;
-        public uint Flags;
         public float fLocalizer;
         public double GlideLat;
         public double GlideLon;
@@ -91,20 +87,13 @@ namespace Microsoft.FlightSimulator.SimConnect
         public SIMCONNECT_INPUT_EVENT_TYPE eType;
     }
 
-    public class SIMCONNECT_RECV
-    {
-        public uint dwSize;
-        public uint dwVersion;
-        public uint dwID;
-    }
+    public class SIMCONNECT_RECV { }
 
     public class SIMCONNECT_RECV_OPEN : SIMCONNECT_RECV
     {
         public string szApplicationName;
         public uint dwApplicationVersionMajor;
         public uint dwApplicationVersionMinor;
-        public uint dwApplicationBuildMajor;
-        public uint dwApplicationBuildMinor;
         public uint dwSimConnectVersionMajor;
         public uint dwSimConnectVersionMinor;
         public uint dwSimConnectBuildMajor;
@@ -115,12 +104,10 @@ namespace Microsoft.FlightSimulator.SimConnect
     {
         public uint dwException;
         public uint dwSendID;
-        public uint dwIndex;
     }
 
     public class SIMCONNECT_RECV_EVENT : SIMCONNECT_RECV
     {
-        public uint uGroupID;
         public uint uEventID;
         public uint dwData;
     }
@@ -128,14 +115,11 @@ namespace Microsoft.FlightSimulator.SimConnect
     public class SIMCONNECT_RECV_EVENT_FILENAME : SIMCONNECT_RECV_EVENT
     {
         public string szFileName;
-        public uint dwFlags;
     }
 
     public class SIMCONNECT_RECV_SYSTEM_STATE : SIMCONNECT_RECV
     {
         public uint dwRequestID;
-        public uint dwInteger;
-        public float fFloat;
         public string szString;
     }
 
@@ -143,11 +127,6 @@ namespace Microsoft.FlightSimulator.SimConnect
     {
         public uint dwRequestID;
         public uint dwObjectID;
-        public uint dwDefineID;
-        public uint dwFlags;
-        public uint dwentrynumber;
-        public uint dwoutof;
-        public uint dwDefineCount;
         public object[] dwData;
     }
 
@@ -170,9 +149,6 @@ namespace Microsoft.FlightSimulator.SimConnect
     public class SIMCONNECT_RECV_FACILITIES_LIST : SIMCONNECT_RECV
     {
         public uint dwRequestID;
-        public uint dwArraySize;
-        public uint dwEntryNumber;
-        public uint dwOutOf;
         public object[] rgData;
     }
 
@@ -190,7 +166,6 @@ namespace Microsoft.FlightSimulator.SimConnect
 
     public class SIMCONNECT_RECV_GET_INPUT_EVENT : SIMCONNECT_RECV
     {
-        public uint RequestID;
         public SIMCONNECT_INPUT_EVENT_TYPE eType;
         public object[] Value;
     }
@@ -198,7 +173,6 @@ namespace Microsoft.FlightSimulator.SimConnect
     public class SIMCONNECT_RECV_SUBSCRIBE_INPUT_EVENT : SIMCONNECT_RECV
     {
         public ulong Hash;
-        public SIMCONNECT_INPUT_EVENT_TYPE eType;
         public object[] Value;
     }
 }

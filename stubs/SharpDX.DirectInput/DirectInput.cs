@@ -12,10 +12,8 @@ namespace SharpDX.DirectInput
         Flight = 23, FirstPerson = 24, ControlDevice = 25, ScreenPointer = 26, Remote = 27, Supplemental = 28
     }
 
-    public enum DeviceClass { All = 0, Device = 1, Pointer = 2, Keyboard = 3, GameControl = 4 }
-
     [Flags]
-    public enum DeviceEnumerationFlags { AllDevices = 0, AttachedOnly = 1, ForceFeedback = 0x100, IncludeAliases = 0x10000, IncludePhantoms = 0x20000, IncludeHidden = 0x40000 }
+    public enum DeviceEnumerationFlags { AttachedOnly = 1 }
 
     public class DirectInput : IDisposable
     {
@@ -25,21 +23,6 @@ namespace SharpDX.DirectInput
         public IList<DeviceInstance> GetDevices(DeviceType deviceType, DeviceEnumerationFlags flags)
         {
             return attached.FindAll(d => d.Type == deviceType);
-        }
-
-        public IList<DeviceInstance> GetDevices(DeviceClass deviceClass, DeviceEnumerationFlags flags)
-        {
-            return new List<DeviceInstance>(attached);
-        }
-
-        public IList<DeviceInstance> GetDevices()
-        {
-            return GetDevices(DeviceClass.All, DeviceEnumerationFlags.AllDevices);
-        }
-
-        public bool IsDeviceAttached(Guid deviceGuid)
-        {
-            return attached.Exists(d => d.InstanceGuid == deviceGuid);
         }
 
         internal DeviceInstance Find(Guid instanceGuid)
@@ -52,37 +35,24 @@ namespace SharpDX.DirectInput
 
     public class DeviceInstance
     {
-        public Guid InstanceGuid { get; set; }
-        public Guid ProductGuid { get; set; }
-        public string InstanceName { get; set; }
-        public string ProductName { get; set; }
-        public DeviceType Type { get; set; }
-        public int Subtype { get; set; }
-        public Guid ForceFeedbackDriverGuid { get; set; }
-        public short UsagePage { get; set; }
-        public short Usage { get; set; }
+        public Guid InstanceGuid { get; internal set; }
+        public Guid ProductGuid { get; internal set; }
+        public string InstanceName { get; internal set; }
+        public string ProductName { get; internal set; }
+        public DeviceType Type { get; internal set; }
     }
 
     public class Capabilities
     {
-        public int AxeCount { get; set; }
-        public int ButtonCount { get; set; }
-        public int PovCount { get; set; }
-        public DeviceType Type { get; set; }
-        public int Subtype { get; set; }
+        public int AxeCount { get; internal set; }
+        public int ButtonCount { get; internal set; }
+        public int PovCount { get; internal set; }
     }
 
     public class DeviceProperties
     {
+        /// <summary>Number of input events the device keeps between reads.</summary>
         public int BufferSize { get; set; }
-        public int AxisMode { get; set; }
-        public int DeadZone { get; set; }
-        public int Saturation { get; set; }
-        public string InstanceName { get; set; }
-        public string ProductName { get; set; }
-        public int VendorId { get; set; }
-        public int ProductId { get; set; }
-        public string InterfacePath { get; set; }
     }
 
     /// <summary>A DirectInput device opened by its instance Guid.</summary>
@@ -91,34 +61,28 @@ namespace SharpDX.DirectInput
         // DIERR_DEVICENOTREG: the Guid names no attached device.
         private static readonly Result DeviceNotRegistered = new Result(unchecked((int)0x80040154));
 
+        private bool disposed;
+
         protected Device(DirectInput directInput, Guid deviceGuid)
         {
-            DeviceInstance instance = directInput.Find(deviceGuid);
-            if (instance == null)
+            Information = directInput.Find(deviceGuid);
+            if (Information == null)
                 throw new SharpDXException(DeviceNotRegistered);
-            Information = instance;
-            Capabilities = new Capabilities { Type = instance.Type };
-            Properties = new DeviceProperties { InstanceName = instance.InstanceName, ProductName = instance.ProductName };
         }
 
-        public DeviceInstance Information { get; private set; }
-        public Capabilities Capabilities { get; private set; }
-        public DeviceProperties Properties { get; private set; }
-        public bool IsDisposed { get; private set; }
+        public DeviceInstance Information { get; }
+        public Capabilities Capabilities { get; } = new Capabilities();
+        public DeviceProperties Properties { get; } = new DeviceProperties();
 
         public void Acquire()
         {
-            if (IsDisposed)
+            if (disposed)
                 throw new ObjectDisposedException(GetType().Name);
         }
 
-        public void Unacquire() { }
-
-        public void Poll() { }
-
         public void Dispose()
         {
-            IsDisposed = true;
+            disposed = true;
         }
     }
 }

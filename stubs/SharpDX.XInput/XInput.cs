@@ -5,7 +5,7 @@ using System;
 
 namespace SharpDX.XInput
 {
-    public enum UserIndex { One = 0, Two = 1, Three = 2, Four = 3, Any = 255 }
+    public enum UserIndex { One = 0, Two = 1, Three = 2, Four = 3 }
 
     [Flags]
     public enum GamepadButtonFlags : short
@@ -28,7 +28,6 @@ namespace SharpDX.XInput
 
     public struct State
     {
-        public int PacketNumber;
         public Gamepad Gamepad;
     }
 
@@ -37,7 +36,7 @@ namespace SharpDX.XInput
         // ERROR_DEVICE_NOT_CONNECTED as an HRESULT.
         private static readonly Result DeviceNotConnected = new Result(unchecked((int)0x8007048F));
 
-        public Controller(UserIndex userIndex = UserIndex.Any)
+        public Controller(UserIndex userIndex)
         {
             UserIndex = userIndex;
         }
@@ -47,17 +46,11 @@ namespace SharpDX.XInput
         /// <summary>No controller is connected to any slot here.</summary>
         public bool IsConnected => false;
 
-        public bool GetState(out State state)
-        {
-            state = new State();
-            return IsConnected;
-        }
-
         public State GetState()
         {
-            if (!GetState(out State state))
+            if (!IsConnected)
                 throw new SharpDXException(DeviceNotConnected);
-            return state;
+            return new State();
         }
     }
 }

@@ -1,4 +1,3 @@
-using TormeLia.Broadcast;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using TormeLia.Helpers;
-using TormeLia.ViewModels;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -716,7 +716,7 @@ namespace TormeLia.MsfsBvarHook
         {
             if (profile.MsfsPackagesPath != null)
             {
-                lvarDefMsg = new TimedMessageBox("Collecting BVars, please wait");
+                lvarDefMsg = new TimedMessageBox("Collecting BVars, please wait", 0);
                 lvarDefMsg.Owner = this;
                 lvarDefMsg.Show();
                 // The BVar list is cleared before scanning, so the selection buttons offer nothing
@@ -810,7 +810,7 @@ namespace TormeLia.MsfsBvarHook
             }
             currentBox = tbBVarSet;
             // The set selector shows only writable BVars; the get selector also shows LVars.
-            varTree = new VariableTree(inputEvent: false, variable: false, bvar: true, camView: false, hvar: false, lvar: false, writeVar: true, simEvent: false);
+            varTree = new VariableTree(includeSimvars: false, includeHVars: false, includeTags: false, includeUndocumented: false, includeLVars: false, includeBVarGet: false, includeBVarSet: true, includeArrays: false);
             varTree.OnItemSelected += new VariableTree.ItemSelected(VarTree_OnItemSelected);
             varTree.Closed += VarTree_Closed;
             varTree.ShowDialog();
@@ -828,7 +828,7 @@ namespace TormeLia.MsfsBvarHook
                 varTree.Close();
             }
             currentBox = tbBVarGet;
-            varTree = new VariableTree(inputEvent: false, variable: false, bvar: true, camView: false, hvar: false, lvar: true, writeVar: false, simEvent: false);
+            varTree = new VariableTree(includeSimvars: false, includeHVars: false, includeTags: false, includeUndocumented: false, includeLVars: true, includeBVarGet: true, includeBVarSet: false, includeArrays: false);
             varTree.OnItemSelected += new VariableTree.ItemSelected(VarTree_OnItemSelected);
             varTree.Closed += VarTree_Closed;
             varTree.ShowDialog();

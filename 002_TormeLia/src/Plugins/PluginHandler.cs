@@ -184,7 +184,7 @@ namespace TormeLia.Plugins {
                   }
 
                   if (pi.scripts != null) {
-                     foreach (Script script in pi.scripts) {
+                     foreach (WebAPI.JSON.Script script in pi.scripts) {
                         try {
                            ScriptHandler.Instance.ExecuteRemoteScriptCode(script.code);
                         } catch {

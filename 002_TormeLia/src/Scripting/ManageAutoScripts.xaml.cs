@@ -100,7 +100,7 @@ namespace TormeLia.Scripting
                             this.rbLoop.IsChecked = true;
                             this.rbBegin.IsChecked = true;
                         }
-                        else if (ascr.type == AUTOSCRIPT_TYPE.START)
+                        else if (ascr.type == AUTOSCRIPT_TYPE.ONCE)
                         {
                             this.rbSingle.IsChecked = true;
                             this.rbLoop.IsChecked = false;
@@ -187,7 +187,7 @@ namespace TormeLia.Scripting
                     {
                         // Loop takes precedence over the Begin/End choice. Otherwise Begin gives
                         // START and End gives FINALLY.
-                        ascr.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.START : AUTOSCRIPT_TYPE.FINALLY;
+                        ascr.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.ONCE : AUTOSCRIPT_TYPE.FINALLY;
                         ascr.delayMilliseconds = int.Parse(this.tbDelayValue.Text);
                         // Updated entries are clamped to a delay of at least 50 ms.
                         if (ascr.delayMilliseconds < 50) { ascr.delayMilliseconds = 50; }
@@ -200,7 +200,7 @@ namespace TormeLia.Scripting
                 // when scriptId not found create a new entry
                 AutoScript newScript = new AutoScript();
 
-                newScript.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.START : AUTOSCRIPT_TYPE.FINALLY;
+                newScript.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.ONCE : AUTOSCRIPT_TYPE.FINALLY;
                 newScript.delayMilliseconds = int.Parse(this.tbDelayValue.Text);
                 newScript.scriptId = selectedScript.scriptId;
                 Definitions.Instance.configChanged = true;

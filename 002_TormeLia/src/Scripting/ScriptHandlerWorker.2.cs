@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Xml.XPath;
 using Microsoft.FlightSimulator.SimConnect;
-using GoFlightMCP;
 using Newtonsoft.Json;
 using TormeLia.PMDG;
 using TormeLia.Aerosoft;
@@ -22,34 +21,6 @@ namespace TormeLia.Scripting
 	/// </summary>
 	public partial class ScriptHandlerWorker : Window
 	{
-		public SimConnectWrapper Sim;
-
-		private bool cdaImbalance;
-		private PMDG_TYPE currentPmdgType;
-		private object pmdgStruct;
-		private bool ClearToWriteLvars;
-
-		private string checkListVarName;
-		private bool waitingForConfirmation;
-		private bool checklistPaused;
-		private int waitingRepeatCounter;
-		private string lastChecklistCommand;
-
-		private List<string> checklistCustomConfirmation;
-
-		private Definitions profile;
-		private Dictionary<uint, int> cdaCounter;
-		private List<string> testScripts;
-
-		public readonly ConcurrentQueue<ScriptCall> _scriptFiFo = new ConcurrentQueue<ScriptCall>();
-		private List<PausedScript> pausedScripts;
-		private Dictionary<string, ScriptCall> repeatingScripts;
-
-		private ScriptStack checkListStack;
-
-		private List<string> createObjCmds;
-		private List<string> createObjIdvars;
-		private List<string> sendObjRouteCmds;
 
 		private void Simconnect_OnRecvClientData(SimConnect sender, SIMCONNECT_RECV_CLIENT_DATA data)
 		{
@@ -638,7 +609,7 @@ namespace TormeLia.Scripting
 		/// gives 2. For -5, ToInt32 gives -5, plus 1 is -4, and UInt32.MaxValue - 4 is 4294967291,
 		/// the bit pattern of -5.
 		/// </summary>
-		private UInt32 EncodeDouble(double val, int limit)
+		private UInt32 EncodeDouble(double val, int limit = 0)
 		{
 			if (limit != 0)
 			{

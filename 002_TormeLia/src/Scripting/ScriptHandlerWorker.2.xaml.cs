@@ -1,7 +1,3 @@
-using TormeLia.JSON;
-using TormeLia.Profile;
-using TormeLia.Sim;
-using TormeLia.Website;
 using Microsoft.FlightSimulator.SimConnect;
 using System;
 using System.Collections.Concurrent;
@@ -11,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using UserCondition;
 
 namespace TormeLia.Scripting {
     public partial class ScriptHandlerWorker : Window {

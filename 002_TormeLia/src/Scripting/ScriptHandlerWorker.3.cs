@@ -12,12 +12,9 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using Candle.NET;
-using TormeLia.Logging;
 using TormeLia.Properties;
 using TormeLia.Recording;
 using TormeLia.SimConnectDefinitions;
-using TormeLia.Util;
 using TormeLia.WebAPI;
 using Microsoft.FlightSimulator.SimConnect;
 using NAudio.Midi;
@@ -641,7 +638,7 @@ namespace TormeLia.Scripting
                                                 {
                                                     string evt = varEvt.Substring(6, varEvt.Length - 7).Trim();
                                                     EVENTS se = EventAssignmentCache.Instance.GetEvent(evt);
-                                                    if (se != EVENTS.NONE)
+                                                    if (se != EVENTS.NO_EVENT)
                                                     {
                                                         int c = ass.multivalue.Count;
                                                         uint d1 = c > 0 ? EncodeDouble(ass.multivalue[0]) : 0;
@@ -664,7 +661,7 @@ namespace TormeLia.Scripting
                                                         MainWindow.Instance.EnqueueAaoVirtualEvent(evt, newState);
                                                     } else {
                                                         EVENTS se = EventAssignmentCache.Instance.GetEvent(evt);
-                                                        if (se != EVENTS.NONE)
+                                                        if (se != EVENTS.NO_EVENT)
                                                         {
                                                             uint d1 = EncodeDouble(newState);
                                                             Sim.TransmitClientEvent(

@@ -1,7 +1,5 @@
-using TormeLia.Controls;
 using TormeLia.SimConnectDefinitions;
 using TormeLia.WebAPI.JSON;
-using TormeLia.WebAPI.Rest;
 using Microsoft.FlightSimulator.SimConnect;
 using Newtonsoft.Json;
 using System;
@@ -18,35 +16,6 @@ namespace TormeLia.Scripting
     /// </summary>
     public partial class ScriptHandlerWorker : Window
     {
-        // A window handle is necessary to be able to receive SimConnect messages
-        public SimConnectWrapper Sim;
-
-        // Variable collector
-        private uint currentVarTag = 0;
-        private uint currentStringVarTag = 0;
-        int sendIdCounter = 0;
-        bool offlineMode=false;
-        public bool LvarsInSimconnect = false;
-        Definitions profile;
-        LVarGetCommObject lVarGetComm;
-
-        DEFINITIONS currentDef = DEFINITIONS.VARIABLE_SET_DATA;
-        EVENTS currentEvent = 0;
-
-        // Scripting
-        readonly Dictionary<string, DEFINITIONS> scriptVariableSetList = new Dictionary<string, DEFINITIONS>();
-        readonly Dictionary<string, EVENTS> scriptKeyEventsList = new Dictionary<string, EVENTS>();
-        List<string> testScripts = new List<string>();
-        /// <summary>
-        /// A concurrent queue because calls are enqueued here and may be drained on another thread.
-        /// </summary>
-        public readonly ConcurrentQueue<ScriptCall> _scriptFiFo = new ConcurrentQueue<ScriptCall>();
-
-        List<string> InputEventsToQuery = new List<string>();
-
-        // Simulator variables
-        static readonly Dictionary<uint, LVarValue> SimulatorVariablesByIndex = new Dictionary<uint, LVarValue>();
-        static readonly Dictionary<uint, LVarValue> SimulatorStringVariablesByIndex = new Dictionary<uint, LVarValue>();
 
         /// <summary>
         /// Scans the script for every reference that starts with varHeader and registers each one

@@ -1,5 +1,4 @@
 using Candle;
-using TormeLia.Helper;
 using TormeLia.WebAPI.JSON;
 using Microsoft.FlightSimulator.SimConnect;
 using Newtonsoft.Json;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Threading;
-using ErrorEventArgs = Microsoft.FlightSimulator.SimConnect.ErrorEventArgs;
 
 namespace TormeLia.Scripting {
     public partial class ScriptHandlerWorker : Window {
@@ -136,11 +134,11 @@ namespace TormeLia.Scripting {
                         for (int i = 0; i < c; i++) {
                             var ps = pausedScripts[rtd];
                             bool remove = false;
-                            if (ps.type == PAUSETYPE.TIME) {
+                            if (ps.type == PAUSETYPE.TIMEOUT) {
                                 // A timed trigger fires once its deadline has passed. A continuous
                                 // one is re-armed counting from now rather than from the old
                                 // deadline, so a late tick moves all later firings back.
-                                if (ps.exec == PAUSEEXEC.TRIGGER && ps.triggerAtTicks < nowTicks) {
+                                if (ps.exec == PAUSEEXEC.WAIT_FOR && ps.triggerAtTicks < nowTicks) {
                                     if (ps.continuous) {
                                         ps.triggerAtTicks = DateTime.Now.AddMilliseconds(ps.milliseconds).Ticks;
                                     } else {
@@ -163,8 +161,8 @@ namespace TormeLia.Scripting {
                                 // why code that already starts with a space is not given another
                                 // one.
                                 double res = GetRpnDoubleResult(ps.rPNCondition);
-                                if (ps.exec == PAUSEEXEC.TRIGGER) {
-                                    // TRIGGER fires on any positive result.
+                                if (ps.exec == PAUSEEXEC.WAIT_FOR) {
+                                    // WAIT_FOR fires on any positive result.
                                     if (res > 0) {
                                         remove = !ps.continuous;
                                         string nsc = ps.code;
@@ -612,7 +610,7 @@ namespace TormeLia.Scripting {
                     // parse as looped are delayed by 150 ms. Repeating scripts with an id go into
                     // repeatingScripts instead of the queue, and Add throws if the id already
                     // exists.
-                    while (_prepareScriptFiFo.TryDequeue(out ScriptPrep prepScript)) {
+                    while (_prepareScriptFiFo.TryDequeue(out ScriptCall prepScript)) {
                         if (prepScript != null && prepScript.scriptCode != null) {
                             bool looped = false;
                             bool debug = false;

@@ -1,11 +1,7 @@
-using Candle.MelbetraExtensions;
 using TormeLia.Aerosoft;
 using TormeLia.Audio;
-using TormeLia.Dialogs;
 using TormeLia.LeonardoSH;
 using TormeLia.PMDG;
-using TormeLia.SDKFactory;
-using TormeLia.SDKFactory.CWR;
 using TormeLia.WebAPI.JSON;
 using Microsoft.FlightSimulator.SimConnect;
 using NAudio.Wave;
@@ -174,7 +170,7 @@ namespace TormeLia.Scripting
          
                 }
             }
-            else if (ascr.type == AUTOSCRIPT_TYPE.STARTUP)          //Handle Startup Scripts
+            else if (ascr.type == AUTOSCRIPT_TYPE.ONCE)          //Handle Startup Scripts
             {
                 // A startup script runs only once. The executed flag is set before it is queued,
                 // so later polls skip it even while the queued call has not yet run.
@@ -248,7 +244,7 @@ namespace TormeLia.Scripting
             // This is not blocking. The code is queued for preparation and runs later on the
             // worker's own loop.
             if (Processing)
-                _prepareScriptFiFo.Enqueue(new ScriptPrep(scriptString));
+                _prepareScriptFiFo.Enqueue(new ScriptCall(scriptString));
         }
 
         public void ExecuteRemoteScriptCodeBlocking(string scriptString)              //Execute Remote-Only-Aircraft Scripts from Masterless-Connect  (executes Code from Text-String, ScriptVar-Value set to Zero)
@@ -270,7 +266,7 @@ namespace TormeLia.Scripting
                     // later call, once it is in checkedScripts.
                     if (!checkedScripts.Contains(script.script))
                     {
-                        _prepareScriptFiFo.Enqueue(new ScriptPrep(script));
+                        _prepareScriptFiFo.Enqueue(new ScriptCall(script));
                         if (currentConfig != null)
                             currentConfig.AddRemoteScript(scriptId);
                     }
@@ -335,7 +331,7 @@ namespace TormeLia.Scripting
                 // and a true 0.
                 if (!checkedScripts.Contains(scriptString))
                 {
-                    _prepareScriptFiFo.Enqueue(new ScriptPrep(scriptString));
+                    _prepareScriptFiFo.Enqueue(new ScriptCall(scriptString));
                     return 0.0;
                 }
                 return GetRpnDoubleResult(scriptString);
@@ -350,7 +346,7 @@ namespace TormeLia.Scripting
             {
                 if (!checkedScripts.Contains(scriptString))
                 {
-                    _prepareScriptFiFo.Enqueue(new ScriptPrep(scriptString));
+                    _prepareScriptFiFo.Enqueue(new ScriptCall(scriptString));
                     // An empty string here means either not ready yet or not processing, much like
                     // the 0.0 that the double variant returns.
                     return "";

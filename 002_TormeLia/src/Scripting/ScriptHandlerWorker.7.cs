@@ -1,9 +1,5 @@
 using TormeLia.Audio;
-using TormeLia.Calculators;
 using TormeLia.MsfsBvarHook;
-using TormeLia.MulticastFF;
-using TormeLia.NET472.Utils;
-using TormeLia.Tools;
 using TormeLia.VoiceControl;
 using TormeLia.WebAPI;
 using TormeLia.WebAPI.JSON;
@@ -873,7 +869,7 @@ namespace TormeLia.Scripting
         {
             try
             {
-                if (data.dwRequestID == (uint)DATA_REQUESTS.AI_AIRCRAFT_EXPORT_REQUEST)
+                if (data.dwRequestID == (uint)DATA_REQUESTS.REQUEST_AI_DATA)
                 {
                     aiDataStruct ai = (aiDataStruct)data.dwData[0];
                     // Each call appends one tab-separated line per AI object to the export file.
@@ -985,7 +981,7 @@ namespace TormeLia.Scripting
         private void VoiceRecTimer_Tick(object sender, EventArgs e)
         {
             // The icon-off command is sent even if stopping dictation below fails.
-            _ = ExecuteRemoteScriptCode("1 (>K:AAO_VOICEREC_ICON_OFF)");
+            ExecuteRemoteScriptCode("1 (>K:AAO_VOICEREC_ICON_OFF)");
 
             try
             {

@@ -209,7 +209,7 @@ namespace TormeLia.Scripting
                         // Checked after every variable, so once the counter moves past the last
                         // get area the loop stops and the remaining variables are neither packed
                         // nor counted in cdaCounter.
-                        if (index > CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_LAST)
+                        if (index > CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_END)
                         {
                             profile.logIt("Lvar read overflow");
                             break; // out of client data areas
@@ -233,7 +233,7 @@ namespace TormeLia.Scripting
 
                     // Every later get area is overwritten with zeros so packets from a previous,
                     // longer list no longer reach the simulator.
-                    for (; index <= CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_LAST; index++)
+                    for (; index <= CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_END; index++)
                     {
                         Sim.SetClientData(index, DEFINITIONS.JSON_STRING, SIMCONNECT_CLIENT_DATA_SET_FLAG.DEFAULT, lvarGetJson);
                     }
@@ -262,7 +262,7 @@ namespace TormeLia.Scripting
             lvarGetJson.json = new byte[CLIENT_AREA_SIZE];
             for (int i = 0; i < CLIENT_AREA_SIZE; i++) lvarGetJson.json[i] = 0;
             // Zeroes every get area, so the simulator sees an empty read list in all of them.
-            for (CLIENT_DATA_AREAS ix = CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_BASE; ix <= CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_LAST; ix++)
+            for (CLIENT_DATA_AREAS ix = CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_BASE; ix <= CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_END; ix++)
             {
                 Sim.SetClientData(ix, DEFINITIONS.JSON_STRING, SIMCONNECT_CLIENT_DATA_SET_FLAG.DEFAULT, lvarGetJson);
             }
@@ -307,7 +307,7 @@ namespace TormeLia.Scripting
 
                 if (lVarSetComm.HasScripts())
                 {
-                    foreach (Script s in lVarSetComm.scripts)
+                    foreach (TormeLia.WebAPI.JSON.Script s in lVarSetComm.scripts)
                     {
                         if (lengthWritten + s.length() > CLIENT_AREA_SIZE - 512)
                             break;

@@ -62,7 +62,7 @@ namespace TormeLia.Scripting
         private EVENTS currentEvent = EVENTS.ASSIGNED_EVENT_BASE;
         private EVENTS currentEventListener = EVENTS.LISTEN_TO_EVENT_BASE;
 
-        private PMDG_TYPE currentPmdgType = PMDG_TYPE.NO_PMDG;
+        private PMDG_TYPE currentPmdgType = PMDG_TYPE.NONE;
         private object pmdgStruct = null;
 
         private uint currentVarTag = 0U;
@@ -104,7 +104,7 @@ namespace TormeLia.Scripting
         public readonly ConcurrentQueue<bool> _stop = new ConcurrentQueue<bool>();
         public readonly ConcurrentQueue<ScriptCall> _scriptFiFo = new ConcurrentQueue<ScriptCall>();
         public readonly ConcurrentQueue<ScriptCall> _finalScriptFifo = new ConcurrentQueue<ScriptCall>();
-        public readonly ConcurrentQueue<ScriptPrep> _prepareScriptFiFo = new ConcurrentQueue<ScriptPrep>();
+        public readonly ConcurrentQueue<ScriptCall> _prepareScriptFiFo = new ConcurrentQueue<ScriptCall>();
         public readonly ConcurrentQueue<string> _parseScriptFiFo = new ConcurrentQueue<string>();
         public readonly ConcurrentQueue<string> _winScriptFiFo = new ConcurrentQueue<string>();
 

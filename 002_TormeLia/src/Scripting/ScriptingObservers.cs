@@ -15,8 +15,6 @@ using System.Windows.Controls.Primitives;
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
 using System.Windows.Data;
-using static TormeLia.Scripting.BVarMapTree;
-using static TormeLia.Scripting.VariableTree;
 
 namespace TormeLia.Scripting
 {

@@ -6,6 +6,7 @@ namespace TormeLia.Scripting
     public enum WATCHVAR_TYPE {
         VARIABLE,
         STACK,
-        HASHMAP
+        HASHMAP,
+        ARRAY
     };
 }

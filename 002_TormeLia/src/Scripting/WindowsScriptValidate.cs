@@ -82,7 +82,7 @@ namespace TormeLia.Scripting
         /// are never expanded. A tag with no closing '&gt;' or no closing quote throws, and the
         /// text rewritten so far is returned.
         /// </summary>
-        private string AddInserts(string scriptStr)
+        internal string AddInserts(string scriptStr)
         {
             string retval = scriptStr;
 

@@ -47,10 +47,13 @@ namespace TormeLia.SimConnectDefinitions
         public vMouseSdk.vMouseAxis vMouseAxis;      //new with AAO v3.15
 
         [System.Xml.Serialization.XmlIgnore]
-        public MainWindow.DEFINITIONS attachedDefinition;
+        public MainWindow.DEFINITIONS attachedDefinition { get { return (MainWindow.DEFINITIONS)definition; } set { definition = (int)value; } }
+        // Held as int so the axis (and the profile holding it) loads without the WPF assemblies, as under Mono in the tests.
+        private int definition;
 
         [System.Xml.Serialization.XmlIgnore()]
-        public MainWindow.EVENTS attachedEvent;
+        public MainWindow.EVENTS attachedEvent { get { return (MainWindow.EVENTS)simEvent; } set { simEvent = (int)value; } }
+        private int simEvent;
 
         /// <summary>
         /// Set elsewhere; not persisted, so it must be recomputed after loading.
@@ -199,7 +202,7 @@ namespace TormeLia.SimConnectDefinitions
 
             // attachedEvent may come back as an id shared with another assignment; only a fresh id
             // gets registered for notification.
-            attachedEvent = EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, eventToBind);
+            attachedEvent = (MainWindow.EVENTS)Scripting.EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, (Scripting.ScriptHandlerWorker.EVENTS)eventToBind);
 
             //Only register for notification in case this is a new assignment
             if (attachedEvent == eventToBind)
@@ -886,14 +889,14 @@ namespace TormeLia.SimConnectDefinitions
                 {
                     if (retval.Length > 0)
                         retval += "|";
-                    retval += "vJoy dev #" + vButton.deviceId + " " + ((vButton.type == vJoyDeviceManager.vJoy_EntryTypeButton) ? "btn #" + vButton.buttonId : "pov #" + vButton.buttonId + " dir #" + vButton.povVal);
+                    retval += "vJoy dev #" + vButton.deviceId + " " + ((vButton.type == vJoySdk.VJOY_BUTTON_TYPE.BUTTON) ? "btn #" + vButton.buttonId : "pov #" + vButton.buttonId + " dir #" + vButton.povVal);
                 }
                 if (vAxis != null)
                 {
                     if (retval.Length > 0)
                         retval += "|";
                     // Substring(10) throws if the axis enum name is shorter than 10 characters.
-                    retval += "vJoy dev #" + vAxis.deviceId + " " + ((vAxis.type == vJoyDeviceManager.vJoy_EntryTypeAxis) ? "axis " + vAxis.axis.ToString().Substring(10) : "pov #" + vAxis.povId);
+                    retval += "vJoy dev #" + vAxis.deviceId + " " + ((vAxis.type == vJoySdk.VJOY_AXIS_TYPE.AXIS) ? "axis " + vAxis.axis.ToString().Substring(10) : "pov #" + vAxis.povId);
                 }
                 if (vGEmButton != null)
                 {
@@ -905,7 +908,7 @@ namespace TormeLia.SimConnectDefinitions
                 {
                     if (retval.Length > 0)
                         retval += "|";
-                    retval += "X360 " + ((vGEmAxis.type == ViGEmDeviceManager.VIGEM_ENTRY_TYPE_AXIS) ? vGEmAxis.axisName : vGEmAxis.sliderName);
+                    retval += "X360 " + ((vGEmAxis.type == ViGEmSdk.VIGEM_AXIS_TYPE.AXIS) ? vGEmAxis.axisName : vGEmAxis.sliderName);
                 }
                 if (vMouseButton != null)
                 {

@@ -24,7 +24,9 @@ namespace TormeLia.SimConnectDefinitions
         public UInt32 Index = 0;
 
         [XmlIgnore()]
-        public MainWindow.EVENTS attachedEvent;
+        public MainWindow.EVENTS attachedEvent { get { return (MainWindow.EVENTS)simEvent; } set { simEvent = (int)value; } }
+        // Held as int so the event (and the profile holding it) loads without the WPF assemblies, as under Mono in the tests.
+        private int simEvent;
 
         public FlightSimEvent()
         {
@@ -107,7 +109,7 @@ namespace TormeLia.SimConnectDefinitions
 
             // The cache may return an id already bound to the same name, so attachedEvent can
             // differ from eventToBind.
-            attachedEvent = EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, eventToBind);
+            attachedEvent = (MainWindow.EVENTS)Scripting.EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, (Scripting.ScriptHandlerWorker.EVENTS)eventToBind);
 
             //Only register for notification in case this is a new assignment
             if (attachedEvent == eventToBind)

@@ -37,5 +37,56 @@ namespace TormeLia.SimConnectDefinitions
 
             Reset();
         }
+
+        /// <summary>
+        /// Rebuilds the catalogue: the user's custom events (profile.custEvtDb), then every
+        /// simulator event name of GaugesH that is not there yet. Callers run SortLists after it.
+        /// </summary>
+        public void Reset()
+        {
+            simEvents.Clear();
+            groupedEvents.Clear();
+            CustomEventDatabase custDb = Definitions.Instance.custEvtDb;
+            if (custDb != null && custDb.customEvents != null)
+            {
+                simEvents.AddRange(custDb.customEvents);
+            }
+            GaugesH.MergeEvents(simEvents);
+        }
+
+        /// <summary>
+        /// Sorts the events and rebuilds the groups from them.
+        /// </summary>
+        public void SortLists()
+        {
+            simEvents.Sort();
+            groupedEvents.Clear();
+            foreach (FlightSimEvent simEvent in simEvents)
+            {
+                FlightSimEventGroup group = groupedEvents.Find(g => g.Label.Equals(simEvent.Group));
+                if (group == null)
+                {
+                    group = new FlightSimEventGroup(simEvent.Group);
+                    groupedEvents.Add(group);
+                }
+                group.events.Add(simEvent);
+            }
+            groupedEvents.Sort();
+        }
+
+        /// <summary>
+        /// True when an event of that name (case ignored) is in the catalogue.
+        /// </summary>
+        public bool IsEvent(string evtStr)
+        {
+            foreach (FlightSimEvent evt in simEvents)
+            {
+                if (evt.SimulatorEventName != null && evt.SimulatorEventName.Equals(evtStr, System.StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 }

@@ -12,7 +12,9 @@ namespace TormeLia.SimConnectDefinitions {
         public string Settable;  // Y if the variable can be set
 
         [XmlIgnore]
-        public MainWindow.DEFINITIONS attachedDefinition;
+        public MainWindow.DEFINITIONS attachedDefinition { get { return (MainWindow.DEFINITIONS)definition; } set { definition = (int)value; } }
+        // Held as int so the variable (and the profile holding it) loads without the WPF assemblies, as under Mono in the tests.
+        private int definition;
 
         /// <summary>
         /// A parameterless constructor is needed for XML serialization.

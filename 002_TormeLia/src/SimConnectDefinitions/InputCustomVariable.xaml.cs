@@ -55,7 +55,7 @@ namespace TormeLia.SimConnectDefinitions {
                 }
                 // Reload the groups so that a newly typed group name shows up in the drop-down.
                 PopulateComboBox();
-                HelpersWpf.TimedMessageBox.Show(this, "Saved", 1);
+                TimedMessageBox.Show(this, "Saved", 1);
             }
         }
 

@@ -278,6 +278,7 @@ namespace TormeLia.Templates
                     if (toImport.scripts != null)
                     {
                         replaceMidiIds.Clear();
+                        if (toImport.midiOutDevicesUsed == null) toImport.midiOutDevicesUsed = new List<TemplateDevice>();
                         // MIDI output devices are matched by name only. If two local outputs share
                         // a name, Add throws and the import aborts.
                         foreach (TemplateDevice tmd in toImport.midiOutDevicesUsed)

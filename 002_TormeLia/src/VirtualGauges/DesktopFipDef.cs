@@ -11,10 +11,15 @@ namespace TormeLia.VirtualGauges
     [XmlRoot(ElementName = "DesktopFipDef")]
     public class DesktopFipDef
     {
+        // The windows are held as object so that the definition (and the profile holding it) can be
+        // loaded and serialized without the WPF assemblies, as under Mono in the tests.
+        private object fip;
+        private object webFip;
+
         [XmlIgnore]
-        public DesktopFIP myFip;
+        public DesktopFIP myFip { get { return (DesktopFIP)fip; } set { fip = value; } }
         [XmlIgnore]
-        public WebFip myWebFip;
+        public WebFip myWebFip { get { return (WebFip)webFip; } set { webFip = value; } }
 
         public string gaugeName { get; set; }
         public double xPos { get; set; }

@@ -6,12 +6,15 @@ namespace TormeLia.VirtualGauges
     [XmlRoot(ElementName = "DesktopWebDef")]
     public class DesktopWebDef : IEquatable<DesktopWebDef>, IComparable<DesktopWebDef>
     {
+        // The windows are held as object so that the definition (and the profile holding it) can be
+        // serialized without the WPF assemblies, as under Mono in the tests.
+        private object form, wpf, control;
         [XmlIgnore]
-        public DesktopWebForm myForm;
+        public DesktopWebForm myForm { get { return (DesktopWebForm)form; } set { form = value; } }
         [XmlIgnore]
-        public DesktopWebWpf myWpf;
+        public DesktopWebWpf myWpf { get { return (DesktopWebWpf)wpf; } set { wpf = value; } }
         [XmlIgnore]
-        public DesktopWebControl myControl;
+        public DesktopWebControl myControl { get { return (DesktopWebControl)control; } set { control = value; } }
 
         public Guid myGuid { get; set; }
         public string url { get; set; }

@@ -940,7 +940,7 @@ namespace TormeLia.VirtualGauges
             airFile = recEvent.szString;
             Sim.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_AC_DATA, DEFINITIONS.AC_DATA,
                                     SimConnect.SIMCONNECT_OBJECT_ID_USER,
-                                    SIMCONNECT_PERIOD.ONCE);
+                                    SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT);
         }
 
         /// <summary>
@@ -955,13 +955,13 @@ namespace TormeLia.VirtualGauges
                     airFile = recEvent.szFileName;
                     Sim.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_AC_DATA, DEFINITIONS.AC_DATA,
                                             SimConnect.SIMCONNECT_OBJECT_ID_USER,
-                                            SIMCONNECT_PERIOD.ONCE);
+                                            SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT);
                     break;
                 case (uint)EVENTS.AIRCRAFTLOAD:
                     airFile = recEvent.szFileName;
                     Sim.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_AC_DATA, DEFINITIONS.AC_DATA,
                     SimConnect.SIMCONNECT_OBJECT_ID_USER,
-                    SIMCONNECT_PERIOD.ONCE);
+                    SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT);
                     break;
             }
         }

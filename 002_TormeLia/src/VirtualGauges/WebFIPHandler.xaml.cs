@@ -2008,6 +2008,7 @@ namespace TormeLia.VirtualGauges
             if( this.activeFips.Count > 0 && _args.myWebFip != null)
                 {
                 double _tryleft = 1000000;
+                double _old = _args.xPos;
                 foreach( WebFip _fip in this.activeFips.Values )
                     {
                     if( _fip.gaugeId != _args.myWebFip.gaugeId )
@@ -2022,7 +2023,7 @@ namespace TormeLia.VirtualGauges
                             }
                         }
                     }
-                if( _args.xPos == _args.xPos )
+                if( _old == _args.xPos )
                     _args.xPos = _tryleft;
                 _args.xPos = _args.xPos;
                 }
@@ -2033,6 +2034,7 @@ namespace TormeLia.VirtualGauges
             if( this.activeFips.Count > 0 && _args.myWebFip != null )
                 {
                 double _tryright = -1000000;
+                double _old = _args.xPos;
                 foreach( WebFip _fip in this.activeFips.Values )
                     {
                     if( _fip.gaugeId != _args.myWebFip.gaugeId )
@@ -2047,7 +2049,7 @@ namespace TormeLia.VirtualGauges
                             }
                         }
                     }
-                if( _args.xPos == _args.xPos )
+                if( _old == _args.xPos )
                     _args.xPos = _tryright;
                 _args.xPos = _args.xPos;
                 }
@@ -2058,6 +2060,7 @@ namespace TormeLia.VirtualGauges
             if( this.activeFips.Count > 0 && _args.myWebFip != null)
                 {
                 double _trytop = 1000000;
+                double _old = _args.yPos;
                 foreach( WebFip _fip in this.activeFips.Values )
                     {
                     if( _fip.gaugeId != _args.myWebFip.gaugeId )
@@ -2072,7 +2075,7 @@ namespace TormeLia.VirtualGauges
                             }
                         }
                     }
-                if( _args.yPos == _args.yPos )
+                if( _old == _args.yPos )
                     _args.yPos = _trytop;
                 _args.yPos = _args.yPos;
                 }
@@ -2082,6 +2085,7 @@ namespace TormeLia.VirtualGauges
             if( this.activeFips.Count > 0 && _args.myWebFip != null )
                 {
                 double _trybot = -1000000;
+                double _old = _args.yPos;
                 foreach( WebFip _fip in this.activeFips.Values )
                     {
                     if( _fip.gaugeId != _args.myWebFip.gaugeId )
@@ -2096,7 +2100,7 @@ namespace TormeLia.VirtualGauges
                             }
                         }
                     }
-                if( _args.yPos == _args.yPos )
+                if( _old == _args.yPos )
                     _args.yPos = _trybot;
                 _args.yPos = _args.yPos;
                 }

@@ -1,4 +1,3 @@
-using MobiFlight;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

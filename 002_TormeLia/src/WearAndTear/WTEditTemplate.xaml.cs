@@ -7,7 +7,6 @@ namespace TormeLia.WearAndTear {
     using System.Windows.Controls.Primitives;
 
     using TormeLia;
-    using TormeLia.SimMaths;
     using System.Windows.Input;
     using Microsoft.Win32;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using vJoyInterfaceWrap;
 
 namespace TormeLia.vJoySdk
 {
@@ -152,6 +153,142 @@ namespace TormeLia.vJoySdk
                 povId = this.povId,
                 type = this.type
             };
+        }
+    }
+
+    /// <summary>
+    /// The program's side of the vJoy virtual joysticks: finds the configured devices at start
+    /// (vJoyDevices, with their buttons, POVs and axes), takes a device over on first use and
+    /// sets its buttons, POVs and axes. Device ids run from 1 to 16.
+    /// </summary>
+    public class VJoyWrapper
+    {
+        public const uint MAX_DEVICES = 16;
+
+        public static List<VJoyDevice> vJoyDevices = new List<VJoyDevice>();
+
+        private vJoy joystick;
+        private readonly List<uint> acquired = new List<uint>();
+
+        /// <summary>
+        /// False when the vJoy driver is not installed or not enabled.
+        /// </summary>
+        public bool StartUp()
+        {
+            joystick = new vJoy();
+            if (!joystick.vJoyEnabled())
+            {
+                joystick = null;
+                return false;
+            }
+            vJoyDevices.Clear();
+            for (uint id = 1; id <= MAX_DEVICES; id++)
+            {
+                VjdStat status = joystick.GetVJDStatus(id);
+                if (status != VjdStat.VJD_STAT_OWN && status != VjdStat.VJD_STAT_FREE)
+                    continue;
+                VJoyDevice device = new VJoyDevice
+                {
+                    deviceId = id,
+                    description = "vJoy Device #" + id,
+                    nButtons = joystick.GetVJDButtonNumber(id),
+                    nDiscPov = joystick.GetVJDDiscPovNumber(id),
+                    nContPov = joystick.GetVJDContPovNumber(id)
+                };
+                foreach (VJOY_HID_USAGES usage in Enum.GetValues(typeof(VJOY_HID_USAGES)))
+                {
+                    if (usage != VJOY_HID_USAGES.HID_USAGE_POV && joystick.GetVJDAxisExist(id, (HID_USAGES)usage))
+                        device.axis.Add(usage);
+                }
+                vJoyDevices.Add(device);
+            }
+            return true;
+        }
+
+        public void ShutDown()
+        {
+            ReleasevJoys();
+            vJoyDevices.Clear();
+            joystick = null;
+        }
+
+        /// <summary>
+        /// Takes the device over once and centres it; a device owned by another program is left
+        /// alone.
+        /// </summary>
+        public void InitDevice(uint deviceId)
+        {
+            if (joystick == null || acquired.Contains(deviceId))
+                return;
+            VjdStat status = joystick.GetVJDStatus(deviceId);
+            if (status == VjdStat.VJD_STAT_FREE && joystick.AcquireVJD(deviceId))
+            {
+                joystick.ResetVJD(deviceId);
+                acquired.Add(deviceId);
+            }
+            else if (status == VjdStat.VJD_STAT_OWN)
+            {
+                acquired.Add(deviceId);
+            }
+        }
+
+        public void ReleasevJoys()
+        {
+            if (joystick != null)
+            {
+                foreach (uint id in acquired)
+                    joystick.RelinquishVJD(id);
+            }
+            acquired.Clear();
+        }
+
+        public bool GetVJDAxisMin(uint deviceId, VJOY_HID_USAGES axis, ref long min)
+        {
+            return joystick.GetVJDAxisMin(deviceId, (HID_USAGES)axis, ref min);
+        }
+
+        public bool GetVJDAxisMax(uint deviceId, VJOY_HID_USAGES axis, ref long max)
+        {
+            return joystick.GetVJDAxisMax(deviceId, (HID_USAGES)axis, ref max);
+        }
+
+        public bool SetBtn(bool down, long deviceId, uint buttonId)
+        {
+            return joystick.SetBtn(down, (uint)deviceId, buttonId);
+        }
+
+        /// <summary>
+        /// value is the direction 0 to 3, or -1 for centred.
+        /// </summary>
+        public bool SetDiscPov(int value, long deviceId, uint povId)
+        {
+            return joystick.SetDiscPov(value, (uint)deviceId, povId);
+        }
+
+        /// <summary>
+        /// value is in hundredths of a degree, or -1 for centred.
+        /// </summary>
+        public bool SetContPov(int value, long deviceId, uint povId)
+        {
+            return joystick.SetContPov(value, (uint)deviceId, povId);
+        }
+
+        public bool SetAxis(int value, long deviceId, VJOY_HID_USAGES axis)
+        {
+            return joystick.SetAxis(value, (uint)deviceId, (HID_USAGES)axis);
+        }
+
+        /// <summary>
+        /// axis is the short name as scripts write it (X, Y, Z, RX, RY, RZ, SL0, SL1) or the full
+        /// usage name (HID_USAGE_X).
+        /// </summary>
+        public bool SetAxis(int value, long deviceId, string axis)
+        {
+            string name = axis.Trim().ToUpperInvariant();
+            if (!name.StartsWith("HID_USAGE_"))
+                name = "HID_USAGE_" + name;
+            VJOY_HID_USAGES usage = (VJOY_HID_USAGES)Enum.Parse(typeof(VJOY_HID_USAGES), name);
+            return SetAxis(value, deviceId, usage);
         }
     }
 }

@@ -49,7 +49,9 @@ namespace TormeLia.SaitekPanels.XmlConfiguration
         public Guid guid;
 
         [XmlIgnore]
-        public MouseAreaControl editorControl = null;
+        public MouseAreaControl editorControl { get { return (MouseAreaControl)editorControlObj; } set { editorControlObj = value; } }
+        // held as object: the definition then loads without the WPF assemblies (as under Mono)
+        private object editorControlObj;
 
         /// <summary>
         /// Deep copies the parts but leaves nested areas, guid and editor control unset.

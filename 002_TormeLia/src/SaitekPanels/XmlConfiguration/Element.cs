@@ -57,7 +57,9 @@ namespace TormeLia.SaitekPanels.XmlConfiguration
         public String guid;
 
         [XmlIgnore]
-        public ElementControl editorControl = null;
+        public ElementControl editorControl { get { return (ElementControl)editorControlObj; } set { editorControlObj = value; } }
+        // held as object: the definition then loads without the WPF assemblies (as under Mono)
+        private object editorControlObj;
 
         /// <summary>
         /// Identity used by Equals; each new instance, including copies, gets a fresh Guid.

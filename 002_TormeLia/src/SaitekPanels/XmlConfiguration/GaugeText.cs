@@ -64,7 +64,9 @@ namespace TormeLia.SaitekPanels.XmlConfiguration
         [XmlIgnore]
         public double scrolly;
         [XmlIgnore]
-        public TextBlock chk;
+        public TextBlock chk { get { return (TextBlock)chkObj; } set { chkObj = value; } }
+        // held as object: the definition then loads without the WPF assemblies (as under Mono)
+        private object chkObj;
         [XmlIgnore]
         public String lastString;
         [XmlIgnore]

@@ -501,7 +501,7 @@ namespace TormeLia.VirtualGauges.Editor
             var data = (UserControl)e.Data.GetData("Object");
             if (data != null && (data is ElementControl || data is CommentControl))
                 return;
-            Mouse.SetCursor(Cursors.No);
+            System.Windows.Input.Mouse.SetCursor(Cursors.No);
         }
     }
 }

@@ -329,7 +329,7 @@ namespace TormeLia.VirtualGauges.Editor
             UserControl data = (UserControl)e.Data.GetData("Object");
             if (data == null || !(data is MouseAreaControl))
             {
-                Mouse.SetCursor(Cursors.No);
+                System.Windows.Input.Mouse.SetCursor(Cursors.No);
             }
 
         }

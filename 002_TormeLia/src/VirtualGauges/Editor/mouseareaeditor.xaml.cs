@@ -74,7 +74,7 @@ namespace TormeLia.VirtualGauges.Editor
             }
             if (myEle.Cursor != null)
             {
-                foreach (ComboBoxItem item in cbCursors.Items)
+                foreach (System.Windows.Controls.ComboBoxItem item in cbCursors.Items)
                 {
                     // Matched by exact content string. An unknown cursor type leaves the combo at
                     // index 0 ("None").
@@ -134,7 +134,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (cbCursors.SelectedIndex != 0)
                 {
                     myEle.Cursor = new Cursor();
-                    ComboBoxItem item = (ComboBoxItem)cbCursors.SelectedItem;
+                    System.Windows.Controls.ComboBoxItem item = (System.Windows.Controls.ComboBoxItem)cbCursors.SelectedItem;
                     myEle.Cursor.Type = item.Content.ToString();
                 }
                 else

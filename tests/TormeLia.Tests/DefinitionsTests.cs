@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using TormeLia.Scripting;
+using Xunit;
+
+namespace TormeLia.Tests
+{
+    /// <summary>
+    /// The profile keeps its settings and databases under the local application data folder,
+    /// which Mono takes from XDG_DATA_HOME: each test points it at a fresh temporary folder, and
+    /// each "fresh load" is a new profile built by the program's own constructor.
+    /// </summary>
+    public class DefinitionsTests : IDisposable
+    {
+        private readonly string dataHome;
+        private readonly string oldDataHome;
+
+        public DefinitionsTests()
+        {
+            oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            dataHome = Path.Combine(Path.GetTempPath(), "def_tests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+            try { Directory.Delete(dataHome, true); } catch { }
+        }
+
+        private static Definitions Load()
+        {
+            return (Definitions)Activator.CreateInstance(typeof(Definitions), true);
+        }
+
+        private static Script NewScript(string group, string label, string code)
+        {
+            return new Script() { group = group, label = label, script = code };
+        }
+
+        [Fact]
+        public void SettingWrittenIsReadBackByAFreshLoad()
+        {
+            Definitions profile = Load();
+            profile.WebFipPort = 44001;
+            profile.AutoConnect = false;
+            profile.SpeechRecognizerLocale = "de-DE";
+            profile.WriteXML();
+
+            Definitions reloaded = Load();
+            Assert.Equal(44001, reloaded.WebFipPort);
+            Assert.False(reloaded.AutoConnect);
+            Assert.Equal("de-DE", reloaded.SpeechRecognizerLocale);
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("")]
+        [InlineData("{ this is not json")]
+        public void MissingEmptyOrBrokenSettingsFileGivesDefaults(string content)
+        {
+            if (content != null)
+            {
+                string dir = Path.Combine(dataHome, "MELBETRA_SI", "TormeLia");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "Settings.json"), content);
+            }
+            Definitions profile = Load();
+            Parameters defaults = new Parameters();
+            Assert.Equal(defaults.webFipPort, profile.WebFipPort);
+            Assert.Equal(defaults.webAPIPort, profile.WebAPIPort);
+            Assert.True(profile.AutoConnect);
+        }
+
+        [Fact]
+        public void ScriptAddedIsFoundUntilDeleted()
+        {
+            Definitions profile = Load();
+            Assert.True(profile.AddNewScript(NewScript("Lights", "Landing", "1 (>K:LANDING_LIGHTS_ON)"), true, false));
+            Assert.False(profile.AddNewScript(NewScript("Lights", "Landing", "0"), true, false));
+
+            Assert.True(profile.IsScript("Lights-Landing"));
+            Assert.Equal("1 (>K:LANDING_LIGHTS_ON)", profile.GetScript("Lights-Landing").script);
+            Assert.Equal("1 (>K:LANDING_LIGHTS_ON)", profile.GetScriptCode("Lights-Landing"));
+            Assert.Contains("Lights", profile.AllScriptGroups);
+
+            profile.DeleteScript("Lights-Landing", false);
+            Assert.False(profile.IsScript("Lights-Landing"));
+            Assert.Equal("", profile.GetScriptCode("Lights-Landing"));
+        }
+
+        [Fact]
+        public void RenamedScriptIsFoundUnderItsNewIdOnly()
+        {
+            Definitions profile = Load();
+            profile.AddNewScript(NewScript("Lights", "Taxi", "1"), true, false);
+            Assert.Equal("1", profile.GetScriptCode("Lights-Taxi"));
+            profile.UpdateScript("Lights-Taxi", NewScript("Lights", "TaxiLight", "2"), false);
+
+            Assert.False(profile.IsScript("Lights-Taxi"));
+            Assert.Equal("", profile.GetScriptCode("Lights-Taxi"));
+            Assert.Equal("2", profile.GetScriptCode("Lights-TaxiLight"));
+        }
+
+        [Fact]
+        public void ScriptEditWrittenToTheScriptsDatabaseSurvivesAFreshLoad()
+        {
+            Definitions profile = Load();
+            profile.AddNewScript(NewScript("Gear", "Down", "1 (>K:GEAR_DOWN)"), true, true);
+
+            Definitions reloaded = Load();
+            Assert.True(reloaded.IsScript("Gear-Down"));
+            Assert.Contains("Gear", reloaded.UserScriptGroups);
+        }
+
+        [Fact]
+        public void ConfigurationAddedIsFoundByTitleAndItsMasterByAirFile()
+        {
+            Definitions profile = Load();
+            profile.configDb.acConfigs.Add(new AircraftConfiguration() { aircraftId = "Test Plane", airFileId = "testplane.cfg" });
+            profile.configDb.acConfigs.Add(new AircraftConfiguration() { aircraftId = "Test Plane Livery", airFileId = "testplane.cfg", loadFromMaster = true });
+
+            Assert.Equal("Test Plane Livery", profile.GetConfig("Test Plane Livery").aircraftId);
+            Assert.Null(profile.GetConfig("Other Plane"));
+            // A configuration that loads from a master is never the master itself.
+            Assert.Equal("Test Plane", profile.GetConfigByAirfileId("testplane.cfg").aircraftId);
+            Assert.Null(profile.GetTemplate("Test Plane"));
+        }
+    }
+}

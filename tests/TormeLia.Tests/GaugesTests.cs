@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Xml.Serialization;
+using TormeLia.SaitekPanels.XmlConfiguration;
+using TormeLia.VirtualGauges;
+using TormeLia.WebAPI;
+using Xunit;
+
+namespace TormeLia.Tests
+{
+    public class GaugesTests
+    {
+        private static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static HttpWebResponse Send(string url)
+        {
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.Timeout = 5000;
+            try
+            {
+                return (HttpWebResponse)req.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                return (HttpWebResponse)ex.Response;
+            }
+        }
+
+        private static byte[] Bytes(HttpWebResponse resp)
+        {
+            using (resp)
+            using (MemoryStream ms = new MemoryStream())
+            {
+                resp.GetResponseStream().CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
+        private static string Text(HttpWebResponse resp)
+        {
+            return Encoding.UTF8.GetString(Bytes(resp));
+        }
+
+        // Start reads the client script (AaoWebApi.js) from the program's resources before it
+        // listens; without it the web API never starts. (Its request handling cannot run under
+        // Mono: ProcessRequest also reaches MainWindow and the script handler, WPF windows.)
+        [Fact]
+        public void WebApiServer_StartsWithItsEmbeddedScript()
+        {
+            WebAPIAjaxServer server = new WebAPIAjaxServer();
+            try
+            {
+                Assert.True(server.Start("http://127.0.0.1:" + FreePort() + "/webapi/", false));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        // A gauge definition loads as the handlers read it (XmlSerializer over GaugeDefinition) and
+        // its values evaluate with the RPN parser GaugeHelper hands them to, clamped to their
+        // limits. (GaugeHelper itself cannot run under Mono: it reaches the script handler, a WPF
+        // window, for script-backed variables.)
+        [Fact]
+        public void GaugeDefinition_LoadsAndItsRpnValuesEvaluate()
+        {
+            string xml =
+                "<Gauge Name=\"TestSpeed\" Version=\"1\">" +
+                "<Image Name=\"bg.png\" ImageSizes=\"200,100\" />" +
+                "<Element><Position X=\"100\" Y=\"50\" /><Image Name=\"needle.png\" />" +
+                "<Rotate><Value Minimum=\"0\" Maximum=\"3\">250 100 /</Value></Rotate>" +
+                "<Visible>1 2 &lt;</Visible></Element>" +
+                "<Mouse><Area><Area><Position X=\"10\" Y=\"10\" /><Size X=\"20\" Y=\"20\" />" +
+                "<Click Event=\"AP_MASTER\"><Value>2 3 *</Value></Click></Area></Area></Mouse>" +
+                "</Gauge>";
+            GaugeDefinition gd = (GaugeDefinition)new XmlSerializer(typeof(GaugeDefinition)).Deserialize(new StringReader(xml));
+            Assert.Equal("TestSpeed", gd.Name);
+            Assert.Equal(200, gd.background.Width);
+            Assert.Equal(100, gd.background.Height);
+            Element needle = gd.elements[0];
+            Assert.Equal(50f, needle.Position.Y);
+            Area area = gd.mouses[0].areas[0].areas[0];
+            Assert.Equal("AP_MASTER", area.Click.Event);
+
+            RPNParser parser = new RPNParser();
+            Value rotate = needle.Rotate.Value;
+            Assert.Equal(2.5, rotate.Validate(parser.Parse(rotate.RPN)), 6);
+            rotate.RPN = "450 100 /";
+            Assert.Equal(3.0, rotate.Validate(parser.Parse(rotate.RPN)), 6);
+            Assert.Equal(1.0, parser.Parse(needle.Visible.RPN + " if{ 1 } els{ 0 }"), 6);
+            Assert.Equal(6.0, parser.Parse(area.Click.Value.RPN), 6);
+        }
+
+        // The web gauges server hands the browser a queued picture, drops a removed gauge's
+        // pictures, serves its page, and passes clicks and wheel turns on to _mouseEvents.
+        [Fact]
+        public void WebFipServer_ServesQueuedImageAndTakesMouseEvents()
+        {
+            int port = FreePort();
+            string url = "http://127.0.0.1:" + port + "/webfips/";
+            WebFipAjaxServer server = new WebFipAjaxServer();
+            Assert.True(server.Start(url));
+            try
+            {
+                byte[] picture = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+                WebImageItem img = (WebImageItem)FormatterServices.GetUninitializedObject(typeof(WebImageItem));
+                img.gaugeIdx = 3;
+                img.imgIdx = 1;
+                img.base64 = Convert.ToBase64String(picture);
+                server._images.Enqueue(img);
+
+                HttpWebResponse resp = Send(url + "?img=3_1");
+                Assert.Equal("image/png", resp.ContentType);
+                Assert.Equal(picture, Bytes(resp));
+                Assert.Equal(404, (int)Send(url + "?img=3_2").StatusCode);
+                Assert.Contains("<html", Text(Send(url)));
+
+                Text(Send(url + "?evt=click&g=3&x=10&y=20&b=0"));
+                Assert.True(server._mouseEvents.TryDequeue(out WebMouseEvent click));
+                Assert.Equal(MOUSE_EVT_TYPE.CLICK, click.type);
+                Assert.Equal(3, click.gaugeId);
+                Assert.Equal(10, click.posX);
+                Assert.Equal(20, click.posY);
+                Assert.Equal(MOUSE_BUTTON.LEFT, click.button);
+
+                Text(Send(url + "?evt=wheel&g=3&x=1&y=2&d=-1"));
+                Assert.True(server._mouseEvents.TryDequeue(out WebMouseEvent wheel));
+                Assert.Equal(MOUSE_EVT_TYPE.WHEEL, wheel.type);
+                Assert.Equal(-1, wheel.delta);
+
+                server._toRemove.Enqueue(3);
+                Assert.Equal(404, (int)Send(url + "?img=3_1").StatusCode);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}

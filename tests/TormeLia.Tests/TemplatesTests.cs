@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Xml.Serialization;
+using TormeLia.MsfsBvarHook;
+using TormeLia.NoaaClient;
+using TormeLia.SimConnectDefinitions;
+using TormeLia.WearAndTear;
+using Xunit;
+
+namespace TormeLia.Tests
+{
+    public class TemplatesTests
+    {
+        private const double FeetInKm = 3280.839895;
+
+        [Fact]
+        public void GeoCalc_DistanceBearingAndDestination_ParisToLondon()
+        {
+            GeoLocation paris = new GeoLocation(48.8566, 2.3522);
+            GeoLocation london = new GeoLocation(51.5074, -0.1278);
+
+            Assert.InRange(GeoCalc.distanceFeet(paris, london) / FeetInKm, 342.5, 344.5);
+            Assert.InRange(GeoCalc.degreeBearing(paris, london), 329.5, 330.5);
+            Assert.Equal(GeoCalc.distanceFeet(paris, london), GeoCalc.distanceFeet(48.8566, 2.3522, 51.5074, -0.1278), 6);
+
+            // The point found 100 NM out on 045 lies 100 NM away on that bearing.
+            GeoLocation p = GeoCalc.FindPointAtDistanceFrom(paris, 45, 100, 3000);
+            Assert.Equal(3000, p.Altitude);
+            Assert.InRange(GeoCalc.distanceFeet(paris, p) / Definitions.NmInFeet, 99.9, 100.1);
+            Assert.InRange(GeoCalc.degreeBearing(paris, p), 44.9, 45.1);
+
+            // Heading differences wrap around north.
+            Assert.Equal(20, GeoCalc.GetAngleBetween(350, 10), 6);
+            Assert.Equal(-20, GeoCalc.GetAngleBetween(10, 350), 6);
+        }
+
+        [Fact]
+        public void BVarMappingProfile_SavesAndLoadsWithItsScriptsAndControlVars()
+        {
+            BVarMappingProfile prof = new BVarMappingProfile() { guid = Guid.NewGuid(), name = "Lights" };
+            prof.mappings.Add(new LVarBVarMapping() { LVarGetVariable = "(L:MY_BEACON, Number)", BVarGetVariable = "(B:LIGHTING_BEACON)", BVarSetVariable = "(>B:LIGHTING_BEACON_SET)", initializeVar = true });
+            BVarMappingDatabase db = new BVarMappingDatabase();
+            db.mappingProfiles.Add(prof);
+
+            XmlSerializer ser = new XmlSerializer(typeof(BVarMappingDatabase));
+            StringWriter sw = new StringWriter();
+            ser.Serialize(sw, db);
+            BVarMappingProfile back = ((BVarMappingDatabase)ser.Deserialize(new StringReader(sw.ToString()))).mappingProfiles[0];
+
+            Assert.Equal(prof.guid, back.guid);
+            Assert.Equal("Lights", back.name);
+            Assert.Single(back.mappings);
+            Assert.True(back.mappings[0].initializeVar);
+            Assert.False(back.mappings[0].synchronizeVar);
+            // The control LVars follow the guid, so the loaded profile drives the same behaviour code.
+            Assert.Equal(prof.ActivationLVar, back.ActivationLVar);
+            Assert.Equal(prof.InitializationLVar, back.InitializationLVar);
+            Assert.NotEqual(prof.ActivationLVar, new BVarMappingProfile() { guid = Guid.NewGuid() }.ActivationLVar);
+            Assert.Equal("(L:MY_BEACON, Number) (>B:LIGHTING_BEACON_SET)", back.mappings[0].ToScript());
+            Assert.Equal("(B:LIGHTING_BEACON) (>L:MY_BEACON, Number)", back.mappings[0].ToInit());
+            Assert.Equal(prof.mappings[0], back.mappings[0]);
+        }
+
+        private const string NoaaReply =
+            "<response><data num_results=\"1\"><METAR>" +
+            "<raw_text>EDDF 121250Z 25012G22KT 9999 FEW030 BKN045 08/03 Q1013 NOSIG</raw_text>" +
+            "<station_id>EDDF</station_id><observation_time>2026-12-12T12:50:00Z</observation_time>" +
+            "<latitude>50.03</latitude><longitude>8.55</longitude><temp_c>8.0</temp_c><dewpoint_c>3.0</dewpoint_c>" +
+            "<wind_dir_degrees>250</wind_dir_degrees><wind_speed_kt>12</wind_speed_kt><wind_gust_kt>22</wind_gust_kt>" +
+            "<visibility_statute_mi>3.0</visibility_statute_mi><altim_in_hg>29.92</altim_in_hg>" +
+            "<sky_condition sky_cover=\"FEW\" cloud_base_ft_agl=\"3000\" /><sky_condition sky_cover=\"BKN\" cloud_base_ft_agl=\"4500\" />" +
+            "<elevation_m>111.0</elevation_m></METAR></data></response>";
+
+        [Fact]
+        public void Metar_ParsesReportAndRejectsMalformedReply()
+        {
+            int port = 18000 + new Random().Next(2000);
+            string reply = NoaaReply;
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:" + port + "/metar/");
+            listener.Start();
+            Thread server = new Thread(() =>
+            {
+                try
+                {
+                    while (listener.IsListening)
+                    {
+                        HttpListenerContext ctx = listener.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes(reply);
+                        ctx.Response.ContentType = "text/xml";
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch { }
+            });
+            server.IsBackground = true;
+            server.Start();
+            string oldUrl = Definitions.Instance.NoaaURL;
+            try
+            {
+                Definitions.Instance.NoaaURL = "http://localhost:" + port + "/metar/";
+                Metar met = NoaaClient.NoaaClient.RequestStationReports("EDDF");
+                Assert.NotNull(met);
+                Assert.Equal("EDDF", met.station);
+                Assert.Equal(1013, met.qnh);
+                Assert.Equal(8, met.temp);
+                Assert.Equal(3, met.dewpoint);
+                Assert.Equal(250, met.winddir);
+                Assert.Equal(22, met.windgust);
+                Assert.Equal("1250Z", met.zuluObservationTime);
+                Assert.Equal(2, met.skyConditions.Count);
+                Assert.Equal(4500, met.skyConditions[1].cloudBaseFt);
+                Assert.Equal(50.03, met.Location.Latitude, 6);
+                Assert.StartsWith("EDDF METAR 1250Z 250012G22KT", met.GetSimMetar(false));
+                Assert.EndsWith("08/03 Q1013", met.GetSimMetar(false));
+
+                reply = "<response><data><METAR><station_id>EDDF";
+                Assert.Null(NoaaClient.NoaaClient.RequestStationReports("EDDF"));
+            }
+            finally
+            {
+                Definitions.Instance.NoaaURL = oldUrl;
+                listener.Close();
+            }
+        }
+
+        // The consequences themselves fire on WTHandler's timer, which goes through
+        // ScriptHandlerWorker (a WPF window) and so cannot run under Mono; this covers the
+        // catch-up that carries the wear past a consequence's threshold.
+        [Fact]
+        public void WTHandler_CatchUpAddsWholeRulePeriodsOfConstantRulesOnly()
+        {
+            WTSystem sys = new WTSystem()
+            {
+                description = "Brakes",
+                rules = new List<WTRule>()
+                {
+                    new WTRule() { valuescript = "5", frequency = 10 },
+                    new WTRule() { valuescript = "(A:GENERAL ENG RPM:1, rpm) 0.001 *", frequency = 10 },
+                    new WTRule() { valuescript = "7", frequency = 0 }
+                },
+                consequences = new List<WTConsequence>() { new WTConsequence() { thresholdMin = 50, script = "1 (>L:BRAKE_FAIL)" } }
+            };
+            WTConfig cfg = new WTConfig() { systems = new List<WTSystem>() { sys }, disabled = true };
+            // 20.5 s since the last update: 205 ticks, 20 whole periods of the 5 % rule.
+            cfg.lastUpdate = DateTime.Now.Ticks - TimeSpan.FromSeconds(20.5).Ticks;
+
+            WTHandler handler = new WTHandler(cfg);
+            handler._stop = true;
+
+            Assert.Equal(100, sys.stateOfWearPercent, 6);
+            Assert.True(sys.stateOfWearPercent >= sys.consequences[0].thresholdMin);
+        }
+    }
+}
