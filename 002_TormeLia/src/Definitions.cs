@@ -301,6 +301,7 @@ namespace TormeLia
         public string ChatGptApiURL { get { return parameters.chatGptApiURL; } set { parameters.chatGptApiURL = value; } }
         public string ChatGptApiKey { get { return parameters.chatGptApiKey; } set { parameters.chatGptApiKey = value; } }
         public string GoogleGeminiApiURL { get { return parameters.googleGeminiApiURL; } set { parameters.googleGeminiApiURL = value; } }
+        public string GoogleGeminiApiKey { get { return parameters.googleGeminiApiKey; } set { parameters.googleGeminiApiKey = value; } }
         public string AwsAccessKey { get { return parameters.awsAccessKey; } set { parameters.awsAccessKey = value; } }
         public string AwsAccessSecret { get { return parameters.awsAccessSecret; } set { parameters.awsAccessSecret = value; } }
         public string AwsRegion { get { return parameters.awsRegion; } set { parameters.awsRegion = value; } }

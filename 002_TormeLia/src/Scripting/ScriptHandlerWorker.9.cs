@@ -288,7 +288,7 @@ namespace TormeLia.Scripting
                         geminiMessages.Add(arg);
                         break;
                     case "(GEMINIGETRESULT:":
-                        new GoogleGeminiQueryHandler(new List<string>(geminiMessages), "(L:" + args[0] + ", String)", profile.GoogleGeminiApiURL).MakeCallAsync();
+                        new GoogleGeminiQueryHandler(new List<string>(geminiMessages), "(L:" + args[0] + ", String)", profile.GoogleGeminiApiKey).MakeCallAsync();
                         break;
 
                     // ---------------- simulator
