@@ -108,6 +108,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         public void Text(SIMCONNECT_TEXT_TYPE type, float fTimeSeconds, Enum EventID, object pDataSet) => throw NotOpen();
         public void WeatherRequestObservationAtNearestStation(Enum RequestID, float lat, float lon) => throw NotOpen();
         public void WeatherRequestInterpolatedObservation(Enum RequestID, float lat, float lon, float alt) => throw NotOpen();
+        public void WeatherRequestObservationAtStation(Enum RequestID, string szICAO) => throw NotOpen();
         public void EnumerateInputEvents(Enum RequestID) => throw NotOpen();
         public void GetInputEvent(Enum RequestID, ulong Hash) => throw NotOpen();
         public void SetInputEvent(ulong Hash, object Value) => throw NotOpen();

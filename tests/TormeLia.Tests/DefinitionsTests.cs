@@ -115,17 +115,29 @@ namespace TormeLia.Tests
         }
 
         [Fact]
-        public void ConfigurationAddedIsFoundByTitleAndItsMasterByAirFile()
+        public void ConfigurationSavedIsFoundByAFreshLoadWithItsAssignments()
         {
             Definitions profile = Load();
-            profile.configDb.acConfigs.Add(new AircraftConfiguration() { aircraftId = "Test Plane", airFileId = "testplane.cfg" });
-            profile.configDb.acConfigs.Add(new AircraftConfiguration() { aircraftId = "Test Plane Livery", airFileId = "testplane.cfg", loadFromMaster = true });
+            AircraftConfiguration cfg = new AircraftConfiguration("Test Plane", "testplane.cfg");
+            GlobalHotkey ghk = new GlobalHotkey(true) { midiDeviceId = -1, midiChannel = -1, joystickButton = 3, joystickGuid = Guid.NewGuid() };
+            ghk.downEvent = new SimConnectDefinitions.FlightSimEvent("Lights", "LANDING_LIGHTS_ON", "Landing lights on");
+            cfg.buttons.Add(ghk);
+            cfg.axis.Add(new GlobalAxis(new SimConnectDefinitions.FlightSimAxis("Throttle", "GENERAL ENG THROTTLE LEVER POSITION:1", "percent", 0, 100), "Z", Guid.NewGuid(), "Stick", -1, -1, -1, null, 1));
+            profile.configDb.acConfigs.Add(cfg);
+            profile.configDb.acConfigs.Add(new AircraftConfiguration("Test Plane Livery", "testplane.cfg") { loadFromMaster = true });
+            profile.WriteXML();
 
-            Assert.Equal("Test Plane Livery", profile.GetConfig("Test Plane Livery").aircraftId);
-            Assert.Null(profile.GetConfig("Other Plane"));
+            Definitions reloaded = Load();
+            AircraftConfiguration back = reloaded.GetConfig("Test Plane");
+            Assert.NotNull(back);
+            Assert.Equal("LANDING_LIGHTS_ON", back.buttons[0].downEvent.SimulatorEventName);
+            Assert.Equal(3, back.buttons[0].joystickButton);
+            Assert.Equal("GENERAL ENG THROTTLE LEVER POSITION:1", back.axis[0].assignedAxis.SimulatorVariableName);
+            Assert.True(reloaded.GetConfig("Test Plane Livery").loadFromMaster);
+            Assert.Null(reloaded.GetConfig("Other Plane"));
             // A configuration that loads from a master is never the master itself.
-            Assert.Equal("Test Plane", profile.GetConfigByAirfileId("testplane.cfg").aircraftId);
-            Assert.Null(profile.GetTemplate("Test Plane"));
+            Assert.Equal("Test Plane", reloaded.GetConfigByAirfileId("testplane.cfg").aircraftId);
+            Assert.Null(reloaded.GetTemplate("Test Plane"));
         }
     }
 }

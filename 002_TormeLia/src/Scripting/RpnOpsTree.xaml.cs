@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -15,8 +16,17 @@ namespace TormeLia.Scripting
     {
         private string filter;
         private FlightSimEvent selectedEvent;  // if this is set we will select this event in the tree.
-        public RpnOpsTree()
+        // The operator list, or another list shown the same way (AaoCmdTree), with its own filter history.
+        private readonly List<FlightSimEventGroup> groups;
+        private readonly FILTER_SOURCE filterSource;
+        public RpnOpsTree() : this(RpnOpsList.Instance.groupedEvents, FILTER_SOURCE.RPNCMDTREE)
         {
+        }
+
+        protected RpnOpsTree(List<FlightSimEventGroup> groups, FILTER_SOURCE filterSource)
+        {
+            this.groups = groups;
+            this.filterSource = filterSource;
             InitializeComponent();
 
             // Focus is set once the window has loaded, because the text box cannot take focus
@@ -40,7 +50,7 @@ namespace TormeLia.Scripting
             // Every rebuild starts from an empty tree, so the filter is applied to the full
             // operator list each time.
             tvEvents.Items.Clear();
-            foreach (FlightSimEventGroup group in RpnOpsList.Instance.groupedEvents)
+            foreach (FlightSimEventGroup group in groups)
             {
                 TreeViewItem tvItem = new TreeViewItem();
                 tvItem.Header = group.Label;
@@ -83,7 +93,7 @@ namespace TormeLia.Scripting
             // The history is reloaded on every rebuild, so a filter stored in BFilter_Click shows
             // up in the drop-down at once.
             tbFilter.Items.Clear();
-            foreach (String s in Definitions.Instance.GetFilterList(FILTER_SOURCE.RPNCMDTREE))
+            foreach (String s in Definitions.Instance.GetFilterList(filterSource))
             {
                 tbFilter.Items.Add(s);
             }
@@ -132,7 +142,7 @@ namespace TormeLia.Scripting
             if (tbFilter.Text != null && tbFilter.Text.Length > 0)
             {
                 filter = tbFilter.Text;
-                Definitions.Instance.AddFilterString(FILTER_SOURCE.RPNCMDTREE, filter);
+                Definitions.Instance.AddFilterString(filterSource, filter);
             }
             else
             {

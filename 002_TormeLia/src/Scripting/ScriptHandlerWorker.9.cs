@@ -132,6 +132,22 @@ namespace TormeLia.Scripting
                                 mapListenerToCode[listener].Clear();
                         }
                         break;
+                    case "(LVARRPN:":
+                        if (SimVarCache.LocalVariables.TryGetValue("(L:" + arg + ", String)", out LVarValue rpnVar) && rpnVar.strVal != null)
+                            _scriptFiFo.Enqueue(new ScriptCall(rpnVar.strVal));
+                        break;
+                    case "(REGEXSPLIT:":
+                        {
+                            // As asplit: the parts are added to the array, made on first use. The
+                            // regex is everything between the text and the last two arguments.
+                            string[] arrName = args[args.Length - 1].Split(':');
+                            if (!RPNGlobal.internalStacks.TryGetValue(arrName[0], out InternalStack arr))
+                                SetStack(arrName[0], arr = new StringStack(), IntArg(arrName, 1, 0));
+                            foreach (string part in System.Text.RegularExpressions.Regex.Split(args[0], string.Join("|", args, 1, args.Length - 3),
+                                args[args.Length - 2].Equals("nocase") ? System.Text.RegularExpressions.RegexOptions.IgnoreCase : System.Text.RegularExpressions.RegexOptions.None))
+                                ((StringStack)arr).push(part);
+                        }
+                        break;
                     case "(CLEARVOICELISTENERS)":
                         foreach (PausedScript ps in pausedScripts.Where(p => p.exec == PAUSEEXEC.WAIT_FOR_VOICE).ToList())
                         {
@@ -290,6 +306,31 @@ namespace TormeLia.Scripting
                     case "(GEMINIGETRESULT:":
                         new GoogleGeminiQueryHandler(new List<string>(geminiMessages), "(L:" + args[0] + ", String)", profile.GoogleGeminiApiKey).MakeCallAsync();
                         break;
+                    case "(WEBAPISEND:":
+                        // deviceId|command: the WebAPI server hands it to that device with its next request.
+                        WebAPI.WebAPIAjaxServer.sendQueue.Enqueue(new WebAPI.WebApiCommand() { deviceId = args[0], command = string.Join("|", args.Skip(1)) });
+                        break;
+
+                    // ---------------- gauges
+                    case "(LOADDESKLAYOUT:":
+                        profile.deskTemplateToLoad = profile.DesktopFipTemplates.Find(t => arg.Equals(t.title));
+                        if (profile.deskTemplateToLoad != null)
+                            MainWindow.Instance.EnqueueAaoVirtualEvent("AAO_RELOAD_DESK_LAYOUT");
+                        break;
+                    case "(LOADWEBLAYOUT:":
+                        profile.webTemplateToLoad = profile.WebFipTemplates.Find(t => arg.Equals(t.title));
+                        if (profile.webTemplateToLoad != null)
+                            MainWindow.Instance.EnqueueAaoVirtualEvent("AAO_RELOAD_WEB_LAYOUT");
+                        break;
+                    case "(LOADDESKWEBLAYOUT:":
+                        profile.deskWebsTemplateToLoad = profile.DesktopWebTemplates.Find(t => arg.Equals(t.title));
+                        if (profile.deskWebsTemplateToLoad != null)
+                            MainWindow.Instance.EnqueueAaoVirtualEvent("AAO_RELOAD_DESKWEB_LAYOUT");
+                        break;
+                    case "(RENDERGAUGE:":
+                        // The renderer draws the gauge hidden, saves it into the variable and closes itself.
+                        new VirtualGauges.DesktopFIPRenderer(args[0], "(L:" + args[1] + ", String)", Sim is SimConnectWrapperOffline).Show();
+                        break;
 
                     // ---------------- simulator
                     case "(SIMTEXT:":
@@ -352,10 +393,43 @@ namespace TormeLia.Scripting
                         RequestFacilities("(L:AaoWaypointList, String)", SIMCONNECT_FACILITY_LIST_TYPE.WAYPOINT, name.EndsWith("_ALL)"));
                         break;
                     case "(REQUEST_METAR:":
-                        // The report arrives in Simconnect_OnRecvWeatherObservation, after the
-                        // aircraft position has been read.
-                        Sim.RequestDataOnSimObject(arg.Equals("INTERPOLATED") ? DATA_REQUESTS.REQUEST_WEATHER_INTERPOLATED : DATA_REQUESTS.REQUEST_WEATHER_NEAREST,
-                            DEFINITIONS.POSITION_DATA, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT);
+                        // The report arrives in Simconnect_OnRecvWeatherObservation, for NEAREST and
+                        // INTERPOLATED after the aircraft position has been read.
+                        if (!arg.Equals("INTERPOLATED") && !arg.Equals("NEAREST"))
+                            Sim.Connect.WeatherRequestObservationAtStation(DATA_REQUESTS.REQUEST_WEATHER, arg);
+                        else
+                            Sim.RequestDataOnSimObject(arg.Equals("INTERPOLATED") ? DATA_REQUESTS.REQUEST_WEATHER_INTERPOLATED : DATA_REQUESTS.REQUEST_WEATHER_NEAREST,
+                                DEFINITIONS.POSITION_DATA, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT);
+                        break;
+                    case "(NOAA_METAR_POS:":
+                    case "(NOAA_METAR_ICAO:":
+                        {
+                            string[] pos = arg.Split(',');
+                            NoaaClient.Metar metar = name.Equals("(NOAA_METAR_ICAO:") ? NoaaClient.NoaaClient.RequestStationReports(arg.Trim())
+                                : NoaaClient.NoaaClient.RequestStationReports(double.Parse(pos[0], CultureInfo.InvariantCulture), double.Parse(pos[1], CultureInfo.InvariantCulture));
+                            if (metar != null)
+                            {
+                                SimVarCache.AddOrUpdateLvar("(L:NoaaMetar, String)", metar.raw);
+                                SimVarCache.AddOrUpdateLvar("(L:NoaaSimMetar, String)", metar.GetSimMetar(false));
+                            }
+                        }
+                        break;
+                    case "(LOAD_SIMBRIEF)":
+                    case "(LOAD_SIMBRIEF:":
+                        // The flight data is the JSON of the SimBrief settings' test, stored as QUERYJSON does.
+                        QueryWebService("(QUERYJSON:", new[] { profile.SimBriefUrl + (arg.Length > 0 ? arg : profile.SimBriefUser) + "&json=1" });
+                        break;
+                    case "(RESETWEAR:":
+                        // The argument names a system of the wear-and-tear configuration by its description.
+                        if (MainWindow.Instance.currentConfig != null && MainWindow.Instance.currentConfig.wearTearConfig != null)
+                        {
+                            foreach (WearAndTear.WTSystem wtSys in MainWindow.Instance.currentConfig.wearTearConfig.systems.Where(s => arg.Equals(s.description)))
+                                wtSys.Reset();
+                        }
+                        break;
+                    case "(LOAD_AAO_CONFIG:":
+                        // The main window's watchdog timer loads it, in offline mode.
+                        MainWindow.Instance._LoadConfig.Enqueue(arg);
                         break;
 
                     // ---------------- files
@@ -432,6 +506,20 @@ namespace TormeLia.Scripting
                     case "(WRITEIMAGE:":
                         if (SimVarCache.LocalVariables.TryGetValue("(L:" + args[1] + ", String)", out LVarValue img) && img.strVal != null)
                             File.WriteAllBytes(DocumentsFile(args[0]), Convert.FromBase64String(img.strVal));
+                        break;
+                    case "(REPLACECOLOR:":
+                        {
+                            // The variable holds a Base64 image, as LOADIMAGE leaves it; the result is a PNG.
+                            LVarValue imgVar = SimVarCache.LocalVariables["(L:" + args[0] + ", String)"];
+                            using (MemoryStream src = new MemoryStream(Convert.FromBase64String(imgVar.strVal)))
+                            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(src))
+                            using (System.Drawing.Bitmap res = Helpers.BitmapExtensions.ReplaceColor(bmp, HtmlColor(args[1]), HtmlColor(args[2])))
+                            using (MemoryStream dst = new MemoryStream())
+                            {
+                                res.Save(dst, System.Drawing.Imaging.ImageFormat.Png);
+                                imgVar.strVal = Convert.ToBase64String(dst.ToArray());
+                            }
+                        }
                         break;
 
                     // ---------------- HID devices, joysticks, MIDI
@@ -527,6 +615,17 @@ namespace TormeLia.Scripting
             if (args.Length > idx && int.TryParse(args[idx].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int val))
                 return val;
             return def;
+        }
+
+        /// <summary>
+        /// #rrggbb, or #rrggbbaa with the alpha last.
+        /// </summary>
+        private static System.Drawing.Color HtmlColor(string hex)
+        {
+            hex = hex.Trim().TrimStart('#');
+            uint v = Convert.ToUInt32(hex, 16);
+            return hex.Length > 6 ? System.Drawing.Color.FromArgb((int)(v & 0xFF), (int)(v >> 24), (int)(v >> 16 & 0xFF), (int)(v >> 8 & 0xFF))
+                : System.Drawing.Color.FromArgb((int)(v >> 16), (int)(v >> 8 & 0xFF), (int)(v & 0xFF));
         }
 
         /// <summary>
