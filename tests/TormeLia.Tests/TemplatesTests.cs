@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using TormeLia.MsfsBvarHook;
 using TormeLia.NoaaClient;
+using TormeLia.Scripting;
 using TormeLia.SimConnectDefinitions;
+using TormeLia.Templates;
 using TormeLia.WearAndTear;
 using Xunit;
 
@@ -36,6 +39,65 @@ namespace TormeLia.Tests
             // Heading differences wrap around north.
             Assert.Equal(20, GeoCalc.GetAngleBetween(350, 10), 6);
             Assert.Equal(-20, GeoCalc.GetAngleBetween(10, 350), 6);
+        }
+
+        // TemplateExporter and TemplateImporter are windows: this takes the path they share outside
+        // them, the file's shape, the scripts the template uses and the profile calls of the import.
+        [Fact]
+        public void TemplateExport_ImportsBackWithItsScriptsAndAssignments()
+        {
+            Definitions profile = Definitions.Instance;
+            string group = "Tmpl" + Guid.NewGuid().ToString("N");
+            // The beacon script calls two sub-scripts, which the export takes along.
+            Script strobe = new Script() { group = group, label = "Strobe", script = "1 (>K:STROBES_ON)" };
+            Script nav = new Script() { group = group, label = "Nav", script = "1 (>K:NAV_LIGHTS_ON)" };
+            Script beacon = new Script() { group = group, label = "Beacon", script = "1 (>K:TOGGLE_BEACON_LIGHTS) (>K:" + strobe.scriptId + ") (>K:" + nav.scriptId + ")" };
+            Script throttle = new Script() { group = group, label = "Throttle", script = "(L:THR) (>K:THROTTLE_SET)" };
+            profile.AddNewScript(strobe, true, false);
+            profile.AddNewScript(nav, true, false);
+            profile.AddNewScript(beacon, true, false);
+            profile.AddNewScript(throttle, true, false);
+            Guid stick = Guid.NewGuid();
+            AircraftConfiguration templ = new AircraftConfiguration(group, null);
+            templ.buttons.Add(new GlobalHotkey(true) { joystickGuid = stick, joystickName = "Stick", joystickButton = 4, midiDeviceId = -1, midiChannel = -1, downEvent = new FlightSimEvent(beacon) });
+            FlightSimAxis axis = new FlightSimAxis("Throttle", null, null, 0, 100) { SimulatorEventName = throttle.scriptId };
+            templ.axis.Add(new GlobalAxis(axis, "Z", stick, "Stick", -1, -1, -1, null, 1));
+
+            // As the exporter builds it and ScriptsInTemplate writes it with every script checked.
+            TemplateExport tex = new TemplateExport() { template = templ, midiVersion = Definitions.MidiVersion, scripts = templ.GetScriptsInUse() };
+            tex.JoysticksUsed = new List<TemplateDevice>() { new TemplateDevice(1000, "Stick", stick) };
+            XmlSerializer ser = new XmlSerializer(typeof(TemplateExport));
+            StringWriter file = new StringWriter();
+            ser.Serialize(file, tex);
+
+            // Imported where neither the template nor its scripts are known, as the importer adds them.
+            foreach (Script s in new[] { beacon, strobe, nav, throttle })
+                profile.DeleteScript(s.scriptId, false);
+            TemplateExport imported = (TemplateExport)ser.Deserialize(new StringReader(file.ToString()));
+            try
+            {
+                foreach (Script script in imported.scripts)
+                {
+                    if (profile.GetScript(script.scriptId) == null)
+                        profile.AddNewScript(script, true, false);
+                    else
+                        profile.UpdateScript(script, false);
+                }
+                profile.configDb.templates.Add(imported.template);
+
+                AircraftConfiguration back = profile.GetTemplate(group);
+                Assert.Equal(4, back.buttons[0].joystickButton);
+                Assert.Equal(stick, back.axis[0].joystickGuid);
+                Assert.Equal("Stick", imported.JoysticksUsed[0].name);
+                Assert.Equal(new[] { beacon.scriptId, strobe.scriptId, nav.scriptId, throttle.scriptId }, back.GetScriptsInUse().Select(s => s.scriptId));
+                Assert.Equal(throttle.script, profile.GetScriptCode(throttle.scriptId));
+            }
+            finally
+            {
+                profile.DeleteTemplate(group);
+                foreach (Script s in new[] { beacon, strobe, nav, throttle })
+                    profile.DeleteScript(s.scriptId, false);
+            }
         }
 
         [Fact]

@@ -88,17 +88,20 @@ namespace TormeLia.Scripting
             foreach(string group in gr)
             {
                 int offset = this.script.IndexOf(group+"-");
-                // A match at position 0 is not taken. Each name ends one character before the next
-                // ")".
+                // A match at position 0 is not taken. Each name ends at the next ")", as in
+                // "(>K:Group-Label)".
                 while(offset>0)
                 {
                     int end = this.script.IndexOf(")", offset);
                     if (end > offset)
                     {
-                        string name = this.script.Substring(offset, end - offset - 1);
+                        string name = this.script.Substring(offset, end - offset);
                         list.Add(name);
                     }
                     offset = this.script.IndexOf(">K:"+group+"-", offset+1);
+                    // The name starts after ">K:".
+                    if (offset >= 0)
+                        offset += 3;
                 }
             }
             return list;
