@@ -340,22 +340,12 @@ namespace TormeLia
         }
 
         /// <summary>
-        /// The change is merged into the edited definition, as ChangeAxisWindow_Changed does for
-        /// axes; ChangeWindow_Closed then hooks the joysticks again.
+        /// The change is merged into the edited definition as Chb_OnButtonChange does; the tree
+        /// view, when shown, takes the new colours. ChangeWindow_Closed then hooks the joysticks again.
         /// </summary>
         private void ButtonWindow_OnButtonChange(GlobalHotkey _args)
         {
-            changingButton.MergeHotkey(_args);
-            if (_args.downEvent != null && profile.IsScript(_args.downEvent.SimulatorEventName))
-            {
-                ScriptHandler.Instance.InitRemoteScript(_args.downEvent.SimulatorEventName);
-            }
-            if (_args.upEvent != null && profile.IsScript(_args.upEvent.SimulatorEventName))
-            {
-                ScriptHandler.Instance.InitRemoteScript(_args.upEvent.SimulatorEventName);
-            }
-            changingButton = null;
-            profile.configChanged = true;
+            Chb_OnButtonChange(_args);
 
             if (tvButtons.Visibility == Visibility.Visible)
             {

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Threading;
-using System.Threading.Tasks;
 using Amazon.Polly.Model;
 using Amazon.Runtime;
 
@@ -14,8 +12,6 @@ namespace Amazon.Polly
 {
     public sealed class Engine : ConstantClass
     {
-        public static readonly Engine Standard = new Engine("standard");
-        public static readonly Engine Neural = new Engine("neural");
         public Engine(string value) : base(value) { }
         public static implicit operator Engine(string value) => value == null ? null : new Engine(value);
     }
@@ -24,7 +20,6 @@ namespace Amazon.Polly
     {
         public static readonly OutputFormat Mp3 = new OutputFormat("mp3");
         public OutputFormat(string value) : base(value) { }
-        public static implicit operator OutputFormat(string value) => value == null ? null : new OutputFormat(value);
     }
 
     public sealed class TextType : ConstantClass
@@ -32,20 +27,17 @@ namespace Amazon.Polly
         public static readonly TextType Text = new TextType("text");
         public static readonly TextType Ssml = new TextType("ssml");
         public TextType(string value) : base(value) { }
-        public static implicit operator TextType(string value) => value == null ? null : new TextType(value);
     }
 
     public sealed class VoiceId : ConstantClass
     {
         public VoiceId(string value) : base(value) { }
         public static VoiceId FindValue(string value) => new VoiceId(value);
-        public static implicit operator VoiceId(string value) => value == null ? null : new VoiceId(value);
     }
 
     public sealed class LanguageCode : ConstantClass
     {
         public LanguageCode(string value) : base(value) { }
-        public static implicit operator LanguageCode(string value) => value == null ? null : new LanguageCode(value);
     }
 
     public class AmazonPollyClient : IDisposable
@@ -53,14 +45,9 @@ namespace Amazon.Polly
         private readonly RegionEndpoint region;
 
         public AmazonPollyClient(string awsAccessKeyId, string awsSecretAccessKey, RegionEndpoint region)
-            : this(new BasicAWSCredentials(awsAccessKeyId, awsSecretAccessKey), region)
         {
-        }
-
-        public AmazonPollyClient(AWSCredentials credentials, RegionEndpoint region)
-        {
-            if (credentials == null)
-                throw new ArgumentNullException(nameof(credentials));
+            if (string.IsNullOrEmpty(awsAccessKeyId))
+                throw new ArgumentException("AccessKey is required.", nameof(awsAccessKeyId));
             this.region = region ?? throw new ArgumentNullException(nameof(region));
         }
 
@@ -73,17 +60,7 @@ namespace Amazon.Polly
 
         public SynthesizeSpeechResponse SynthesizeSpeech(SynthesizeSpeechRequest request) => throw Unreachable();
 
-        public Task<SynthesizeSpeechResponse> SynthesizeSpeechAsync(SynthesizeSpeechRequest request, CancellationToken cancellationToken = default(CancellationToken))
-        {
-            return Task.Run(() => SynthesizeSpeech(request), cancellationToken);
-        }
-
         public DescribeVoicesResponse DescribeVoices(DescribeVoicesRequest request) => throw Unreachable();
-
-        public Task<DescribeVoicesResponse> DescribeVoicesAsync(DescribeVoicesRequest request, CancellationToken cancellationToken = default(CancellationToken))
-        {
-            return Task.Run(() => DescribeVoices(request), cancellationToken);
-        }
 
         public void Dispose() { }
     }
@@ -100,7 +77,6 @@ namespace Amazon.Polly.Model
 
     public class DescribeVoicesRequest
     {
-        public Engine Engine { get; set; }
         public string NextToken { get; set; }
     }
 
@@ -122,6 +98,5 @@ namespace Amazon.Polly.Model
     public class SynthesizeSpeechResponse
     {
         public Stream AudioStream { get; set; }
-        public string ContentType { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace Amazon
             SystemName = systemName;
         }
 
-        public string SystemName { get; }
+        internal string SystemName { get; }
 
         public static RegionEndpoint GetBySystemName(string systemName)
         {
@@ -19,38 +19,20 @@ namespace Amazon
                 throw new ArgumentNullException(nameof(systemName));
             return new RegionEndpoint(systemName);
         }
-
-        public override string ToString() => SystemName;
     }
 }
 
 namespace Amazon.Runtime
 {
-    public abstract class AWSCredentials { }
-
-    public class BasicAWSCredentials : AWSCredentials
-    {
-        public BasicAWSCredentials(string accessKey, string secretKey)
-        {
-            if (string.IsNullOrEmpty(accessKey))
-                throw new ArgumentException("AccessKey is required.", nameof(accessKey));
-        }
-    }
-
     /// <summary>A string-valued constant of the service API, as the SDK names its enumerations.</summary>
-    public class ConstantClass : IEquatable<ConstantClass>
+    public class ConstantClass
     {
         protected ConstantClass(string value)
         {
             Value = value;
         }
 
-        public string Value { get; }
-
-        public override string ToString() => Value;
-        public bool Equals(ConstantClass other) => other != null && other.Value == Value;
-        public override bool Equals(object obj) => Equals(obj as ConstantClass);
-        public override int GetHashCode() => Value == null ? 0 : Value.GetHashCode();
+        private string Value { get; }
 
         public static implicit operator string(ConstantClass value) => value?.Value;
     }

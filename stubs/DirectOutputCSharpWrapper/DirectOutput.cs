@@ -12,29 +12,23 @@ namespace DirectOutputCSharpWrapper
         public delegate void PageCallback(IntPtr device, int page, bool activated, IntPtr context);
         public delegate void SoftButtonCallback(IntPtr device, uint buttons, IntPtr context);
 
-        public const int S_OK = 0;
-        public const int E_HANDLE = unchecked((int)0x80070006);
-
-        private readonly string libraryPath;
-        private string pluginName;
+        private const int S_OK = 0;
+        private const int E_HANDLE = unchecked((int)0x80070006);
 
         /// <summary>Devices the driver reports: none here.</summary>
         private readonly List<IntPtr> devices = new List<IntPtr>();
 
         public DirectOutput(string libraryPath)
         {
-            this.libraryPath = libraryPath;
         }
 
         public int Initialize(string pluginName)
         {
-            this.pluginName = pluginName;
             return S_OK;
         }
 
         public int Deinitialize()
         {
-            pluginName = null;
             return S_OK;
         }
 
@@ -58,7 +52,6 @@ namespace DirectOutputCSharpWrapper
         public int RegisterPageCallback(IntPtr device, PageCallback callback) => Known(device);
         public int RegisterSoftButtonCallback(IntPtr device, SoftButtonCallback callback) => Known(device);
         public int AddPage(IntPtr device, int page, int flags) => Known(device);
-        public int RemovePage(IntPtr device, int page) => Known(device);
         public int SetLed(IntPtr device, int page, int index, int value) => Known(device);
         public int SetImage(IntPtr device, int page, int index, byte[] buffer) => Known(device);
 

@@ -8,8 +8,6 @@ namespace Microsoft.CognitiveServices.Speech.Audio
     public class AudioConfig : IDisposable
     {
         public static AudioConfig FromDefaultMicrophoneInput() => new AudioConfig();
-        public static AudioConfig FromDefaultSpeakerOutput() => new AudioConfig();
-        public static AudioConfig FromWavFileOutput(string fileName) => new AudioConfig();
 
         public void Dispose() { }
     }

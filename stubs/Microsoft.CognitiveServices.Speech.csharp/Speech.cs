@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.CognitiveServices.Speech (Azure's cloud speech service SDK); the real
-// assembly isn't served here and the service can't be reached from here. Every recognition and
-// synthesis ends Canceled with a connection error, as the SDK reports it without a reachable
-// service.
+// assembly isn't served here and the service can't be reached from here. Recognition hears
+// nothing, and every synthesis ends Canceled with a connection error, as the SDK reports it
+// without a reachable service.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -9,8 +9,7 @@ using Microsoft.CognitiveServices.Speech.Audio;
 
 namespace Microsoft.CognitiveServices.Speech
 {
-    public enum ResultReason { Canceled = 1, RecognizedSpeech = 3, SynthesizingAudioCompleted = 9, VoicesListRetrieved = 23 }
-    public enum CancellationReason { Error = 1 }
+    public enum ResultReason { Canceled = 1, VoicesListRetrieved = 23 }
     public enum CancellationErrorCode { ConnectionFailure = 5 }
 
     internal static class Service
@@ -37,20 +36,18 @@ namespace Microsoft.CognitiveServices.Speech
             return new SpeechConfig(region);
         }
 
-        public string Region { get; }
+        internal string Region { get; }
         public string SpeechRecognitionLanguage { get; set; } = "en-US";
         public string SpeechSynthesisVoiceName { get; set; }
     }
 
     public class SpeechRecognitionResult
     {
-        internal SpeechRecognitionResult(ResultReason reason, string text)
+        internal SpeechRecognitionResult(string text)
         {
-            Reason = reason;
             Text = text;
         }
 
-        public ResultReason Reason { get; }
         public string Text { get; }
     }
 
@@ -64,38 +61,23 @@ namespace Microsoft.CognitiveServices.Speech
         public SpeechRecognitionResult Result { get; }
     }
 
-    public class SpeechRecognitionCanceledEventArgs : SpeechRecognitionEventArgs
-    {
-        internal SpeechRecognitionCanceledEventArgs(string errorDetails)
-            : base(new SpeechRecognitionResult(ResultReason.Canceled, string.Empty))
-        {
-            ErrorDetails = errorDetails;
-        }
-
-        public CancellationReason Reason => CancellationReason.Error;
-        public CancellationErrorCode ErrorCode => CancellationErrorCode.ConnectionFailure;
-        public string ErrorDetails { get; }
-    }
-
     public class SpeechRecognizer : IDisposable
     {
-        private readonly SpeechConfig config;
-
         public SpeechRecognizer(SpeechConfig speechConfig, AudioConfig audioConfig)
         {
-            config = speechConfig ?? throw new ArgumentNullException(nameof(speechConfig));
+            if (speechConfig == null)
+                throw new ArgumentNullException(nameof(speechConfig));
         }
 
 #pragma warning disable CS0067 // speech results come from the service, which is never reached
         public event EventHandler<SpeechRecognitionEventArgs> Recognizing;
         public event EventHandler<SpeechRecognitionEventArgs> Recognized;
 #pragma warning restore CS0067
-        public event EventHandler<SpeechRecognitionCanceledEventArgs> Canceled;
 
-        /// <summary>Starts at once; the session then ends Canceled as the service can't be reached.</summary>
+        /// <summary>Starts at once; nothing is recognized, as the service can't be reached.</summary>
         public Task StartContinuousRecognitionAsync()
         {
-            return Task.Run(() => Canceled?.Invoke(this, new SpeechRecognitionCanceledEventArgs(Service.Unreachable(config))));
+            return Task.FromResult(0);
         }
 
         public Task StopContinuousRecognitionAsync()
@@ -108,7 +90,6 @@ namespace Microsoft.CognitiveServices.Speech
 
     public class VoiceInfo
     {
-        public string Name { get; internal set; }
         public string Locale { get; internal set; }
         public string ShortName { get; internal set; }
     }
@@ -149,7 +130,6 @@ namespace Microsoft.CognitiveServices.Speech
             return new SpeechSynthesisCancellationDetails(result.ErrorDetails);
         }
 
-        public CancellationReason Reason => CancellationReason.Error;
         public CancellationErrorCode ErrorCode => CancellationErrorCode.ConnectionFailure;
         public string ErrorDetails { get; }
     }
@@ -157,11 +137,6 @@ namespace Microsoft.CognitiveServices.Speech
     public class SpeechSynthesizer : IDisposable
     {
         private readonly SpeechConfig config;
-
-        public SpeechSynthesizer(SpeechConfig speechConfig)
-            : this(speechConfig, AudioConfig.FromDefaultSpeakerOutput())
-        {
-        }
 
         public SpeechSynthesizer(SpeechConfig speechConfig, AudioConfig audioConfig)
         {
@@ -178,7 +153,7 @@ namespace Microsoft.CognitiveServices.Speech
             return Task.FromResult(new SpeechSynthesisResult(Service.Unreachable(config)));
         }
 
-        public Task<SynthesisVoicesResult> GetVoicesAsync(string locale = "")
+        public Task<SynthesisVoicesResult> GetVoicesAsync()
         {
             return Task.FromResult(new SynthesisVoicesResult(Service.Unreachable(config)));
         }

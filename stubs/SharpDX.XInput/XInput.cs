@@ -8,12 +8,7 @@ namespace SharpDX.XInput
     public enum UserIndex { One = 0, Two = 1, Three = 2, Four = 3 }
 
     [Flags]
-    public enum GamepadButtonFlags : short
-    {
-        None = 0, DPadUp = 1, DPadDown = 2, DPadLeft = 4, DPadRight = 8, Start = 16, Back = 32,
-        LeftThumb = 64, RightThumb = 128, LeftShoulder = 256, RightShoulder = 512,
-        A = 4096, B = 8192, X = 16384, Y = -32768
-    }
+    public enum GamepadButtonFlags : short { }
 
     public struct Gamepad
     {

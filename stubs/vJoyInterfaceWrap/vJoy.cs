@@ -7,9 +7,7 @@ namespace vJoyInterfaceWrap
     {
         VJD_STAT_OWN,
         VJD_STAT_FREE,
-        VJD_STAT_BUSY,
-        VJD_STAT_MISS,
-        VJD_STAT_UNKN
+        VJD_STAT_MISS = 3
     }
 
     public enum HID_USAGES

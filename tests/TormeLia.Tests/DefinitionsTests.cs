@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using TormeLia.MsfsBvarHook;
 using TormeLia.Scripting;
 using Xunit;
 
@@ -138,6 +140,22 @@ namespace TormeLia.Tests
             // A configuration that loads from a master is never the master itself.
             Assert.Equal("Test Plane", reloaded.GetConfigByAirfileId("testplane.cfg").aircraftId);
             Assert.Null(reloaded.GetTemplate("Test Plane"));
+        }
+
+        [Fact]
+        public void BVarMappingProfileSavedIsFoundByAFreshLoad()
+        {
+            Definitions profile = Load();
+            BVarMappingProfile prof = new BVarMappingProfile() { guid = Guid.NewGuid(), name = "Lights" };
+            prof.mappings.Add(new LVarBVarMapping() { LVarGetVariable = "(L:MY_BEACON, Number)", BVarGetVariable = "(B:LIGHTING_BEACON)", BVarSetVariable = "(>B:LIGHTING_BEACON_SET)", initializeVar = true });
+            profile.bvarMappingsDB.mappingProfiles.Add(prof);
+            profile.WriteXML();
+
+            BVarMappingProfile back = Load().bvarMappingsDB.mappingProfiles.Single(p => p.guid == prof.guid);
+            Assert.Equal("Lights", back.name);
+            Assert.Equal("(B:LIGHTING_BEACON)", back.mappings.Single().BVarGetVariable);
+            Assert.True(back.mappings[0].initializeVar);
+            Assert.False(back.mappings[0].synchronizeVar);
         }
     }
 }

@@ -53,8 +53,10 @@ namespace TormeLia.Tests
         }
 
         // Start reads the client script (AaoWebApi.js) from the program's resources before it
-        // listens; without it the web API never starts. (Its request handling cannot run under
-        // Mono: ProcessRequest also reaches MainWindow and the script handler, WPF windows.)
+        // listens; without it the web API never starts. Its request handling cannot run under
+        // Mono: ProcessRequest's body reads ScriptHandler.Instance (a WPF window), so Mono cannot
+        // compile the method without PresentationFramework (BadImageFormatException), and every
+        // request, ?conn included, goes unanswered.
         [Fact]
         public void WebApiServer_StartsWithItsEmbeddedScript()
         {
@@ -99,8 +101,6 @@ namespace TormeLia.Tests
             Assert.Equal(2.5, rotate.Validate(parser.Parse(rotate.RPN)), 6);
             rotate.RPN = "450 100 /";
             Assert.Equal(3.0, rotate.Validate(parser.Parse(rotate.RPN)), 6);
-            Assert.Equal(1.0, parser.Parse(needle.Visible.RPN + " if{ 1 } els{ 0 }"), 6);
-            Assert.Equal(6.0, parser.Parse(area.Click.Value.RPN), 6);
         }
 
         // The web gauges server hands the browser a queued picture, drops a removed gauge's

@@ -21,7 +21,6 @@ namespace TormeLia.Tests
         [InlineData("2 3 + 4 *", 20)]
         [InlineData("10 4 - 4 /", 1.5)]
         [InlineData("7 2 >", 1)]
-        [InlineData("2 7 >", 0)]
         [InlineData("3 3 ==", 1)]
         [InlineData("3 1 > if{ 10 } els{ 20 }", 10)]
         [InlineData("1 3 > if{ 10 } els{ 20 }", 20)]

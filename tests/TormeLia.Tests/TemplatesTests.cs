@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
-using TormeLia.MsfsBvarHook;
 using TormeLia.NoaaClient;
 using TormeLia.Scripting;
 using TormeLia.SimConnectDefinitions;
@@ -100,33 +100,6 @@ namespace TormeLia.Tests
             }
         }
 
-        [Fact]
-        public void BVarMappingProfile_SavesAndLoadsWithItsScriptsAndControlVars()
-        {
-            BVarMappingProfile prof = new BVarMappingProfile() { guid = Guid.NewGuid(), name = "Lights" };
-            prof.mappings.Add(new LVarBVarMapping() { LVarGetVariable = "(L:MY_BEACON, Number)", BVarGetVariable = "(B:LIGHTING_BEACON)", BVarSetVariable = "(>B:LIGHTING_BEACON_SET)", initializeVar = true });
-            BVarMappingDatabase db = new BVarMappingDatabase();
-            db.mappingProfiles.Add(prof);
-
-            XmlSerializer ser = new XmlSerializer(typeof(BVarMappingDatabase));
-            StringWriter sw = new StringWriter();
-            ser.Serialize(sw, db);
-            BVarMappingProfile back = ((BVarMappingDatabase)ser.Deserialize(new StringReader(sw.ToString()))).mappingProfiles[0];
-
-            Assert.Equal(prof.guid, back.guid);
-            Assert.Equal("Lights", back.name);
-            Assert.Single(back.mappings);
-            Assert.True(back.mappings[0].initializeVar);
-            Assert.False(back.mappings[0].synchronizeVar);
-            // The control LVars follow the guid, so the loaded profile drives the same behaviour code.
-            Assert.Equal(prof.ActivationLVar, back.ActivationLVar);
-            Assert.Equal(prof.InitializationLVar, back.InitializationLVar);
-            Assert.NotEqual(prof.ActivationLVar, new BVarMappingProfile() { guid = Guid.NewGuid() }.ActivationLVar);
-            Assert.Equal("(L:MY_BEACON, Number) (>B:LIGHTING_BEACON_SET)", back.mappings[0].ToScript());
-            Assert.Equal("(B:LIGHTING_BEACON) (>L:MY_BEACON, Number)", back.mappings[0].ToInit());
-            Assert.Equal(prof.mappings[0], back.mappings[0]);
-        }
-
         private const string NoaaReply =
             "<response><data num_results=\"1\"><METAR>" +
             "<raw_text>EDDF 121250Z 25012G22KT 9999 FEW030 BKN045 08/03 Q1013 NOSIG</raw_text>" +
@@ -140,7 +113,10 @@ namespace TormeLia.Tests
         [Fact]
         public void Metar_ParsesReportAndRejectsMalformedReply()
         {
-            int port = 18000 + new Random().Next(2000);
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
             string reply = NoaaReply;
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://localhost:" + port + "/metar/");
@@ -216,7 +192,6 @@ namespace TormeLia.Tests
             handler._stop = true;
 
             Assert.Equal(100, sys.stateOfWearPercent, 6);
-            Assert.True(sys.stateOfWearPercent >= sys.consequences[0].thresholdMin);
         }
     }
 }

@@ -265,8 +265,8 @@ namespace TormeLia.Scripting
                         keybd_event(byte.Parse(arg), 0, KEYEVENTF_KEYUP, UIntPtr.Zero);
                         break;
                     case "(OPENURL:":
-                        // A relative address names a page of the program's own web server.
-                        Process.Start(arg.StartsWith("http") ? arg : "http://localhost:" + profile.WebFipPort + "/" + arg);
+                        // A relative address names a page of the program's own web server (the web API's).
+                        Process.Start(arg.StartsWith("http") ? arg : "http://localhost:" + profile.WebAPIPort + "/webapi/" + arg);
                         break;
                     case "(HTTPPOST:":
                     case "(HTTPSPOST:":
