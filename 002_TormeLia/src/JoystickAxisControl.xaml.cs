@@ -99,6 +99,8 @@ namespace TormeLia
         {
             Hotkeys.RawAxisParams dlg = new Hotkeys.RawAxisParams(ActionString ?? "", myDefinition);
             dlg.Owner = Window.GetWindow(this);
+            dlg.MarginsChanged += (s, a) => Definitions.Instance.configChanged = true;
+            dlg.DetentsChanged += (s, a) => Definitions.Instance.configChanged = true;
             dlg.ShowDialog();
         }
 

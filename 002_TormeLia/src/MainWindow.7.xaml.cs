@@ -279,6 +279,7 @@ namespace TormeLia
 			if (!panelsPresent)
 			{
 				bEnableSaitek.IsEnabled = false;
+				bEnableSaitek.IsChecked = false;
 				bElectricalSaitek.IsEnabled = false;
 				bSaitekHardware.IsEnabled = false;
 				profile.EnableSaitekPanels = false;

@@ -245,6 +245,37 @@ namespace TormeLia
 
             InitializeComponent();
 
+            // The setting items show the stored values before WindowLoaded, which may still switch
+            // some of them off.
+            bAdminStart.IsChecked = profile.AlwaysStartAsAdmin;
+            ButtonAutoStart.IsChecked = profile.AutoStart;
+            ButtonAutoConnect.IsChecked = profile.AutoConnect;
+            ButtonAutoStartSim.IsChecked = profile.AutoStartSimulator;
+            ButtonAutoOffline.IsChecked = profile.AutoOfflineMode;
+            ButtonAutoOfflineProfile.IsChecked = profile.AutoOfflineConfig != null;
+            ButtonAutoMinimize.IsChecked = profile.AutoMinimize;
+            ButtonMinimizeToSystemTray.IsChecked = profile.MinimizeToSystemTray;
+            ButtonTopMost.IsChecked = profile.BringToFront;
+            ButtonForceConnect.IsChecked = profile.ForceConnect;
+            ButtonLVarProcessing.IsChecked = profile.LvarsInSimconnect;
+            bNetworked.IsChecked = profile.SimConnectNetworked;
+            bDesktopFips.IsChecked = profile.EnableDektopFIPs;
+            bWebFips.IsChecked = profile.EnableWebFIPs;
+            bWebFipsTransparent.IsChecked = profile.WebFipsTransparent;
+            bAutoHidePanel.IsChecked = profile.AutoHideIngamePanel;
+            bAutoHidePanelBorder.IsChecked = profile.AutoHideIngamePanelBorder;
+            bDeskWeb.IsChecked = profile.EnableDektopWebs;
+            bLockChangeDlgs.IsChecked = profile.ProtectChangeDlgs;
+            bEnableSaitek.IsChecked = profile.EnableSaitekPanels;
+            bElectricalSaitek.IsChecked = profile.SaitekIgnorePower;
+            bEnableSaitekFips.IsChecked = profile.EnableSaitekFips;
+            bEnableMidi.IsChecked = profile.EnableMidi;
+            bEnableCAN.IsChecked = profile.CanDevicesEnabled;
+            cbFindButton.IsChecked = profile.FindButton;
+            cbShowAxisValues.IsChecked = profile.AxisAdvancedMode;
+            cbLinkedElements.IsChecked = profile.LinksClosedByDefault;
+            cbCaptureDesktop.IsChecked = profile.DesktopCapture;
+
             AssemblyName asm = Assembly.GetExecutingAssembly().GetName();
             DataContext = new MainWindowView()
             {

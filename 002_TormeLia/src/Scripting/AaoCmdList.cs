@@ -118,7 +118,7 @@ namespace TormeLia.Scripting {
             aaoEvents.Add(new FlightSimEvent("TextToSpeech", "(VOICEVOLUME:xxxx)", "Change voice volume 0 to 100"));
             aaoEvents.Add(new FlightSimEvent("TextToSpeech", "(VOICEBALANCE:xxxx)", "Change voice left/right balance, -100 to 100"));
             aaoEvents.Add(new FlightSimEvent("TextToSpeech", "(VOICEMIX:ffff|vvv|bbb)", "Mix the next SPEAK output with the sound file ffff with volume vvv and balance bbb"));
-            aaoEvents.Add(new FlightSimEvent("TextToSpeech", "(VOICEEFFETCS:aaaa-bbbb-cccc)", "Apply an audio effects chain to the voice output"));
+            aaoEvents.Add(new FlightSimEvent("TextToSpeech", "(VOICEEFFECTS:aaaa-bbbb-cccc)", "Apply an audio effects chain to the voice output"));
 
             aaoEvents.Add(new FlightSimEvent("Flow control", "(ONESHOT)", "Add this to the end of your script if you want it to execute only once during a flight"));
             aaoEvents.Add(new FlightSimEvent("Flow control", "(SPLIT:xxx)", "Split the script in two and resume processing  after xxx milliseconds "));

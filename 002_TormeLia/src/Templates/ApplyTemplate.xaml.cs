@@ -37,6 +37,37 @@ namespace TormeLia.Templates
             {
                 lbTemplates.Items.Add(name);
             }
+            this.Loaded += ApplyTemplate_Loaded;
+            this.Closing += ApplyTemplate_Closing;
+        }
+
+        /// <summary>
+        /// The window opens where it was last closed, as the other dialogs do; without a usable
+        /// saved location it centres on its owner.
+        /// </summary>
+        private void ApplyTemplate_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                this.WindowStartupLocation = WindowStartupLocation.Manual;
+                this.Left = Properties.Settings.Default.ApplyTemplateWindowLocationLeft;
+                this.Top = Properties.Settings.Default.ApplyTemplateWindowLocationTop;
+            }
+            catch
+            {
+                this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            }
+        }
+
+        private void ApplyTemplate_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            try
+            {
+                Properties.Settings.Default.ApplyTemplateWindowLocationLeft = this.Left;
+                Properties.Settings.Default.ApplyTemplateWindowLocationTop = this.Top;
+                Properties.Settings.Default.Save();
+            }
+            catch { }
         }
 
         private void BApply_Click(object sender, RoutedEventArgs e)

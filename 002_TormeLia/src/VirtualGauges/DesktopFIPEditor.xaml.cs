@@ -25,6 +25,7 @@ namespace TormeLia.VirtualGauges
         private DesktopFIP preview;
         private Element selectedElement;
         private Area selectedArea;
+        private object selectedScript;
 
         public DesktopFIPEditor(DesktopFIPHandler handler, ImageManager imgManager)
         {
@@ -70,8 +71,10 @@ namespace TormeLia.VirtualGauges
         {
             elementsPanel.Children.Clear();
             areasPanel.Children.Clear();
+            scriptsPanel.Children.Clear();
             selectedElement = null;
             selectedArea = null;
+            selectedScript = null;
             if (currentGauge == null || currentGauge.gaugeDef == null) return;
             try
             {
@@ -81,13 +84,29 @@ namespace TormeLia.VirtualGauges
             catch { }
             GaugeDefinition gd = currentGauge.gaugeDef;
 
+            if (gd.background != null) elementsPanel.Children.Add(new BackgroundControl(gd.background));
             if (gd.elements != null)
             {
                 foreach (Element el in gd.elements)
                 {
+                    // an element holding only a comment is shown (and edited in place) as a comment line
+                    if (el.comment != null && el.Image == null && el.GaugeText == null && el.Input == null)
+                    {
+                        CommentControl cc = new CommentControl(el);
+                        cc.OnSelect += (ele) => selectedElement = ele;
+                        cc.OnDeSelect += (ele) => { if (selectedElement == ele) selectedElement = null; };
+                        cc.OnMoveElementUp += (ele) => MoveItem(gd.elements, ele, -1);
+                        cc.OnMoveElementDown += (ele) => MoveItem(gd.elements, ele, 1);
+                        cc.OnControlDropped += (target, drop) => DropItem(gd.elements, target, drop);
+                        elementsPanel.Children.Add(cc);
+                        continue;
+                    }
                     ElementControl ec = new ElementControl(el);
                     ec.OnSelect += (ele) => selectedElement = ele;
                     ec.OnDeSelect += (ele) => { if (selectedElement == ele) selectedElement = null; };
+                    ec.OnMoveElementUp += (ele) => MoveItem(gd.elements, ele, -1);
+                    ec.OnMoveElementDown += (ele) => MoveItem(gd.elements, ele, 1);
+                    ec.OnControlDropped += (target, drop) => DropItem(gd.elements, target, drop);
                     elementsPanel.Children.Add(ec);
                 }
             }
@@ -96,7 +115,47 @@ namespace TormeLia.VirtualGauges
                 MouseAreaControl mc = new MouseAreaControl(a);
                 mc.OnSelect += (area) => selectedArea = area;
                 mc.OnDeSelect += (area) => { if (selectedArea == area) selectedArea = null; };
+                mc.OnMoveElementUp += (area) => MoveItem(AreaList(gd, area), area, -1);
+                mc.OnMoveElementDown += (area) => MoveItem(AreaList(gd, area), area, 1);
+                mc.OnControlDropped += (target, drop) => DropItem(AreaList(gd, target), target, drop);
                 areasPanel.Children.Add(mc);
+            }
+
+            if (gd.Visible != null)
+            {
+                VisibilityControl vc = new VisibilityControl(gd);
+                vc.OnSelect += (v) => selectedScript = v;
+                vc.OnDeSelect += (v) => { if (selectedScript == v) selectedScript = null; };
+                scriptsPanel.Children.Add(vc);
+            }
+            if (gd.initialize != null)
+            {
+                InitializeControl ic = new InitializeControl(gd.initialize);
+                ic.OnSelect += (u) => selectedScript = u;
+                ic.OnDeSelect += (u) => { if (selectedScript == u) selectedScript = null; };
+                scriptsPanel.Children.Add(ic);
+            }
+            if (gd.updates != null)
+            {
+                foreach (Update u in gd.updates)
+                {
+                    UpdateControl uc = new UpdateControl(u);
+                    uc.OnSelect += (upd) => selectedScript = upd;
+                    uc.OnDeSelect += (upd) => { if (selectedScript == upd) selectedScript = null; };
+                    scriptsPanel.Children.Add(uc);
+                }
+            }
+            if (gd.macros != null)
+            {
+                foreach (Macro m in gd.macros)
+                {
+                    MacroControl mac = new MacroControl(m);
+                    mac.OnSelect += (mcr) => selectedScript = mcr;
+                    mac.OnDeSelect += (mcr) => { if (selectedScript == mcr) selectedScript = null; };
+                    mac.OnMoveElementUp += (mcr) => MoveItem(gd.macros, mcr, -1);
+                    mac.OnMoveElementDown += (mcr) => MoveItem(gd.macros, mcr, 1);
+                    scriptsPanel.Children.Add(mac);
+                }
             }
 
             if (preview == null)
@@ -133,6 +192,45 @@ namespace TormeLia.VirtualGauges
                 }
             }
             return list;
+        }
+
+        /// <summary>
+        /// The list of the mouse group that holds the area (areas move only within their group).
+        /// </summary>
+        private static List<Area> AreaList(GaugeDefinition gd, Area area)
+        {
+            foreach (TormeLia.SaitekPanels.XmlConfiguration.Mouse m in gd.mouses)
+            {
+                if (m.areas == null) continue;
+                foreach (Area a in m.areas)
+                {
+                    if (a.areas != null && a.areas.Contains(area)) return a.areas;
+                }
+            }
+            return new List<Area>();
+        }
+
+        /// <summary>
+        /// Moves an item one place up (-1) or down (1) in its list; the list order is the drawing order.
+        /// </summary>
+        private void MoveItem<T>(List<T> list, T item, int step)
+        {
+            int i = list.IndexOf(item);
+            if (i < 0 || i + step < 0 || i + step >= list.Count) return;
+            list.RemoveAt(i);
+            list.Insert(i + step, item);
+            ShowGauge();
+        }
+
+        /// <summary>
+        /// Puts the dragged item before the one it was dropped on.
+        /// </summary>
+        private void DropItem<T>(List<T> list, T target, T drop)
+        {
+            if (list.IndexOf(target) < 0 || list.IndexOf(drop) < 0 || list.IndexOf(target) == list.IndexOf(drop)) return;
+            list.Remove(drop);
+            list.Insert(list.IndexOf(target), drop);
+            ShowGauge();
         }
 
         private void bNew_Click(object sender, RoutedEventArgs e)
@@ -183,6 +281,12 @@ namespace TormeLia.VirtualGauges
             OpenElementEditor(el);
         }
 
+        private void bAddComment_Click(object sender, RoutedEventArgs e)
+        {
+            if (currentGauge == null || currentGauge.gaugeDef == null) return;
+            AddElement(new Element() { comment = "Comment" });
+        }
+
         private void AddElement(Element el)
         {
             GaugeDefinition gd = currentGauge.gaugeDef;
@@ -193,7 +297,7 @@ namespace TormeLia.VirtualGauges
 
         private void bEditElement_Click(object sender, RoutedEventArgs e)
         {
-            if (selectedElement != null) OpenElementEditor(selectedElement);
+            if (selectedElement != null && (selectedElement.Image != null || selectedElement.GaugeText != null || selectedElement.Input != null)) OpenElementEditor(selectedElement);
         }
 
         private void OpenElementEditor(Element el)
@@ -267,6 +371,69 @@ namespace TormeLia.VirtualGauges
                     if (a.areas != null) a.areas.Remove(selectedArea);
                 }
             }
+            ShowGauge();
+        }
+
+        private void bAddMacro_Click(object sender, RoutedEventArgs e)
+        {
+            if (currentGauge == null || currentGauge.gaugeDef == null) return;
+            OpenScriptEditor(new Macro());
+        }
+
+        private void bAddUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            if (currentGauge == null || currentGauge.gaugeDef == null) return;
+            OpenScriptEditor(new Update() { Script = "", Frequency = 1 });
+        }
+
+        private void bEditScript_Click(object sender, RoutedEventArgs e)
+        {
+            if (selectedScript != null) OpenScriptEditor(selectedScript);
+        }
+
+        /// <summary>
+        /// Opens the editor of a macro, update, initialize or visibility part; a new macro or update
+        /// joins the gauge's list on its first apply.
+        /// </summary>
+        private void OpenScriptEditor(object part)
+        {
+            GaugeDefinition gd = currentGauge.gaugeDef;
+            Window editor;
+            if (part is Macro m)
+            {
+                MacroEditor me = new MacroEditor(m);
+                me.OnApplyChanges += () => { if (gd.macros == null) gd.macros = new List<Macro>(); if (!gd.macros.Contains(m)) gd.macros.Add(m); ShowGauge(); };
+                editor = me;
+            }
+            else if (part is Visible v)
+            {
+                VisibilityEditor ve = new VisibilityEditor(v);
+                ve.OnApplyChanges += ShowGauge;
+                editor = ve;
+            }
+            else if (part == gd.initialize)
+            {
+                InitializeEditor ie = new InitializeEditor(gd.initialize);
+                ie.OnApplyChanges += ShowGauge;
+                editor = ie;
+            }
+            else
+            {
+                Update u = (Update)part;
+                UpdateEditor ue = new UpdateEditor(u);
+                ue.OnApplyChanges += () => { if (gd.updates == null) gd.updates = new List<Update>(); if (!gd.updates.Contains(u)) gd.updates.Add(u); ShowGauge(); };
+                editor = ue;
+            }
+            editor.Owner = this;
+            editor.ShowDialog();
+        }
+
+        private void bRemoveScript_Click(object sender, RoutedEventArgs e)
+        {
+            if (selectedScript == null) return;
+            GaugeDefinition gd = currentGauge.gaugeDef;
+            if (selectedScript is Macro m && gd.macros != null) gd.macros.Remove(m);
+            else if (selectedScript is Update u && gd.updates != null) gd.updates.Remove(u);
             ShowGauge();
         }
 

@@ -880,6 +880,7 @@ namespace TormeLia.VirtualGauges
                 }
 
             SetIpLabel();
+            tbColumns.Text = profile.WebFipColumns.ToString();
             gaugeList.Sort();
 
             if( this.offlineMode && this.currentConfig != null)
@@ -1949,6 +1950,7 @@ namespace TormeLia.VirtualGauges
                 profile.WebFipColumns += 1;
             if( e.Delta < 0 && profile.WebFipColumns > 1)
                 profile.WebFipColumns -= 1;
+            tbColumns.Text = profile.WebFipColumns.ToString();
 
             if( this.ajaxServer != null)
                 this.ajaxServer._forceRefresh.Enqueue( true );
