@@ -59,7 +59,7 @@ namespace TormeLia.Scripting
                         // RETURN ends a subroutine, whose conversation then runs out.
                         break;
                     case "(CALL:":
-                        _scriptFiFo.Enqueue(new ScriptCall(1, arg));
+                        _scriptFiFo.Enqueue(new ScriptCall(args[0], args.Skip(1).ToList()) { scriptVarValue = 1 });
                         break;
                     case "(SCRIPTFILE:":
                         LoadConversation(args, true);
@@ -283,7 +283,7 @@ namespace TormeLia.Scripting
                             SmtpClient smtpClient = new SmtpClient(profile.Mailserver, profile.Mailserverport);
                             smtpClient.EnableSsl = profile.Mailserverssl;
                             smtpClient.Credentials = new NetworkCredential(profile.Mailserveruser, profile.Mailserverpassword);
-                            MailMessage mail = new MailMessage(profile.Mailserveruser, args[0], args.Length > 1 ? args[1] : "", args.Length > 2 ? string.Join("|", args.Skip(2)) : "");
+                            MailMessage mail = new MailMessage(profile.Sendaddress, args[0], args.Length > 1 ? args[1] : "", args.Length > 2 ? string.Join("|", args.Skip(2)) : "");
                             smtpClient.SendCompleted += SmtpClient_SendCompleted;
                             smtpClient.SendAsync(mail, mail);
                         }
@@ -298,7 +298,7 @@ namespace TormeLia.Scripting
                         chatGptMessages.Add(arg);
                         break;
                     case "(CHATGPTGETRESULT:":
-                        new ChatGptQueryHandler(new List<string>(chatGptMessages), "(L:" + args[0] + ", String)", profile.ChatGptApiKey, args.Length > 1 ? args[1] : null).MakeCallAsync();
+                        new ChatGptQueryHandler(new List<string>(chatGptMessages), "(L:" + args[1] + ", String)", profile.ChatGptApiKey, args[0]).MakeCallAsync();
                         break;
                     case "(GEMINIADDMESSAGE:":
                         geminiMessages.Add(arg);
@@ -443,21 +443,21 @@ namespace TormeLia.Scripting
                             else
                             {
                                 StringStack st = new StringStack();
+                                SetStack(args[1], st, IntArg(args, 2, 0));
                                 foreach (string line in File.ReadAllLines(path))
                                     st.push(line);
-                                SetStack(args[1], st, IntArg(args, 2, 0));
                             }
                         }
                         break;
                     case "(LOADNUMFILE:":
                         {
                             NumericalStack st = new NumericalStack();
+                            SetStack(args[1], st, IntArg(args, 2, 0));
                             foreach (string line in File.ReadAllLines(DocumentsFile(args[0])))
                             {
                                 if (double.TryParse(line.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
                                     st.push(d);
                             }
-                            SetStack(args[1], st, IntArg(args, 2, 0));
                         }
                         break;
                     case "(WRITEFILE:":
@@ -495,13 +495,15 @@ namespace TormeLia.Scripting
                             string full = DocumentsFile(args[0]);
                             bool wild = Path.GetFileName(full).Contains("*") || Path.GetFileName(full).Contains("?");
                             StringStack st = new StringStack();
+                            SetStack(args[1], st, IntArg(args, 2, 0));
                             foreach (string f in Directory.GetFiles(wild ? Path.GetDirectoryName(full) : full, wild ? Path.GetFileName(full) : "*"))
                                 st.push(Path.GetFileName(f));
-                            SetStack(args[1], st, IntArg(args, 2, 0));
                         }
                         break;
                     case "(LOADIMAGE:":
                         SimVarCache.AddOrUpdateLvar("(L:" + args[1] + ", String)", Convert.ToBase64String(File.ReadAllBytes(DocumentsFile(args[0]))));
+                        if (args.Length > 3)
+                            ProcessCommand("(REPLACECOLOR:" + args[1] + "|" + args[2] + "|" + args[3] + ")");
                         break;
                     case "(WRITEIMAGE:":
                         if (SimVarCache.LocalVariables.TryGetValue("(L:" + args[1] + ", String)", out LVarValue img) && img.strVal != null)
@@ -766,6 +768,8 @@ namespace TormeLia.Scripting
             waitingRepeatCounter = 0;
             lastChecklistCommand = null;
             checklistCustomConfirmation = null;
+            if (checkListVarName != null && SimVarCache.LocalVariables.TryGetValue(checkListVarName, out LVarValue clPos))
+                clPos.dVal = 0;
             MainWindow.Instance.RemoveCustomGrammer("CHECKLIST");
         }
 
@@ -848,7 +852,7 @@ namespace TormeLia.Scripting
             if (lastSelectedVoiceMixFile.Length > 0)
             {
                 string[] mix = lastSelectedVoiceMixFile.Split('|');
-                so.mixFile = mix[0];
+                so.mixFile = Path.Combine(profile.soundPath, mix[0]);
                 so.mixVolume = IntArg(mix, 1, 100);
                 so.mixBalance = IntArg(mix, 2, 0);
                 lastSelectedVoiceMixFile = "";

@@ -59,6 +59,9 @@ namespace TormeLia.VirtualGauges
                 // reads the file and registers the gauge's pictures, as for a gauge window
                 if (File.Exists(gauge.File))
                     handler.PrepareGauge(gauge);
+                // PrepareGauge leaves the copy with the macros filled in; the definition as written is edited
+                if (gauge.gaugeDef != null && gauge.gaugeDef.macros != null && gauge.gaugeDef.macros.Count > 0)
+                    gauge.gaugeDef = XmlTools.XmlDeserialize<GaugeDefinition>(File.ReadAllText(gauge.File));
             }
             catch { }
             ShowGauge();
@@ -76,10 +79,11 @@ namespace TormeLia.VirtualGauges
             selectedArea = null;
             selectedScript = null;
             if (currentGauge == null || currentGauge.gaugeDef == null) return;
+            // the preview shows a copy with the macros filled in; the variables of edited values are registered anew
+            FlightSimGauge shown = currentGauge.Clone();
             try
             {
-                // the variables of edited values are registered anew
-                handler.PrepareGaugeAssets(currentGauge);
+                handler.PrepareGaugeAssets(shown);
             }
             catch { }
             GaugeDefinition gd = currentGauge.gaugeDef;
@@ -166,7 +170,7 @@ namespace TormeLia.VirtualGauges
                     def.xSize = gd.background.Width;
                     def.ySize = gd.background.Height;
                 }
-                preview = new DesktopFIP(-1, def, currentGauge, myImgManager);
+                preview = new DesktopFIP(-1, def, shown, myImgManager);
                 preview.Left = def.xPos;
                 preview.Top = def.yPos;
                 preview.Width = def.xSize;
@@ -175,7 +179,7 @@ namespace TormeLia.VirtualGauges
             }
             else
             {
-                preview.SetCurrentGauge(currentGauge);
+                preview.SetCurrentGauge(shown);
             }
         }
 
