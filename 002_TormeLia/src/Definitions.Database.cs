@@ -574,14 +574,14 @@ namespace TormeLia
             return list != null ? new GaugesDefinitionFile(folder, list) : null;
         }
 
-        /// <summary>The user's own gauges: every definition file in the UserGauges folder.</summary>
+        /// <summary>The user's own gauges: every definition file in the UserGauges folder, with its definition read.</summary>
         public void LoadUserGauges()
         {
             string folder = userGaugesPath;
             LogiFlightSim list = new LogiFlightSim() { GaugeList = new List<FlightSimGauge>() };
             foreach (string file in Directory.GetFiles(folder, "*.xml"))
             {
-                list.GaugeList.Add(new FlightSimGauge() { RootFolder = "Absolute", File = file, buttons = new List<FlightSimGaugeButton>() });
+                list.GaugeList.Add(new FlightSimGauge() { RootFolder = "Absolute", File = file, buttons = new List<FlightSimGaugeButton>(), gaugeDef = ReadXmlFile<GaugeDefinition>(file) });
             }
             userGauges = new GaugesDefinitionFile(folder, list);
         }

@@ -51,10 +51,10 @@ namespace TormeLia
             return folders;
         }
 
-        /// <summary>InstalledPackagesPath of the simulator's UserCfg.opt, null if not found.</summary>
+        /// <summary>InstalledPackagesPath of the simulator's UserCfg.opt (the store version's wins), null if not found.</summary>
         private static string ReadPackagesPath()
         {
-            foreach (string folder in SimulatorConfigFolders())
+            foreach (string folder in SimulatorConfigFolders().OrderBy(f => !f.Contains("Microsoft.FlightSimulator_")))
             {
                 try
                 {

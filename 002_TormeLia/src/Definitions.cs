@@ -172,8 +172,7 @@ namespace TormeLia
             ReadParameters();
             ReadDatabaseXML();
             LoadGauges();
-            if (Directory.Exists(Path.Combine(userDocumentsPath, "TormeLia Files", "UserGauges")))
-                LoadUserGauges();
+            LoadUserGauges();
             this.MsfsPackagesPath = ReadPackagesPath();
         }
 
@@ -320,7 +319,7 @@ namespace TormeLia
         public List<DesktopFipTemplate> DesktopFipTemplates { get { return parameters.desktopFipTemplates ?? (parameters.desktopFipTemplates = new List<DesktopFipTemplate>()); } }
         public List<DesktopFipTemplate> WebFipTemplates { get { return parameters.webFipTemplates ?? (parameters.webFipTemplates = new List<DesktopFipTemplate>()); } }
 
-        /// <summary>The default layouts are stored by guid; null clears them.</summary>
+        /// <summary>The default layouts are stored by guid; null clears them. The web default may be a cockpit (desktop) layout.</summary>
         public DesktopFipTemplate DefaultDesktopTemplate
         {
             get { return GetDesktopTemplate(parameters.defaultDesktopTemplate); }
@@ -328,7 +327,7 @@ namespace TormeLia
         }
         public DesktopFipTemplate DefaultWebTemplate
         {
-            get { return GetWebTemplate(parameters.defaultWebTemplate); }
+            get { return GetWebTemplate(parameters.defaultWebTemplate) ?? GetDesktopTemplate(parameters.defaultWebTemplate); }
             set { parameters.defaultWebTemplate = value != null ? value.guid : Guid.Empty; }
         }
         public DesktopWebTemplate DefaultDeskWebTemplate

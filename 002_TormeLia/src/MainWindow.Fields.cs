@@ -101,7 +101,7 @@ namespace TormeLia
         private bool reloadPlan = false;
         private int reloadCount = 0;
         /// <summary>
-        /// Read by the gauge and panel handler threads to follow whether an aircraft is loaded.
+        /// Whether an aircraft is loaded and its assignments are being processed.
         /// </summary>
         public static volatile bool ProcessingActive = false;
 
@@ -242,6 +242,8 @@ namespace TormeLia
             midiAxisCfgs = new List<GlobalAxis>();
             comboButtonCfgs = new List<GlobalHotkey>();
             rockerModeEvents = new List<string>();
+            // The built-in and the user's control layers, which the assignment dialogs and panels colour by.
+            ControlLayerList.Reset(profile.UserLayers);
 
             InitializeComponent();
 
@@ -603,7 +605,7 @@ namespace TormeLia
                     NoteOnEvent non = (NoteOnEvent)me;
                     mEv = new MidiEvent(midiDeviceId, me.Channel, non.NoteNumber, non.Velocity);
                 }
-                else if (me is NoteEvent)
+                else if (me is NoteEvent && me.CommandCode != MidiCommandCode.KeyAfterTouch)
                 {
                     mEv = new MidiEvent(midiDeviceId, me.Channel, ((NoteEvent)me).NoteNumber, 0);
                 }

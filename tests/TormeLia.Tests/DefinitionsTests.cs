@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using TormeLia.MsfsBvarHook;
 using TormeLia.Scripting;
+using TormeLia.VirtualGauges;
 using Xunit;
 
 namespace TormeLia.Tests
@@ -48,12 +49,17 @@ namespace TormeLia.Tests
             profile.WebFipPort = 44001;
             profile.AutoConnect = false;
             profile.SpeechRecognizerLocale = "de-DE";
+            // The web default may be a cockpit layout.
+            DesktopFipTemplate cockpit = new DesktopFipTemplate() { guid = Guid.NewGuid(), title = "Cockpit" };
+            profile.DesktopFipTemplates.Add(cockpit);
+            profile.DefaultWebTemplate = cockpit;
             profile.WriteXML();
 
             Definitions reloaded = Load();
             Assert.Equal(44001, reloaded.WebFipPort);
             Assert.False(reloaded.AutoConnect);
             Assert.Equal("de-DE", reloaded.SpeechRecognizerLocale);
+            Assert.Equal("Cockpit", reloaded.DefaultWebTemplate.title);
         }
 
         [Theory]

@@ -97,6 +97,10 @@ namespace TormeLia.Tests
             ga.SetMidiEvent(2, 1, 7);
             Assert.StartsWith(ga.AssignmentId, new MidiAxisEvent(2, 1, 7, 64, 0, 127).EventId());
             Assert.False(new MidiAxisEvent(2, 1, 8, 64, 0, 127).EventId().StartsWith(ga.AssignmentId));
+
+            // A recognized phrase carries the id of its voice button (set up as the recognizers do).
+            GlobalHotkey voice = new GlobalHotkey(true) { voiceCommand = "gear up", midiDeviceId = -2, midiChannel = 1, midiEvent = 1, midiEncoder = MidiEncoderType.CLICK };
+            Assert.Equal(voice.AssignmentId, new VoiceControl.VoiceEvent(-2, 1, 1, 127).EventId());
         }
 
         // A cached control in rocker mode turns its movement into encoder turns: up is

@@ -104,7 +104,8 @@ namespace TormeLia.Tests
         }
 
         // The web gauges server hands the browser a queued picture, drops a removed gauge's
-        // pictures, serves its page, and passes clicks and wheel turns on to _mouseEvents.
+        // pictures, serves its page, and passes clicks and wheel turns on to _mouseEvents and typed
+        // input to _inputEvents.
         [Fact]
         public void WebFipServer_ServesQueuedImageAndTakesMouseEvents()
         {
@@ -139,6 +140,13 @@ namespace TormeLia.Tests
                 Assert.True(server._mouseEvents.TryDequeue(out WebMouseEvent wheel));
                 Assert.Equal(MOUSE_EVT_TYPE.WHEEL, wheel.type);
                 Assert.Equal(-1, wheel.delta);
+
+                // typed input: the page sends the text UTF-8 encoded, with gauge and element number
+                Text(Send(url + "?input=" + Uri.EscapeDataString("12\u00b05 \u00fc") + "&g=3&e=2"));
+                Assert.True(server._inputEvents.TryDequeue(out WebInputEvent input));
+                Assert.Equal(3, input.gaugeId);
+                Assert.Equal(2, input.elenum);
+                Assert.Equal("12\u00b05 \u00fc", input.value);
 
                 server._toRemove.Enqueue(3);
                 Assert.Equal(404, (int)Send(url + "?img=3_1").StatusCode);

@@ -6,13 +6,13 @@
 //   pulllvars / pullstringlvars [{var}]          cached values come back in the answer
 //   setvars                     [{var, value}]   "(>X:..." written, or a (B: var stored
 //   setstringvars               [{var, value}]
-//   triggers                    [{evt, value}]   script name or event, e.g. "(>K:AP_MASTER)"
+//   triggers                    [{evt, value}]   event or script name as "(>K:NAME)", e.g. "(>K:AP_MASTER)"
 //   scripts                     [{code}]         RPN code
 //   releasevars                 [{var}]
 //   files                       [{fname, lvar, content, base64, isvirtual, part, of}]
 //   buttons                     [{dev, chn, btn, bval}]   bval -1 (or missing) = press and release
 //   axis                        [{dev, chn, axis, value, devMin, devMax}]
-//   deviceId                    commands queued for this device come back in "commands"
+//   deviceId                    commands queued for this device come back in "commands" (and leave the queue)
 var AaoWebApi = (function () {
     var api = {
         url: "<AAO_URL>/",
@@ -21,11 +21,11 @@ var AaoWebApi = (function () {
 
     // Posts the command object; callback(answer) gets the object with the values filled in.
     api.send = function (cmd, callback) {
-        if (api.deviceId && !cmd.deviceId) cmd.deviceId = api.deviceId;
         var x = new XMLHttpRequest();
         x.open("POST", api.url, true);
         // plain text keeps cross-origin pages free of a preflight request, which the server does not answer
-        x.setRequestHeader("Content-Type", "text/plain");
+        // the server reads the body in the charset named here (else the system code page)
+        x.setRequestHeader("Content-Type", "text/plain; charset=UTF-8");
         x.onload = function () {
             if (x.status == 200 && callback) {
                 var answer = null;
@@ -36,13 +36,15 @@ var AaoWebApi = (function () {
         x.send(JSON.stringify(cmd));
     };
 
-    // callback(true|false): whether the program answers.
+    // callback(true|false): whether the program answers. Asked with an empty command: the "?conn"
+    // answer names Access-Control-Allow-Origin twice, which browsers refuse across origins.
     api.connected = function (callback) {
         var x = new XMLHttpRequest();
-        x.open("GET", api.url + "?conn=1", true);
-        x.onload = function () { callback(x.status == 200 && x.responseText == "OK"); };
+        x.open("POST", api.url, true);
+        x.setRequestHeader("Content-Type", "text/plain; charset=UTF-8");
+        x.onload = function () { callback(x.status == 200 && x.responseText.charAt(0) == "{"); };
         x.onerror = function () { callback(false); };
-        x.send();
+        x.send("{}");
     };
 
     function vars(names) {

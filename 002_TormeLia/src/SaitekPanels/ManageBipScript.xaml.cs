@@ -196,7 +196,7 @@ namespace TormeLia.SaitekPanels
                 if (AaoMessageBox.Show(this, "Do you really want to delete <" + this.tbScriptname.Text + ">?", "AxisAndOhs", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     string scriptName = this.tbScriptname.Text;
-                    Definitions.Instance.DeleteScript(scriptName, false);
+                    Definitions.Instance.DeleteScript(Definitions.BIP_SCRIPT_GROUP + "-" + scriptName, false);
                     this.currentScript = null;
                     this.bUpdate.IsEnabled = false;
                     this.tbScriptname.Text = "";

@@ -33,6 +33,8 @@ namespace TormeLia.VirtualGauges
         // bumped on each forced refresh; the page reloads its layout when it sees a new value
         private int layoutVersion = 0;
         private string page;
+        // drains the queues while no page polls, so the handler's updates don't pile up
+        private System.Threading.Timer drainTimer;
 
         protected HttpListener Listener;
         protected bool IsStarted;
@@ -42,6 +44,8 @@ namespace TormeLia.VirtualGauges
             if (IsStarted) return false;
             try
             {
+                if (drainTimer == null)
+                    drainTimer = new System.Threading.Timer(_ => DrainQueues(), null, 100, 100);
                 if (page == null)
                 {
                     using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TormeLia.Resources.WebFips.html"))
@@ -65,6 +69,8 @@ namespace TormeLia.VirtualGauges
 
         public void Stop()
         {
+            drainTimer?.Dispose();
+            drainTimer = null;
             if (Listener != null)
             {
                 Listener.Close();
@@ -136,7 +142,8 @@ namespace TormeLia.VirtualGauges
             response.Headers.Add("Cache-Control", "no-cache");
 
             DrainQueues();
-            var query = request.QueryString;
+            // UTF-8, as the page encodes; request.QueryString would decode with the system code page
+            var query = System.Web.HttpUtility.ParseQueryString(request.Url.Query, Encoding.UTF8);
 
             if (query["evt"] != null)
             {

@@ -11,6 +11,14 @@ namespace TormeLia.VoiceControl
         }
 
         /// <summary>
+        /// Same form as GlobalHotkey.AssignmentId for voice buttons.
+        /// </summary>
+        public override string EventId()
+        {
+            return BUTTON_TYPE.VOICE.ToString() + deviceId + "-" + midiChannel + "-" + eventId + "-" + encoderType;
+        }
+
+        /// <summary>
         /// A fresh copy with a new timestamp, so the held template can be sent again.
         /// </summary>
         public VoiceEvent Clone()
