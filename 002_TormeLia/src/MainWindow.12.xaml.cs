@@ -102,6 +102,10 @@ namespace TormeLia
         }
         public void UnPauseVoiceRecognition()
         {
+            if (this.voiceRecog != null)
+            {
+                this.voiceRecog._control.Enqueue(TormeLia.VoiceControl.VoiceRecCmd.UNPAUSE);
+            }
         }
 
         private void cbTtsloopback_Click(object sender, RoutedEventArgs e)

@@ -19,6 +19,10 @@ namespace TormeLia.Audio
 		CancellationTokenSource tokenSource = null;
 		private bool ended = false;
 
+		/// <summary>
+		/// Raised once when a timed signal has played out; not after Stop, Close or Cancel, so a
+		/// late event of a stopped signal cannot remove a newer one of the same id.
+		/// </summary>
 		public event EventHandler MediaEnded;
 
 		/// <summary>
@@ -51,6 +55,7 @@ namespace TormeLia.Audio
 
 		public void Stop()
 		{
+			ended = true;
 			try
 			{
 				if (this.waveOut != null)
@@ -62,6 +67,7 @@ namespace TormeLia.Audio
 
 		public void Close()
 		{
+			ended = true;
 			try
 			{
 				if (this.waveOut != null)

@@ -27,9 +27,10 @@ namespace TormeLia.SaitekPanels
         };
 
         /// <summary>
-        /// Wheel position of the previous report; the first report only sets it.
+        /// Wheel position of the previous report, -1 until the first report, which only sets it.
+        /// (OnReport clears firstInput before ProcessInput runs, so that flag cannot tell.)
         /// </summary>
-        int lastPosition = 0;
+        int lastPosition = -1;
 
         public TrimWheel(HidDevice device, bool hasDisplay, bool hasInput) : base(device, hasDisplay, hasInput)
         {
@@ -39,6 +40,7 @@ namespace TormeLia.SaitekPanels
         protected override void Revive()
         {
             firstInput = true;
+            lastPosition = -1;
         }
 
         protected override void ProcessInput(byte[] data)
@@ -47,11 +49,10 @@ namespace TormeLia.SaitekPanels
                 return;
 
             int position = data[0];
-            if (firstInput)
+            if (lastPosition < 0)
             {
                 // The first report tells where the wheel stands, it is no movement.
                 lastPosition = position;
-                firstInput = false;
                 return;
             }
 

@@ -40,6 +40,11 @@ namespace TormeLia.Scripting
                     {
                         repl = "(>R:assiStrvar" + (queries++) + ")";
                     }
+                    else if (item.Contains("K:2:") || item.Contains("K:3:") || item.Contains("K:4:") || item.Contains("K:5:"))
+                    {
+                        char n = item.Contains("K:2:") ? '2' : item.Contains("K:3:") ? '3' : item.Contains("K:4:") ? '4' : '5';
+                        repl = "(>R:assiMultivar|" + n + "|" + (queries++) + ")";
+                    }
                     else
                     {
                         repl = "(>R:assivar" + (queries++) + ")";

@@ -40,7 +40,7 @@ namespace TormeLia.SimConnectDefinitions
 
         /// <summary>
         /// Rebuilds the catalogue: the user's custom events (profile.custEvtDb), then every
-        /// simulator event name of GaugesH that is not there yet. Callers run SortLists after it.
+        /// simulator event name of GaugesH that is not there yet, then sorts and groups them.
         /// </summary>
         public void Reset()
         {
@@ -52,6 +52,7 @@ namespace TormeLia.SimConnectDefinitions
                 simEvents.AddRange(custDb.customEvents);
             }
             GaugesH.MergeEvents(simEvents);
+            SortLists();
         }
 
         /// <summary>

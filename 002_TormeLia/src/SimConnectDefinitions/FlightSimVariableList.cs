@@ -37,7 +37,7 @@ namespace TormeLia.SimConnectDefinitions
 
         /// <summary>
         /// Rebuilds the catalogue from the user's custom variables (profile.custEvtDb) and the
-        /// scanned local variables. Callers run SortLists after it.
+        /// scanned local variables, then sorts and groups them.
         /// </summary>
         public void Reset()
         {
@@ -49,6 +49,7 @@ namespace TormeLia.SimConnectDefinitions
                 simVars.AddRange(custDb.customVariables);
             }
             simVars.AddRange(localSimvars);
+            SortLists();
         }
 
         public void ResetLocalSimvars()
