@@ -88,8 +88,8 @@ namespace TormeLia.VirtualGauges
             backgroundBmp = null;
 
             GaugeDefinition gd = gauge.gaugeDef;
-            refWidth = myDefinition.xSize > 0 ? myDefinition.xSize : 240;
-            refHeight = myDefinition.ySize > 0 ? myDefinition.ySize : 240;
+            refWidth = 240;
+            refHeight = 240;
             if (gd.background != null && gd.background.Width > 0 && gd.background.Height > 0)
             {
                 refWidth = gd.background.Width;
@@ -268,7 +268,7 @@ namespace TormeLia.VirtualGauges
                 script = (double.TryParse(tb.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d.ToString(CultureInfo.InvariantCulture) : "0") + " (>" + setVar + ")";
             }
             OnSendScript?.Invoke(script);
-            gaugeCanvas.Focus();
+            System.Windows.Input.Keyboard.ClearFocus();
         }
 
         private void gaugeCanvas_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

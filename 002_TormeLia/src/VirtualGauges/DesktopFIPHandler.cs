@@ -1101,7 +1101,7 @@ namespace TormeLia.VirtualGauges
                     def.myFip.myControl.OnSelect -= MyFipControl_OnSelect;
                     def.myFip.myControl.OnDeSelect -= MyFipControl_OnDeSelect;
                     def.myFip.myControl.OnResetPosAndSize -= MyControl_OnResetPosAndSize;
-                    def.myFip.myControl.OnReloadConfig += MyControl_OnReloadConfig;
+                    def.myFip.myControl.OnReloadConfig -= MyControl_OnReloadConfig;
                     def.myFip.myControl.OnPrepareGauge -= MyControl_OnPrepareGauge;
                     def.myFip.myControl.OnMoveFullUp -= MyControl_OnMoveFullUp;
                     def.myFip.myControl.OnMoveFullLeft -= MyControl_OnMoveFullLeft;
@@ -2083,7 +2083,7 @@ namespace TormeLia.VirtualGauges
                             fip.myDefinition.myFip.myControl.OnSelect -= MyFipControl_OnSelect;
                             fip.myDefinition.myFip.myControl.OnDeSelect -= MyFipControl_OnDeSelect;
                             fip.myDefinition.myFip.myControl.OnResetPosAndSize -= MyControl_OnResetPosAndSize;
-                            fip.myDefinition.myFip.myControl.OnReloadConfig += MyControl_OnReloadConfig;
+                            fip.myDefinition.myFip.myControl.OnReloadConfig -= MyControl_OnReloadConfig;
                             fip.myDefinition.myFip.myControl.OnPrepareGauge -= MyControl_OnPrepareGauge;
                             fip.myControl.OnMoveFullUp -= MyControl_OnMoveFullUp;
                             fip.myControl.OnMoveFullLeft -= MyControl_OnMoveFullLeft;

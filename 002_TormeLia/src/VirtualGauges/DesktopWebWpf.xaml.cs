@@ -65,6 +65,7 @@ namespace TormeLia.VirtualGauges
                 try
                 {
                     webView.Source = new Uri(myDefinition.url);
+                    if (myDefinition.zoom > 0) webView.ZoomFactor = myDefinition.zoom / 100.0;
                 }
                 catch { }
             }
@@ -76,7 +77,7 @@ namespace TormeLia.VirtualGauges
 
         private void WebView_NavigationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs e)
         {
-            // a new page starts unzoomed
+            // keeps the panel zoom after each page load
             if (myDefinition.zoom > 0)
             {
                 webView.ZoomFactor = myDefinition.zoom / 100.0;
