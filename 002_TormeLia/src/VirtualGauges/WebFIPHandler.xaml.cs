@@ -1006,6 +1006,9 @@ namespace TormeLia.VirtualGauges
                         _trytop = _fip.myDefinition.yPos;
                     }
                 }
+            // Laid out in rows of three from the top-left-most gauge, as the desktop gauges are.
+            _fipdef.xPos = _tryleft + ( this.activeFips.Count % 3 ) * 240;
+            _fipdef.yPos = _trytop + ( this.activeFips.Count / 3 ) * 240;
             _fipdef.xSize = 240;
             _fipdef.ySize = 240;
             this.CreateWebFip( _fipdef );
