@@ -51,30 +51,30 @@ namespace TormeLia
 
                 // MFD Zoom In/Out bindings and Interception:
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_ZOOMIN_BUTTON",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_ZOOM_IN);
+                    EVENTS.MFD_ZOOM_IN);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_ZOOMOUT_BUTTON",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_ZOOM_OUT);
+                    EVENTS.MFD_ZOOM_OUT);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_PAGE_KNOB_INC",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_PAGE_UP);
+                    EVENTS.MFD_PAGE_UP);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_PAGE_KNOB_DEC",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_PAGE_DOWN);
+                    EVENTS.MFD_PAGE_DOWN);
                 // GPS FLIGHTPLAN BINDING:
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "GPS_FLIGHTPLAN_BUTTON",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.GPS_FLIGHTPLAN_BUTTON);
+                    EVENTS.GPS_FLIGHTPLAN_BUTTON);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_FLIGHTPLAN_BUTTON",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.DISPLAY_FLIGHTPLAN);
+                    EVENTS.DISPLAY_FLIGHTPLAN);
 
                 // Bind SoftkeyFunctions:
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY1",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_APTS);
+                    EVENTS.MFD_SHOW_APTS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY2",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_VORS);
+                    EVENTS.MFD_SHOW_VORS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY3",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_NDBS);
+                    EVENTS.MFD_SHOW_NDBS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY4",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_WPTS);
+                    EVENTS.MFD_SHOW_WPTS);
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "G1000_MFD_SOFTKEY5",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.MFD_SHOW_TCAS);
+                    EVENTS.MFD_SHOW_TCAS);
 
                 // Attach softkey events to notification group:
                 Sim.Connect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GPS_GROUP, EVENTS.MFD_ZOOM_IN, false);
@@ -97,7 +97,7 @@ namespace TormeLia
 
                 // Handle Screenshot events
                 EventAssignmentCache.Instance.BindEvent(Sim.Connect, "CAPTURE_SCREENSHOT",
-                    (ScriptHandlerWorker.EVENTS)EVENTS.SCREENSHOT);
+                    EVENTS.SCREENSHOT);
                 Sim.Connect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENT_GROUP, 
                     EVENTS.SCREENSHOT, false);
 

@@ -560,7 +560,7 @@ namespace TormeLia
                 catch
                 {
                 }
-                Scripting.EventAssignmentCache.Instance.ClearCache();
+                EventAssignmentCache.Instance.ClearCache();
                 VariableAssignmentCache.Instance.ClearCache();
                 // ID allocation restarts from the base values, which is valid only because both
                 // assignment caches were cleared just above.

@@ -202,7 +202,7 @@ namespace TormeLia.SimConnectDefinitions
 
             // attachedEvent may come back as an id shared with another assignment; only a fresh id
             // gets registered for notification.
-            attachedEvent = (MainWindow.EVENTS)Scripting.EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, (Scripting.ScriptHandlerWorker.EVENTS)eventToBind);
+            attachedEvent = EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, eventToBind);
 
             //Only register for notification in case this is a new assignment
             if (attachedEvent == eventToBind)

@@ -109,7 +109,7 @@ namespace TormeLia.SimConnectDefinitions
 
             // The cache may return an id already bound to the same name, so attachedEvent can
             // differ from eventToBind.
-            attachedEvent = (MainWindow.EVENTS)Scripting.EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, (Scripting.ScriptHandlerWorker.EVENTS)eventToBind);
+            attachedEvent = EventAssignmentCache.Instance.BindEvent(Sim.Connect, SimulatorEventName, eventToBind);
 
             //Only register for notification in case this is a new assignment
             if (attachedEvent == eventToBind)
