@@ -22,6 +22,7 @@ namespace TormeLia
         public TreeViewItem tvItem;
         private readonly bool attached;
         private bool selected;
+        private Hotkeys.RawAxisParams rawDlg;
         private readonly DispatcherTimer valueTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
 
         private static readonly Brush NormalBackground = new SolidColorBrush(Color.FromRgb(0x3D, 0x3D, 0x3D));
@@ -93,6 +94,9 @@ namespace TormeLia
         {
             if (lbAxVal.Visibility == Visibility.Visible && myDefinition.valueStack != null)
                 lbAxVal.Content = myDefinition.CurrentValue.ToString();
+            // The open raw dialog shows the live position and its translated value.
+            if (rawDlg != null && myDefinition.valueStack != null && myDefinition.valueStack.Count > 0)
+                rawDlg.UpdateCurrentValue(myDefinition.CurrentValue, myDefinition.assignedAxis.Translate(myDefinition.CurrentValue));
         }
 
         private void BRaw_Click(object sender, RoutedEventArgs e)
@@ -101,7 +105,9 @@ namespace TormeLia
             dlg.Owner = Window.GetWindow(this);
             dlg.MarginsChanged += (s, a) => Definitions.Instance.configChanged = true;
             dlg.DetentsChanged += (s, a) => Definitions.Instance.configChanged = true;
+            rawDlg = dlg;
             dlg.ShowDialog();
+            rawDlg = null;
         }
 
         private void MainBorder_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

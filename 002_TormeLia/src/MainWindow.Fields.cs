@@ -460,9 +460,15 @@ namespace TormeLia
             {
                 ga.InitializeValueStack();
             }
+            // The first reading after loading (empty stack) is the starting value: no trigger, sent once.
+            bool first = ga.valueStack.Count == 0;
             int previous = ga.CurrentValue;
             ga.CurrentValue = value;
             int current = ga.CurrentValue;
+            if (first)
+            {
+                previous = current;
+            }
 
             if (fsa.TriggerMode && fsa.triggerHotkey != null)
             {
@@ -472,17 +478,19 @@ namespace TormeLia
                 if (fire && !activeHotkeys.Contains(thk))
                 {
                     // The hidden hotkey only carries the axis event name: a script is run as one,
-                    // a simulator event is bound once (the cache hands back the axis's own id).
-                    if (thk.downEvent != null && profile.IsScript(thk.downEvent.SimulatorEventName))
+                    // a simulator event is bound once (the cache hands back the axis's own id);
+                    // without an event name (keys only, or a variable target) only the keys are sent.
+                    SimConnectDefinitions.FlightSimEvent downEvent = thk.downEvent?.SimulatorEventName != null ? thk.downEvent : null;
+                    if (downEvent != null && profile.IsScript(downEvent.SimulatorEventName))
                     {
-                        thk.downEvent.type = SimConnectDefinitions.FS_EVENT_TYPE.SCRIPT;
+                        downEvent.type = SimConnectDefinitions.FS_EVENT_TYPE.SCRIPT;
                     }
-                    else if (thk.downEvent != null && thk.downEvent.attachedEvent == EVENTS.NO_EVENT && !(Sim is SimConnectWrapperOffline))
+                    else if (downEvent != null && downEvent.attachedEvent == EVENTS.NO_EVENT && !(Sim is SimConnectWrapperOffline))
                     {
-                        thk.downEvent.Bind(Sim, currentEvent++);
+                        downEvent.Bind(Sim, currentEvent++);
                     }
                     thk.Clicked(WindowState, profile.FindButton);
-                    CallKeyAction(thk.downEvent);
+                    CallKeyAction(downEvent);
                     if (fsa.HasVirtualKey())
                     {
                         SendVirtualKeys(fsa);
@@ -501,7 +509,7 @@ namespace TormeLia
                 return;
             }
 
-            if (!forceUpdate && current == previous)
+            if (!forceUpdate && !first && current == previous)
             {
                 return;
             }

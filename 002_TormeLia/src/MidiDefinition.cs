@@ -2,7 +2,7 @@ namespace TormeLia
 {
 	public enum OUTPUT_TYPE { FLOAT, INT };
 
-	public enum AXIS_TYPE { JOYSTICK, MIDI, HID };
+	public enum AXIS_TYPE { JOYSTICK, MIDI };
 
 	public enum BUTTON_TYPE { KEYBOARD, JOYSTICK, MIDI, VOICE, HOTKEY, NONE, EVENT, UNKNOWN };
 

@@ -11,8 +11,7 @@ namespace TormeLia.Hotkeys {
     /// </summary>
     public partial class RawAxisParams : Window {
         /// <summary>
-        /// Upper bound of the raw range: 65535 for HID axes, 127 for MIDI, and left at 0 for any
-        /// other type.
+        /// Upper bound of the raw range: 65535 for joystick axes, 127 for MIDI.
         /// </summary>
         GlobalAxis myDefinition;
         double axMax;
@@ -33,7 +32,7 @@ namespace TormeLia.Hotkeys {
             lbAction.Text = label;
 
             lbType.Content = myDefinition.Assigned;
-            if (myDefinition.AxisType == AXIS_TYPE.HID) {
+            if (myDefinition.AxisType == AXIS_TYPE.JOYSTICK) {
                 axMax = 65535;
             } else if (myDefinition.AxisType == AXIS_TYPE.MIDI) {
                 axMax = 127;
