@@ -355,6 +355,16 @@ namespace TormeLia
             return parameters.midiChannelPriority != null && parameters.midiChannelPriority.Contains(deviceId);
         }
 
+        /// <summary>
+        /// Marks or unmarks a MIDI input device for channel priority (MIDI devices window).
+        /// </summary>
+        public void SetMidiChannelPriority(int deviceId, bool priority)
+        {
+            if (parameters.midiChannelPriority == null) parameters.midiChannelPriority = new List<int>();
+            parameters.midiChannelPriority.Remove(deviceId);
+            if (priority) parameters.midiChannelPriority.Add(deviceId);
+        }
+
         /// <summary>Recent filter strings of a tree dialog, newest first.</summary>
         public List<string> GetFilterList(FILTER_SOURCE source)
         {

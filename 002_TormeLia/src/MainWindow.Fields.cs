@@ -398,9 +398,17 @@ namespace TormeLia
         /// Polls every joystick and gamepad that has assignments. Button and POV changes go to
         /// the input queue as DOWN/UP events; axis positions go straight to HandleAxisUpdate.
         /// A device that cannot be read is skipped and noted in joyerrs, which is logged on exit.
+        /// While a mouse axis mode is on without the mouse hook, the cursor position is read here
+        /// and a move is fed to MouseHook_MouseAction as the hook would.
         /// </summary>
         private void JoystickTimer_Tick(object sender, EventArgs e)
         {
+            if (mouseYokeActive != SimConnectDefinitions.MOUSE_ACTION.NONE && profile.MouseYokeTrim != MOUSE_YOKE_TRIM.BUTTON && !profile.DisableMouseYokeRB)
+            {
+                Point mouse = GetMousePosition();
+                if (mouse.X != lastMouseX || mouse.Y != lastMouseY)
+                    MouseHook_MouseAction(new Helpers.MouseArgs((int)Helpers.MouseMessages.WM_MOUSEMOVE, (int)mouse.X, (int)mouse.Y, 0));
+            }
             foreach (ActiveJoystick joy in activeJoysticks)
             {
                 if (!joy.UpdateState())

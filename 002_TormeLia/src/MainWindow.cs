@@ -645,6 +645,9 @@ namespace TormeLia
                         // on a MIDI driver thread.
                         MidiEvent me = new MidiEvent(midiDeviceId, e.SysexBytes);
                         _InputEventQueue.Enqueue(me);
+                        // A SysEx message has no release message: its UP is queued right after
+                        // it, so each message presses and releases its button once.
+                        _InputEventQueue.Enqueue(new MidiEvent(midiDeviceId, e.SysexBytes) { action = BUTTON_ACTION.UP });
                     }
                     catch (Exception ex)
                     {

@@ -51,7 +51,8 @@ namespace TormeLia
 
         /// <summary>
         /// A SysEx message has no channel; each distinct byte sequence is its own control, so its
-        /// event id is taken from the bytes. It only ever triggers (DOWN).
+        /// event id is taken from the bytes. It is a press (DOWN); the MIDI input queues its UP
+        /// right after it.
         /// </summary>
         public MidiEvent(int deviceId, byte[] sysexBytes) : this(deviceId, 0, SysexId(sysexBytes), 127)
         {

@@ -39,8 +39,9 @@ namespace TormeLia.SimConnectDefinitions
         }
 
         /// <summary>
-        /// Rebuilds the catalogue: the user's custom events (profile.custEvtDb), then every
-        /// simulator event name of GaugesH that is not there yet, then sorts and groups them.
+        /// Rebuilds the catalogue: the user's custom events (profile.custEvtDb), the virtual events
+        /// (flagged, so CallKeyAction hands them to ProcessAaoVirtualEvent), then every simulator
+        /// event name of GaugesH that is not there yet, then sorts and groups them.
         /// </summary>
         public void Reset()
         {
@@ -51,6 +52,8 @@ namespace TormeLia.SimConnectDefinitions
             {
                 simEvents.AddRange(custDb.customEvents);
             }
+            foreach (AAO_VIRTUAL_EVENT v in System.Enum.GetValues(typeof(AAO_VIRTUAL_EVENT)))
+                simEvents.Add(new FlightSimEvent("Virtual events", v.ToString(), "", true));
             GaugesH.MergeEvents(simEvents);
             SortLists();
         }
