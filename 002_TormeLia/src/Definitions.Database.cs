@@ -49,6 +49,8 @@ namespace TormeLia
 
         private readonly Dictionary<string, string> scriptCache = new Dictionary<string, string>();
         private readonly object saveLock = new object();
+        /// <summary>Set by RestoreDBBackup: the restored files are not written over.</summary>
+        private bool restored;
 
         #region Read / write
         /// <summary>
@@ -126,6 +128,8 @@ namespace TormeLia
         /// </summary>
         private void WriteDatabases()
         {
+            if (restored)
+                return;
             bool ok = Save(settingsFileName, WriteParameters);
             ok &= Save(configDbFile, () => WriteXmlFile(configDbFile, configDb));
             if (Save(scriptsDbFile, () => WriteXmlFile(scriptsDbFile, scriptDB)))
@@ -172,10 +176,12 @@ namespace TormeLia
         }
 
         /// <summary>
-        /// Zips the settings and databases into the documents folder and returns the zip's path.
+        /// Writes the profile as it stands (script edits held in the temporary scripts file too),
+        /// then zips the settings and databases into the documents folder and returns the zip's path.
         /// </summary>
         public string CreateDBBackup()
         {
+            WriteXML();
             string backup = Path.Combine(documentsPath, "TormeLia_Backup_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip");
             using (ZipArchive zip = ZipFile.Open(backup, ZipArchiveMode.Create))
             {
@@ -187,6 +193,62 @@ namespace TormeLia
                 }
             }
             return backup;
+        }
+
+        /// <summary>
+        /// Extracts a backup over the settings and databases and drops the temporary scripts file
+        /// of the old profile. The profile in memory is then older than its files: it is no longer
+        /// written, and the program ends.
+        /// </summary>
+        public void RestoreDBBackup(string fileName)
+        {
+            lock (saveLock)
+            {
+                using (FileStream zipToOpen = new FileStream(fileName, FileMode.Open))
+                {
+                    using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Read, false))
+                    {
+                        restored = true;
+                        File.Delete(Path.Combine(configPath, tempScriptsDbFile));
+                        foreach (ZipArchiveEntry e1 in archive.Entries)
+                        {
+                            // Each entry has its own try, so one entry that cannot be written
+                            // does not stop the rest of the restore.
+                            try
+                            {
+                                // The trailing separator makes the prefix test match whole
+                                // folder names, so a sibling folder such as "config2" does not
+                                // pass as being inside "config".
+                                string baseDir = Path.GetFullPath(Path.Combine(configPath, "."));
+                                if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                                {
+                                    baseDir += Path.DirectorySeparatorChar;
+                                }
+                                // GetFullPath resolves any ".." segments in the entry name
+                                // before the check, so the check sees where the file would
+                                // really land.
+                                string zipDest = Path.GetFullPath(Path.Combine(configPath, e1.FullName));
+                                // Entries that would land outside the config folder are
+                                // skipped rather than written.
+                                if (!zipDest.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    continue;
+                                }
+                                FileInfo fi = new FileInfo(zipDest);
+                                // The file is deleted first, so an entry replaces it
+                                // completely and the extraction does not depend on the
+                                // overwrite flag alone.
+                                if (fi.Exists)
+                                {
+                                    fi.Delete();
+                                }
+                                e1.ExtractToFile(zipDest, true);
+                            }
+                            catch { }
+                        }
+                    }
+                }
+            }
         }
 
         private T ReadXml<T>(string name) where T : class

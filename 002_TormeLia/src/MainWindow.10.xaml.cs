@@ -233,49 +233,10 @@ namespace TormeLia
                     // The simulator connection is closed before the database files are
                     // overwritten, so nothing uses them while they are being replaced.
                     ButtonDisconnect_Click(null, null);
-                    using (FileStream zipToOpen = new FileStream(openFileDialog.FileName, FileMode.Open))
-                    {
-                        using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Read, false))
-                        {
-                            foreach (ZipArchiveEntry e1 in archive.Entries)
-                            {
-                                // Each entry has its own try, so one entry that cannot be written
-                                // does not stop the rest of the restore.
-                                try
-                                {
-                                    // The trailing separator makes the prefix test match whole
-                                    // folder names, so a sibling folder such as "config2" does not
-                                    // pass as being inside "config".
-                                    string baseDir = Path.GetFullPath(Path.Combine(profile.configPath, "."));
-                                    if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                                    {
-                                        baseDir += Path.DirectorySeparatorChar;
-                                    }
-                                    // GetFullPath resolves any ".." segments in the entry name
-                                    // before the check, so the check sees where the file would
-                                    // really land.
-                                    string zipDest = Path.GetFullPath(Path.Combine(profile.configPath, e1.FullName));
-                                    // Entries that would land outside the config folder are
-                                    // skipped rather than written.
-                                    if (!zipDest.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
-                                    {
-                                        continue;
-                                    }
-                                    FileInfo fi = new FileInfo(zipDest);
-                                    // The file is deleted first, so an entry replaces it
-                                    // completely and the extraction does not depend on the
-                                    // overwrite flag alone.
-                                    if (fi.Exists)
-                                    {
-                                        fi.Delete();
-                                    }
-                                    e1.ExtractToFile(zipDest, true);
-                                }
-                                catch { }
-                            }
-                        }
-                    }
+                    profile.RestoreDBBackup(openFileDialog.FileName);
                     AaoMessageBox.Show(this, "Backup <" + openFileDialog.FileName + "> has been restored,\nshutting down now.");
+                    // WindowClosing no longer writes the profile over the restored files.
+                    System.Windows.Application.Current.Shutdown();
                 }
             }
         }

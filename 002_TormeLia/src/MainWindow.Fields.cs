@@ -277,6 +277,11 @@ namespace TormeLia
             cbShowAxisValues.IsChecked = profile.AxisAdvancedMode;
             cbLinkedElements.IsChecked = profile.LinksClosedByDefault;
             cbCaptureDesktop.IsChecked = profile.DesktopCapture;
+            cbTtsloopback.IsChecked = profile.PreventVoiceRecLoopback;
+            bScErrorThreshold.Header = "Reset connection after " + profile.ExceptionThreshold + " errors";
+            ButtonAutoOfflineProfile.Header = "Load config: " + (profile.AutoOfflineConfig != null ? profile.AutoOfflineConfig : "None");
+            // The cloud voice items are enabled only with their keys.
+            CheckApiKeys();
 
             AssemblyName asm = Assembly.GetExecutingAssembly().GetName();
             DataContext = new MainWindowView()

@@ -123,6 +123,24 @@ namespace TormeLia.Tests
         }
 
         [Fact]
+        public void RestoredBackupComesBackOnAFreshLoadAndIsNotWrittenOver()
+        {
+            Definitions profile = Load();
+            // Held in the temporary scripts file until the profile is written.
+            profile.AddNewScript(NewScript("Gear", "Up", "0 (>K:GEAR_UP)"), true, true);
+            string backup = profile.CreateDBBackup();
+            profile.AddNewScript(NewScript("Gear", "Later", "1"), true, true);
+
+            profile.RestoreDBBackup(backup);
+            profile.configChanged = true;
+            profile.WriteXML();
+
+            Definitions reloaded = Load();
+            Assert.True(reloaded.IsScript("Gear-Up"));
+            Assert.False(reloaded.IsScript("Gear-Later"));
+        }
+
+        [Fact]
         public void ConfigurationSavedIsFoundByAFreshLoadWithItsAssignments()
         {
             Definitions profile = Load();
