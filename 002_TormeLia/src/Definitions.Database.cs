@@ -565,13 +565,23 @@ namespace TormeLia
                 logIt("Could not extract the FIP gauges: " + ex.Message);
             }
             melbetraGauges = ReadGaugeList(gaugesPath, "DesktopGauges.xml");
-            saitekGauges = ReadGaugeList(gaugesPath, "SaitekGauges.xml");
+            saitekGauges = ReadGaugeList(gaugesPath, "SaitekGauges.xml") ?? new GaugesDefinitionFile(gaugesPath, new LogiFlightSim() { GaugeList = new List<FlightSimGauge>() });
         }
 
+        /// <summary>A list with the definitions of its gauges read, so that they show by name.</summary>
         private GaugesDefinitionFile ReadGaugeList(string folder, string name)
         {
             LogiFlightSim list = ReadXmlFile<LogiFlightSim>(Path.Combine(folder, name));
+            if (list != null && list.GaugeList != null)
+                foreach (FlightSimGauge g in list.GaugeList)
+                    g.gaugeDef = ReadXmlFile<GaugeDefinition>(g.RootFolder == "Relative" ? Path.Combine(folder, g.File) : g.File);
             return list != null ? new GaugesDefinitionFile(folder, list) : null;
+        }
+
+        /// <summary>Writes the FIP page list (SaitekGauges.xml), which the FIP handler pages through.</summary>
+        public void WriteSaitekGauges()
+        {
+            WriteXmlFile(Path.Combine(EnsureDir(saitekGauges.baseFolder), "SaitekGauges.xml"), saitekGauges.config);
         }
 
         /// <summary>The user's own gauges: every definition file in the UserGauges folder, with its definition read.</summary>

@@ -13,6 +13,7 @@ namespace TormeLia.Tests
     /// which Mono takes from XDG_DATA_HOME: each test points it at a fresh temporary folder, and
     /// each "fresh load" is a new profile built by the program's own constructor.
     /// </summary>
+    [Collection("Profile")]
     public class DefinitionsTests : IDisposable
     {
         private readonly string dataHome;

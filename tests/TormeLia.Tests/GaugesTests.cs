@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -12,6 +13,8 @@ using Xunit;
 
 namespace TormeLia.Tests
 {
+    // one collection with DefinitionsTests: both point the profile folder (XDG_DATA_HOME) elsewhere
+    [Collection("Profile")]
     public class GaugesTests
     {
         private static int FreePort()
@@ -50,6 +53,63 @@ namespace TormeLia.Tests
         private static string Text(HttpWebResponse resp)
         {
             return Encoding.UTF8.GetString(Bytes(resp));
+        }
+
+        // A profile built by the program's own constructor in a fresh profile folder.
+        private static void WithFreshProfile(Action<Func<Definitions>> test)
+        {
+            string old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            string dir = Path.Combine(Path.GetTempPath(), "gauge_tests_" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            try
+            {
+                test(() => (Definitions)Activator.CreateInstance(typeof(Definitions), true));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
+
+        // A fresh profile extracts the gauge set the build puts beside the program (FipGauges.zip):
+        // the desktop and FIP lists each name a gauge whose definition and pictures are there, as
+        // the handlers resolve them (RootFolder Relative, pictures in "1024" beside the definition).
+        [Fact]
+        public void ShippedGaugeSet_LoadsIntoAFreshProfile()
+        {
+            WithFreshProfile(load =>
+            {
+                Definitions profile = load();
+                foreach (GaugesDefinitionFile list in new[] { profile.melbetraGauges, profile.saitekGauges })
+                {
+                    FlightSimGauge gauge = list.config.GaugeList[0];
+                    Assert.Equal("Relative", gauge.RootFolder);
+                    Assert.Equal("Default", gauge.ToString());
+                    string pictures = Path.Combine(Path.GetDirectoryName(Path.Combine(list.baseFolder, gauge.File)), "1024");
+                    Assert.True(File.Exists(Path.Combine(pictures, gauge.gaugeDef.background.Name)));
+                    Assert.True(File.Exists(Path.Combine(pictures, gauge.gaugeDef.elements[0].Image.Name)));
+                }
+            });
+        }
+
+        // The FIP page list the pages window edits is written to SaitekGauges.xml and read back,
+        // by name, at the next start; pages may name a gauge by its full path (the user's gauges).
+        [Fact]
+        public void FipPageList_SavedIsReadBackByAFreshLoad()
+        {
+            WithFreshProfile(load =>
+            {
+                Definitions profile = load();
+                FlightSimGauge shipped = profile.saitekGauges.config.GaugeList[0];
+                string file = Path.Combine(profile.saitekGauges.baseFolder, shipped.File);
+                profile.saitekGauges.config.GaugeList = new List<FlightSimGauge>() { new FlightSimGauge() { RootFolder = "Absolute", File = file } };
+                profile.WriteSaitekGauges();
+
+                FlightSimGauge page = Assert.Single(load().saitekGauges.config.GaugeList);
+                Assert.Equal(file, page.File);
+                Assert.Equal("Default", page.ToString());
+            });
         }
 
         // Start reads the client script (AaoWebApi.js) from the program's resources before it

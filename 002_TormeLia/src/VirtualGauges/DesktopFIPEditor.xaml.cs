@@ -252,6 +252,7 @@ namespace TormeLia.VirtualGauges
                 };
                 if (profile.userGauges != null && profile.userGauges.config != null && profile.userGauges.config.GaugeList != null)
                     profile.userGauges.config.GaugeList.Add(g);
+                handler.AddGauge(g);
                 cbGauges.Items.Add(g);
                 cbGauges.SelectedItem = g;
             };

@@ -2361,6 +2361,18 @@ namespace TormeLia.VirtualGauges
             }
         }
 
+        /// <summary>
+        /// A gauge made with the editor's New is offered at once by this window and its gauges.
+        /// </summary>
+        public void AddGauge(FlightSimGauge gauge)
+        {
+            gaugeList.Add(gauge);
+            foreach (DesktopFIP fip in activeFips)
+            {
+                fip.myControl?.cbGauges.Items.Add(gauge);
+            }
+        }
+
         private void MyEditor_Closed(object sender, EventArgs e)
         {
             myEditor = null;

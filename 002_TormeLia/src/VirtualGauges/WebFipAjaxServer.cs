@@ -218,17 +218,20 @@ namespace TormeLia.VirtualGauges
 
             if (query["layout"] != null)
             {
-                // the gauges and their image items: sent when the page loads and on each new version
+                // the gauges and their image items: sent when the page loads and on each new version;
+                // transparent pages (profile setting) get no background picture (image 0)
                 StringBuilder sb = new StringBuilder();
+                bool transparent = Definitions.Instance.WebFipsTransparent;
                 lock (images)
                 {
-                    sb.Append("{\"version\": \"").Append(layoutVersion).Append("\", \"columns\": \"").Append(Columns()).Append("\", \"images\": [");
+                    sb.Append("{\"version\": \"").Append(layoutVersion).Append("\", \"columns\": \"").Append(Columns())
+                      .Append("\", \"transparent\": \"").Append(transparent ? 1 : 0).Append("\", \"images\": [");
                     bool first = true;
                     foreach (WebImageItem img in images.Values.OrderBy(i => i.gaugeIdx).ThenBy(i => i.imgIdx))
                     {
                         if (!first) sb.Append(",");
                         first = false;
-                        string kind = img.base64 == "mousearea" ? "mousearea" : img.base64 == "input" ? "input" : (img.base64 != null && img.base64.Length > 0 ? "image" : "text");
+                        string kind = transparent && img.imgIdx == 0 ? "none" : img.base64 == "mousearea" ? "mousearea" : img.base64 == "input" ? "input" : (img.base64 != null && img.base64.Length > 0 ? "image" : "text");
                         // the gauge's place and size as last updated (the layout may have moved it)
                         WebUpdateItem cur = img.wui;
                         sb.Append("{\"gaugeIdx\": \"").Append(img.gaugeIdx).Append("\", \"imgIdx\": \"").Append(img.imgIdx)
