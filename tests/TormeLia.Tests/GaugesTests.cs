@@ -163,6 +163,38 @@ namespace TormeLia.Tests
             Assert.Equal(3.0, rotate.Validate(parser.Parse(rotate.RPN)), 6);
         }
 
+        // With "Transparent Web Pages" the layout the page loads says so and lists the gauge's
+        // background (image 0) as nothing to show, so the page neither paints nor fetches it.
+        [Fact]
+        public void WebFipServer_TransparentLayoutListsNoBackground()
+        {
+            string url = "http://127.0.0.1:" + FreePort() + "/webfips/";
+            WebFipAjaxServer server = new WebFipAjaxServer();
+            Assert.True(server.Start(url));
+            bool old = Definitions.Instance.WebFipsTransparent;
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    WebImageItem img = (WebImageItem)FormatterServices.GetUninitializedObject(typeof(WebImageItem));
+                    img.gaugeIdx = 3;
+                    img.imgIdx = i;
+                    img.base64 = "AAAA";
+                    server._images.Enqueue(img);
+                }
+                Definitions.Instance.WebFipsTransparent = true;
+                string layout = Text(Send(url + "?layout=1"));
+                Assert.Contains("\"transparent\": \"1\"", layout);
+                Assert.Matches("\"imgIdx\": \"0\"[^}]*\"kind\": \"none\"", layout);
+                Assert.Matches("\"imgIdx\": \"1\"[^}]*\"kind\": \"image\"", layout);
+            }
+            finally
+            {
+                Definitions.Instance.WebFipsTransparent = old;
+                server.Stop();
+            }
+        }
+
         // The web gauges server hands the browser a queued picture, drops a removed gauge's
         // pictures, serves its page, and passes clicks and wheel turns on to _mouseEvents and typed
         // input to _inputEvents.
