@@ -3,6 +3,7 @@ using Xunit;
 
 namespace TormeLia.Tests
 {
+    [Collection("Profile")]
     public class InputTests
     {
         // The event catalogue (Add Button's event tree) holds the virtual events as their own
