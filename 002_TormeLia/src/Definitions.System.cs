@@ -146,6 +146,21 @@ namespace TormeLia
             doc.Root.Elements().Where(e => (string)e.Element("Name") == name).Remove();
             doc.Save(file);
         }
+
+        /// <summary>
+        /// Sets the active attribute of a package in the simulator's Content.xml, beside the UserCfg.opt
+        /// MsfsPackagesPath is read from; a package without its element gets one.
+        /// </summary>
+        public static void SetPackageActive(string package, bool active)
+        {
+            string file = Path.Combine(SimulatorConfigFolders().OrderBy(f => !f.Contains("Microsoft.FlightSimulator_")).First(), "Content.xml");
+            XDocument doc = File.Exists(file) ? XDocument.Load(file) : new XDocument(new XElement("Content"));
+            XElement p = doc.Root.Elements("Package").FirstOrDefault(e => (string)e.Attribute("name") == package);
+            if (p == null)
+                doc.Root.Add(p = new XElement("Package", new XAttribute("name", package)));
+            p.SetAttributeValue("active", active ? "true" : "false");
+            doc.Save(file);
+        }
         #endregion
 
         #region XInput

@@ -109,6 +109,10 @@ namespace Microsoft.FlightSimulator.SimConnect
         public void WeatherRequestObservationAtNearestStation(Enum RequestID, float lat, float lon) => throw NotOpen();
         public void WeatherRequestInterpolatedObservation(Enum RequestID, float lat, float lon, float alt) => throw NotOpen();
         public void WeatherRequestObservationAtStation(Enum RequestID, string szICAO) => throw NotOpen();
+        public void WeatherSetObservation(uint Seconds, string szMETAR) => throw NotOpen();
+        public void WeatherSetModeTheme(string szThemeName) => throw NotOpen();
+        public void WeatherSetModeGlobal() => throw NotOpen();
+        public void WeatherSetModeCustom() => throw NotOpen();
         public void EnumerateInputEvents(Enum RequestID) => throw NotOpen();
         public void GetInputEvent(Enum RequestID, ulong Hash) => throw NotOpen();
         public void SetInputEvent(ulong Hash, object Value) => throw NotOpen();

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using TormeLia.Scripting;
 using Xunit;
 
@@ -49,17 +52,63 @@ namespace TormeLia.Tests
             Assert.Equal("(SPEAK:altitude 42)", assignments[2].varEvtId);
         }
 
-        [Fact]
-        public void ValidatorAcceptsAValidRowAndReportsAnUnknownOperator()
+        // Rows as the script runner takes them: reads of other scripts and Windows variables,
+        // listener and repeat headers, macros, SIMPROC, and the gates and reminders of checklists
+        // and conversations. An unknown operator is reported wherever it stands.
+        [Theory]
+        [InlineData("(L:Speed) 10 + (>L:Speed) 'x' (>L:Name, String)", true)]
+        [InlineData("(S:Altitude) 100 + (>L:Alt) (S:Name, String) (WINVAR:Pilot) scat (>L:Who, String)", true)]
+        [InlineData("(LISTEN_FOR_RPN:(L:Gear) 1 ==|remote) (SPEAK:gear down)", true)]
+        [InlineData("(LISTEN_FOR_K:GEAR_UP) 0 (>L:Gear)", true)]
+        [InlineData("<Macro Name=\"flaps\">1 (>K:FLAPS_INCR)</Macro>", true)]
+        [InlineData("@flaps @speed 2 * (>L:Speed)", true)]
+        [InlineData("SIMPROC:(A:FLAPS HANDLE INDEX, Number) 1 + (>K:FLAPS_SET)", true)]
+        [InlineData("[(L:Gear) 1 ==|SKIP] (SPEAK:gear is down)", true)]
+        [InlineData("[*checked|set*] (SPEAK:flaps)", true)]
+        [InlineData("*(SPEAK:please check the flaps)*", true)]
+        [InlineData("1 2 plusx (>L:Speed)", false)]
+        [InlineData("(LISTEN_FOR_RPN:(L:Gear) 1 plusx) (SPEAK:gear down)", false)]
+        [InlineData("(REPEAT_UNTIL_RPN:(L:Count) 10 <) 1 plusx (>L:Count)", false)]
+        [InlineData("[(L:Gear) 1 plusx] (SPEAK:gear is down)", false)]
+        [InlineData("[(L:Gear) 1 ==] 1 plusx (>L:Count)", false)]
+        [InlineData("*1 plusx (>L:Count)*", false)]
+        public void ValidatorAcceptsWhatTheRunnerRunsAndReportsUnknownOperators(string row, bool valid)
         {
-            RPNValidator validator = new RPNValidator();
             List<string> errors = new List<string>();
+            Assert.Equal(valid, new RPNValidator().IsRpnValid(row, errors));
+            Assert.Equal(valid ? "" : "Unknown operator: plusx", string.Join("; ", errors.Distinct()));
+        }
 
-            Assert.True(validator.IsRpnValid("(L:Speed) 10 + (>L:Speed) 'x' (>L:Name, String)", errors));
-            Assert.Empty(errors);
+        [Fact]
+        public void ComputedSoundArgumentIsRounded()
+        {
+            // The volume of "(SOUNDVOLUME:name|%1)" comes from the stack, here 42.5.
+            string cmd = new RPNParser().ParseScript("85 2 / (SOUNDVOLUME:engine|%1)").Single(a => a.isAaoCommand).varEvtId;
+            Assert.Equal(43, AaoCmdList.IntArg(cmd.TrimEnd(')').Split('|'), 1, 100));
+        }
 
-            Assert.False(validator.IsRpnValid("1 2 plusx (>L:Speed)", errors));
-            Assert.Contains(errors, e => e.Contains("plusx"));
+        [Fact]
+        public void AddonCommandsSetThePackageActiveInContentXml()
+        {
+            // The simulator's folder as the profile finds it: the one holding UserCfg.opt.
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft Flight Simulator");
+            string content = Path.Combine(folder, "Content.xml");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "UserCfg.opt"), "InstalledPackagesPath \"" + folder + "\"\n");
+                File.WriteAllText(content, "<Content>\n  <Package name=\"fs-base\" active=\"true\"/>\n  <Package name=\"my-livery\" active=\"true\"/>\n</Content>");
+
+                Definitions.SetPackageActive("my-livery", false);
+                Definitions.SetPackageActive("my-scenery", true);
+
+                Assert.Equal(new[] { "fs-base true", "my-livery false", "my-scenery true" },
+                    XDocument.Load(content).Root.Elements("Package").Select(p => p.Attribute("name").Value + " " + p.Attribute("active").Value));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -1,5 +1,7 @@
 using TormeLia.SimConnectDefinitions;
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace TormeLia.Scripting {
     /// <summary>
@@ -548,5 +550,15 @@ namespace TormeLia.Scripting {
             "(MIDIOUT:",
             "(HIDDEVICES)"
         };
+
+        /// <summary>
+        /// A whole-number argument of a command; a computed value such as "42.5" is rounded.
+        /// </summary>
+        public static int IntArg(string[] args, int idx, int def)
+        {
+            if (args.Length > idx && double.TryParse(args[idx].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
+                return (int)Math.Round(val, MidpointRounding.AwayFromZero);
+            return def;
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace TormeLia.Scripting
 {
@@ -18,10 +20,45 @@ namespace TormeLia.Scripting
         public bool IsRpnValid(string row, List<string> errList)
         {
             string rpn = (row ?? "").Trim();
-            if (rpn.Length == 0 || rpn.StartsWith(";"))
+            // Macro definitions and code the simulator runs itself (SIMPROC) are not parsed by the runner.
+            if (rpn.Length == 0 || rpn.StartsWith(";") || rpn.Contains("<Macro") || rpn.Contains("</Macro>") || rpn.StartsWith("SIMPROC:") || rpn.StartsWith("(SIMPROC)"))
             {
                 return true;
             }
+
+            // A checklist or conversation "*reminder*" is a script of its own; a "[condition] action" gate has
+            // its condition (unless empty, a number or "*confirmations*"; "|SKIP" cut off) and its action.
+            if (rpn.Length > 1 && rpn.StartsWith("*") && rpn.EndsWith("*"))
+            {
+                return IsRpnValid(rpn.Substring(1, rpn.Length - 2), errList);
+            }
+            int close = rpn.StartsWith("[") ? rpn.IndexOf("]") : -1;
+            if (close > 0)
+            {
+                string condition = rpn.Substring(1, close - 1);
+                int skip = condition.IndexOf("|SKIP");
+                bool conditionOk = condition.StartsWith("*") || IsRpnValid(skip > 0 ? condition.Substring(0, skip) : condition, errList);
+                return IsRpnValid(rpn.Substring(close + 1), errList) && conditionOk;
+            }
+
+            // A listener or repeat header is taken off as the runner does: its RPN condition (before a
+            // "|remote" part) and the code it runs are checked each on its own.
+            if (rpn.StartsWith("(LISTEN_FOR_") || rpn.StartsWith("(REPEAT_"))
+            {
+                int depth = 0, colon = rpn.IndexOf(':');
+                for (close = 0; close < rpn.Length; close++)
+                {
+                    depth += rpn[close] == '(' ? 1 : rpn[close] == ')' ? -1 : 0;
+                    if (depth == 0 && colon > 0 && colon < close)
+                    {
+                        bool conditionOk = !rpn.Substring(0, colon).EndsWith("_RPN") || IsRpnValid(rpn.Substring(colon + 1, close - colon - 1).Split('|')[0], errList);
+                        return IsRpnValid(rpn.Substring(close + 1), errList) && conditionOk;
+                    }
+                }
+            }
+
+            // "@name" stands for a macro or a local variable's value.
+            rpn = Regex.Replace(rpn, @"@[^\s()]+", "1");
 
             int queries = 0;
             int smi = rpn.IndexOf("(>");
@@ -54,7 +91,7 @@ namespace TormeLia.Scripting
                 smi = rpn.IndexOf("(>", smi + repl.Length);
             }
 
-            foreach (string varGetHeader in Definitions.varGetHeaders)
+            foreach (string varGetHeader in Definitions.varGetHeaders.Concat(new[] { "(S:", "(WINVAR:" }))
             {
                 int varStart = rpn.IndexOf(varGetHeader);
                 while (varStart >= 0)
@@ -65,7 +102,7 @@ namespace TormeLia.Scripting
                         break;
                     }
                     string varKey = rpn.Substring(varStart, varEnd - varStart + 1);
-                    rpn = rpn.Replace(varKey, varKey.Contains(", String") ? "''" : "1");
+                    rpn = rpn.Replace(varKey, varKey.Contains(", String") || varGetHeader == "(WINVAR:" ? "''" : "1");
                     varStart = rpn.IndexOf(varGetHeader);
                 }
             }

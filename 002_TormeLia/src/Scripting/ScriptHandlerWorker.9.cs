@@ -16,6 +16,7 @@ using Newtonsoft.Json.Linq;
 using TormeLia.ChatGPT;
 using TormeLia.Gemini;
 using TormeLia.VoiceControl;
+using static TormeLia.Scripting.AaoCmdList;
 
 namespace TormeLia.Scripting
 {
@@ -342,6 +343,10 @@ namespace TormeLia.Scripting
                     case "(LOADFLIGHT:":
                         Sim.FlightLoad(arg);
                         break;
+                    case "(MSFS_ACTIVATE_ADDON:":
+                    case "(MSFS_DEACTIVATE_ADDON:":
+                        Definitions.SetPackageActive(arg, name.Equals("(MSFS_ACTIVATE_ADDON:"));
+                        break;
                     case "(READFLIGHTPLAN)":
                     case "(READFLIGHTPLAN:":
                         MainWindow.Instance.ReadFlightplanIntoLVars(arg.Length > 0 ? arg : null);
@@ -401,6 +406,18 @@ namespace TormeLia.Scripting
                             Sim.RequestDataOnSimObject(arg.Equals("INTERPOLATED") ? DATA_REQUESTS.REQUEST_WEATHER_INTERPOLATED : DATA_REQUESTS.REQUEST_WEATHER_NEAREST,
                                 DEFINITIONS.POSITION_DATA, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT);
                         break;
+                    case "(SET_METAR:":
+                        Sim.Connect.WeatherSetObservation(0, arg);
+                        break;
+                    case "(SET_WEATHER_THEME:":
+                        Sim.Connect.WeatherSetModeTheme(arg);
+                        break;
+                    case "(SET_WEATHER_GLOBAL)":
+                        Sim.Connect.WeatherSetModeGlobal();
+                        break;
+                    case "(SET_WEATHER_CUSTOM)":
+                        Sim.Connect.WeatherSetModeCustom();
+                        break;
                     case "(NOAA_METAR_POS:":
                     case "(NOAA_METAR_ICAO:":
                         {
@@ -418,6 +435,20 @@ namespace TormeLia.Scripting
                     case "(LOAD_SIMBRIEF:":
                         // The flight data is the JSON of the SimBrief settings' test, stored as QUERYJSON does.
                         QueryWebService("(QUERYJSON:", new[] { profile.SimBriefUrl + (arg.Length > 0 ? arg : profile.SimBriefUser) + "&json=1" });
+                        break;
+                    case "(LOAD_SIMBRIEF_PLAN)":
+                    case "(LOAD_SIMBRIEF_PLAN:":
+                        // The flight data links the simulator's plan file: fms_downloads gives the folder, its mfs entry the file.
+                        using (WebClient client = new WebClient())
+                        {
+                            JToken fms = JToken.Parse(client.DownloadString(profile.SimBriefUrl + (arg.Length > 0 ? arg : profile.SimBriefUser) + "&json=1"))["fms_downloads"];
+                            string planFile = Path.Combine(profile.simFileDir.FullName, Path.GetFileName((string)fms["mfs"]["link"]));
+                            client.DownloadFile((string)fms["directory"] + (string)fms["mfs"]["link"], planFile);
+                            if (arg.Length > 0)
+                                MainWindow.Instance.currentPlan = new FlightPlan(planFile);
+                            else
+                                Sim.FlightPlanLoad(planFile);
+                        }
                         break;
                     case "(RESETWEAR:":
                         // The argument names a system of the wear-and-tear configuration by its description.
@@ -610,13 +641,6 @@ namespace TormeLia.Scripting
             {
                 profile.logIt("Script command failed: " + cmd + " " + ex.Message);
             }
-        }
-
-        private static int IntArg(string[] args, int idx, int def)
-        {
-            if (args.Length > idx && int.TryParse(args[idx].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int val))
-                return val;
-            return def;
         }
 
         /// <summary>
