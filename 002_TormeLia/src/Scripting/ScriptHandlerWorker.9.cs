@@ -345,7 +345,10 @@ namespace TormeLia.Scripting
                         break;
                     case "(MSFS_ACTIVATE_ADDON:":
                     case "(MSFS_DEACTIVATE_ADDON:":
-                        Definitions.SetPackageActive(arg, name.Equals("(MSFS_ACTIVATE_ADDON:"));
+                        if (FindPackage(arg) != null)
+                            Definitions.SetPackageActive(arg, name.Equals("(MSFS_ACTIVATE_ADDON:"));
+                        else
+                            profile.logIt("Addon package not found in Community or Official: " + arg);
                         break;
                     case "(READFLIGHTPLAN)":
                     case "(READFLIGHTPLAN:":
