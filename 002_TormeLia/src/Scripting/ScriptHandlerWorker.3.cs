@@ -303,7 +303,7 @@ namespace TormeLia.Scripting
                             // Make the call and wait (MAXTIME)
                             var rvalstr = GetRemoteScriptStringValue(sinf.script);
 
-                            action = action.Replace(shortname, "'" + rvalstr + "'");
+                            action = action.Replace(sv, "'" + rvalstr + "'");
                         }
                     }
                     else
