@@ -90,7 +90,11 @@ namespace TormeLia.Tests
         [Fact]
         public void AddonCommandsSetThePackageActiveInContentXml()
         {
-            // The simulator's folder as the profile finds it: the one holding UserCfg.opt.
+            // The simulator's folder as the profile finds it: the one holding UserCfg.opt, under a
+            // roaming data folder (XDG_CONFIG_HOME under Mono) of the test's own.
+            string oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string configHome = Path.Combine(Path.GetTempPath(), "addon_tests_" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft Flight Simulator");
             string content = Path.Combine(folder, "Content.xml");
             Directory.CreateDirectory(folder);
@@ -107,7 +111,8 @@ namespace TormeLia.Tests
             }
             finally
             {
-                Directory.Delete(folder, true);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
+                Directory.Delete(configHome, true);
             }
         }
     }
