@@ -291,7 +291,15 @@ namespace TormeLia
                     }
                     else if (joy.gamepad != null) // XInput
                     {
-                        SharpDX.XInput.State state = joy.gamepad.GetState();
+                        SharpDX.XInput.State state;
+                        try
+                        {
+                            state = joy.gamepad.GetState();
+                        }
+                        catch
+                        {
+                            continue;
+                        }
 
                         if (activeInput == INPUT_TYPE.COMBO_BUTTON && currentAxis != null)
                         {
