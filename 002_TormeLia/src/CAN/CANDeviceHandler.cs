@@ -73,6 +73,7 @@ namespace TormeLia.CAN
                 try
                 {
                     List<CANDevice> newDevices = new List<CANDevice>();
+                    List<Func<int, ICanInterface>> newInterfaces = new List<Func<int, ICanInterface>>();
                     foreach (HidDevice hidDevice in HidLibrary.HidDevices.Enumerate(Convert.ToInt32(0x4D8)))
                     {
                         bool found = false;
@@ -97,11 +98,14 @@ namespace TormeLia.CAN
                             CANDevice canDevice = new CANDevice();
                             canDevice.devicePath = hidDevice.DevicePath;
                             newDevices.Add(canDevice);
-                            // New devices run with index 0 in this session; the stored index given
-                            // below only applies from the next start.
-                            CANhidInterface hidr18 = new CANhidInterface(0, hidDevice);
-                            hidr18.Connect();
-                            canDevices.Add(hidr18);
+                            // New devices are created and connected below, once their stored index
+                            // is given.
+                            newInterfaces.Add(idx =>
+                            {
+                                CANhidInterface hidr18 = new CANhidInterface(idx, hidDevice);
+                                hidr18.Connect();
+                                return hidr18;
+                            });
                             profile.StartupLog("CAN HID interface " + canDevice.devicePath + " added");
                         }
                     }
@@ -128,9 +132,12 @@ namespace TormeLia.CAN
                             CANDevice canDevice = new CANDevice();
                             canDevice.devicePath = device.Path;
                             newDevices.Add(canDevice);
-                            CandleInterface candle = new CandleInterface(0, device);
-                            candle.Connect();
-                            canDevices.Add(candle);
+                            newInterfaces.Add(idx =>
+                            {
+                                CandleInterface candle = new CandleInterface(idx, device);
+                                candle.Connect();
+                                return candle;
+                            });
                             found = true;
                             profile.StartupLog("Candle interface " + device.Path + " added");
                         }
@@ -140,10 +147,12 @@ namespace TormeLia.CAN
                     if (tempidx == 0)
                         tempidx = 1;
 
-                    foreach (CANDevice canDevice in newDevices)
+                    for (int i = 0; i < newDevices.Count; i++)
                     {
+                        CANDevice canDevice = newDevices[i];
                         canDevice.index = tempidx++;
                         profile.CanDevices.Add(canDevice);
+                        canDevices.Add(newInterfaces[i](canDevice.index));
                     }
                 }
                 catch (Exception x)
