@@ -317,10 +317,10 @@ namespace TormeLia.CAN
 
         private void bIgnore_Click(object sender, RoutedEventArgs e)
         {
-            if (tbSelection.Text != null)
+            if (!string.IsNullOrEmpty(tbSelection.Text))
             {
                 // A selected part of the text is ignored on its own, otherwise the whole line; an
-                // empty text box adds an empty entry, which matches every message.
+                // empty text box adds nothing.
                 string toIgnore = tbSelection.SelectedText as string;
                 if (toIgnore == null || toIgnore.Length == 0)
                     toIgnore = tbSelection.Text;
