@@ -142,8 +142,9 @@ namespace TormeLia.CAN
                     {
                         ev = new KeyboardData(report.Data).ToMidiEvent();
                         MainWindow.Instance.EnqueueMIDIEvent(ev);
-                        // A key press goes out at once; clearing eventData sends the same event
-                        // again as the release below.
+                        // A key press goes out at once; a second copy with eventData cleared is
+                        // sent as the release below.
+                        ev = new KeyboardData(report.Data).ToMidiEvent();
                         ev.eventData = 0;
                         
                     }
