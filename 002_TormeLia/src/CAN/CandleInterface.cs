@@ -127,11 +127,12 @@ namespace TormeLia.CAN
                             else if (canId[0] >= 0x20 && canId[0] <= 0x27)
                             {
                                 // A keyboard frame gives two events: the decoded one is queued
-                                // first, then the same object is queued again with data 0. Both
-                                // queue entries are the same object.
+                                // first, then a second decoded copy is queued with data 0. The
+                                // two queue entries are separate objects.
                                 mevt = new KeyboardData((short)canId[0], frame.Data).ToMidiEvent();
                                 // in principle 2 events:
                                 MainWindow.Instance.EnqueueMIDIEvent(mevt);
+                                mevt = new KeyboardData((short)canId[0], frame.Data).ToMidiEvent();
                                 mevt.eventData = 0;
                             }
                             else if(canId[0] >= 0x30 && canId[0] <= 0x3F)
