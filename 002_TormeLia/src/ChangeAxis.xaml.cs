@@ -86,12 +86,12 @@ namespace TormeLia
 			{
 				// A default of 0.0 is treated as "not set yet". The current range becomes the
 				// reference that UpdateMinMax compares against when it colours the boxes red.
-				if (this.currentAxis.assignedAxis.DefMinValue == 0.0)
+				if (this.currentAxis.assignedAxis != null && this.currentAxis.assignedAxis.DefMinValue == 0.0)
 				{
 					this.currentAxis.assignedAxis.DefMinValue = this.currentAxis.assignedAxis.MinValue;
 				}
 
-				if (this.currentAxis.assignedAxis.DefMaxValue == 0.0)
+				if (this.currentAxis.assignedAxis != null && this.currentAxis.assignedAxis.DefMaxValue == 0.0)
 				{
 					this.currentAxis.assignedAxis.DefMaxValue = this.currentAxis.assignedAxis.MaxValue;
 				}
@@ -436,7 +436,15 @@ namespace TormeLia
 					// Check if the device is a gamepad
 					else if (j.gamepad != null)
 					{
-						SharpDX.XInput.State state = j.gamepad.GetState();
+						SharpDX.XInput.State state;
+						try
+						{
+							state = j.gamepad.GetState();
+						}
+						catch
+						{
+							continue;
+						}
 						// Buttons
 						if (this.activeInput == INPUT_TYPE.COMBO_BUTTON && this.currentAxis != null)
 						{
@@ -702,8 +710,11 @@ namespace TormeLia
 
 			// The range boxes are parsed with the invariant culture, so a comma decimal separator
 			// or an empty box throws here.
-			this.currentAxis.assignedAxis.MinValue = Double.Parse(this.tbAxisMin.Text, CultureInfo.InvariantCulture);
-			this.currentAxis.assignedAxis.MaxValue = Double.Parse(this.tbAxisMax.Text, CultureInfo.InvariantCulture);
+			if (this.spAxisMin.Visibility == Visibility.Visible)
+			{
+				this.currentAxis.assignedAxis.MinValue = Double.Parse(this.tbAxisMin.Text, CultureInfo.InvariantCulture);
+				this.currentAxis.assignedAxis.MaxValue = Double.Parse(this.tbAxisMax.Text, CultureInfo.InvariantCulture);
+			}
 		}
 
 		private void SetRadioButtonsFromAxis()
