@@ -65,9 +65,9 @@ namespace TormeLia.ChatGPT
                         httpWebRequest.Headers.Add("Authorization", "Bearer " + reqp.apikey);
                         httpWebRequest.Method = "POST";
                         
-                        // The body is ASCII-encoded, so any non-ASCII character in the prompt is
-                        // sent as '?'.
-                        byte[] byteArray = Encoding.ASCII.GetBytes(reqp.json);
+                        // The body is UTF-8-encoded, so non-ASCII characters in the prompt are
+                        // sent intact.
+                        byte[] byteArray = Encoding.UTF8.GetBytes(reqp.json);
                         httpWebRequest.ContentLength = byteArray.Length;
                         using (Stream stream = httpWebRequest.GetRequestStream())
                         {
