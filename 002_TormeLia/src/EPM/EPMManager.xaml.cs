@@ -119,10 +119,9 @@ namespace TormeLia.EPM
 			}
 		}
 		/// <summary>
-		/// Returns the first subkey in the tree holding the EPM value. It only goes down the first
-		/// subkey it can open; that branch's result is returned even when null, and later siblings
-		/// are only tried after an exception. The returned key is opened writable so Apply can set
-		/// the value.
+		/// Returns the first subkey in the tree holding the EPM value. It searches depth-first; when
+		/// a branch holds no match or throws, the next sibling is tried. The returned key is opened
+		/// writable so Apply can set the value.
 		/// </summary>
 		private RegistryKey HandleVIDrecursive(RegistryKey masterKey)
 		{
@@ -141,7 +140,11 @@ namespace TormeLia.EPM
 					else
 					{
 						//recursive call to find value in subkeys
-						return HandleVIDrecursive(masterKey.OpenSubKey(keyStr));
+						RegistryKey found = HandleVIDrecursive(masterKey.OpenSubKey(keyStr));
+						if (found != null)
+						{
+							return found;
+						}
 					}
 				}
 				catch { continue; }
@@ -149,7 +152,7 @@ namespace TormeLia.EPM
 			return null;
 		}
 		/// <summary>
-		/// Same first-branch search as HandleVIDrecursive, for DeviceDesc.
+		/// First-branch search, for DeviceDesc.
 		/// </summary>
 		private string GetDescRecursive(RegistryKey masterKey)
 		{
