@@ -82,7 +82,7 @@ namespace TormeLia.Gemini
                         request.ContentType = "application/json";
                         request.Method = "POST";
                         // write data to web request
-                        byte[] data = System.Text.Encoding.ASCII.GetBytes(p.json);
+                        byte[] data = new System.Text.UTF8Encoding(false).GetBytes(p.json);
                         // ContentLength must equal the bytes written, or the request stream
                         // rejects the write.
                         request.ContentLength = data.Length;
