@@ -178,7 +178,7 @@ namespace TormeLia
         {
             // Switching to keyboard drops any joystick, MIDI or voice binding so ButtonType
             // reports KEYBOARD.
-            if (joystickButton >= 0)
+            if (joystickButton >= 0 || joystickPovControl >= 0)
             {
                 joystickGuid = Guid.Empty;
                 joystickButton = -1;
@@ -214,7 +214,6 @@ namespace TormeLia
         /// </summary>
         public void Clear()
         {
-            isSimKey = false;
             if (assignedKeys == null)
             {
                 assignedKeys = new List<Keys>();
@@ -234,6 +233,7 @@ namespace TormeLia
             oldRockerMode = rockerMode;
             oldVoiceCommand = voiceCommand;
             Unregister();
+            isSimKey = false;
             assignedKeys.Clear();
             joystickGuid = Guid.Empty;
             joystickName = "";
@@ -247,7 +247,7 @@ namespace TormeLia
             endless = false;
             rockerMode = false;
             voiceCommand = null;
-            // isSimKey was already cleared above, so the Unregister call never removes a sim
+            // isSimKey is cleared only after Unregister has removed any sim
             // registration.
             skipActuations = 0;
         }
@@ -362,12 +362,14 @@ namespace TormeLia
             }
         }
         /// <summary>
-        /// Restores the snapshot taken by Clear. The keys are cleared, not restored, and without an
+        /// Restores the snapshot taken by Clear, keys included; without an
         /// earlier Clear the old fields hold their defaults.
         /// </summary>
         public void Reset()
         {
             assignedKeys.Clear();
+            if (oldAssignedKeys != null)
+                assignedKeys.AddRange(oldAssignedKeys);
             joystickGuid = oldjoystickGuid;
             joystickName = oldjoystickName;
             joystickButton = oldjoystickButton;
