@@ -276,7 +276,7 @@ namespace TormeLia
 
         private void BClose_Click(object sender, RoutedEventArgs e)
         {
-            if (doneSomething && AaoMessageBox.Show(this, "There are unsaved changes!\nDo you really want to exit?", "Pending changes detected", MessageBoxButton.YesNo) == MessageBoxResult.No)
+            if (doneSomething && AaoMessageBox.Show(this, "There are unsaved changes!\nDo you really want to exit?", "Pending changes detected", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 return;
             // Reloading the database discards unsaved replace, clear and delete edits held in
             // memory.
@@ -301,11 +301,16 @@ namespace TormeLia
             {
                 AvailableJoystick aj = (AvailableJoystick)lbExistingJoysticks.SelectedItem;
                 ConfiguredJoystick cj = (ConfiguredJoystick)lbDatabaseJoysticks.SelectedItem;
+                if (cj.InstanceGuid != null && aj.InstanceGuid == null)
+                {
+                    AaoMessageBox.Show(this, "A joystick can only be replaced by another joystick!");
+                    return;
+                }
                 string msg = "Do you really want to replace\n";
                 msg += cj.DisplayText + "\n";
                 msg += "with\n";
                 msg += aj.DisplayText + "?\n";
-                if(AaoMessageBox.Show(this,msg,"Replace device",MessageBoxButton.YesNo) == MessageBoxResult.No)
+                if(AaoMessageBox.Show(this,msg,"Replace device",MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                     return;
                 foreach (AircraftConfiguration ac in profile.configDb.acConfigs)
                 {
@@ -320,8 +325,8 @@ namespace TormeLia
                                 if (ga.GetJoystickGuid().ToString().Equals(cj.InstanceGuid))
                                 {
                                     ga.joystickName = aj.InstanceName;
-                                    // Guid.Parse throws when the available entry has no GUID, so
-                                    // replacing a joystick binding with a MIDI device fails here.
+                                    // Guid.Parse needs a GUID on the available entry, which the
+                                    // check above ensures for joystick bindings.
                                     ga.joystickGuid = Guid.Parse(aj.InstanceGuid);
                                 }
                             }
@@ -428,7 +433,7 @@ namespace TormeLia
                 ConfiguredJoystick cj = (ConfiguredJoystick)lbDatabaseJoysticks.SelectedItem;
                 string msg = "Do you really want to clear\n";
                 msg += cj.DisplayText + "?\n";
-                if (AaoMessageBox.Show(this, msg, "Clear device", MessageBoxButton.YesNo) == MessageBoxResult.No)
+                if (AaoMessageBox.Show(this, msg, "Clear device", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                     return;
                 foreach (AircraftConfiguration ac in profile.configDb.acConfigs)
                 {
@@ -541,7 +546,7 @@ namespace TormeLia
                 ConfiguredJoystick cj = (ConfiguredJoystick)lbDatabaseJoysticks.SelectedItem;
                 string msg = "Do you really want to delete\n";
                 msg += cj.DisplayText + "?\n";
-                if (AaoMessageBox.Show(this, msg, "Delete device assignments", MessageBoxButton.YesNo) == MessageBoxResult.No)
+                if (AaoMessageBox.Show(this, msg, "Delete device assignments", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                     return;
                 foreach (AircraftConfiguration ac in profile.configDb.acConfigs)
                 {
