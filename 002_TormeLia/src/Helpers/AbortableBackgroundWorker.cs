@@ -24,14 +24,18 @@ namespace TormeLia.Helpers
                 e.Cancel = true; //We must set Cancel property to true!
                 Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             }
+            finally
+            {
+                workerThread = null;
+            }
         }
 
         public void Abort()
         {
-            if (workerThread != null)
+            Thread thread = Interlocked.Exchange(ref workerThread, null);
+            if (thread != null)
             {
-                workerThread.Abort();
-                workerThread = null;
+                thread.Abort();
             }
         }
     }
