@@ -92,8 +92,7 @@ namespace TormeLia.Helpers
                 sw.WriteLine("<SimBase.Document Type=\"AceXML\" version=\"1,0\">");
                 sw.WriteLine("<Descr>AceXML Document</Descr>");
                 sw.WriteLine("<FlightPlan.FlightPlan>");
-                // Values are concatenated without XML escaping, so names containing characters
-                // such as & or < produce malformed XML.
+                // Airport names are XML-escaped; other values are concatenated as is.
                 sw.WriteLine("    <Title>" + this.dicao + " to " + this.aicao + "</Title>");
                 sw.WriteLine("    <FPType>" + fpType + "</FPType>");
                 sw.WriteLine("    <RouteType>HighAlt</RouteType>");
@@ -103,8 +102,8 @@ namespace TormeLia.Helpers
                 sw.WriteLine("    <DepartureLLA>" + getlatLonStr(dplat, dplon, dpalt) + "</DepartureLLA>");
                 sw.WriteLine("    <DestinationID>" + this.aicao + "</DestinationID>");
                 sw.WriteLine("    <DestinationLLA>" + getlatLonStr(aplat, aplon, apalt) + "</DestinationLLA>");
-                sw.WriteLine("    <DepartureName>" + dname + "</DepartureName>");
-                sw.WriteLine("    <DestinationName>" + aname + "</DestinationName>");
+                sw.WriteLine("    <DepartureName>" + System.Security.SecurityElement.Escape(dname) + "</DepartureName>");
+                sw.WriteLine("    <DestinationName>" + System.Security.SecurityElement.Escape(aname) + "</DestinationName>");
                 sw.WriteLine("    <Descr>AAO temp plan</Descr>");
                 sw.WriteLine("        <ATCWaypoint id=\"" + this.dicao + "\">");
                 sw.WriteLine("        <ATCWaypointType>Airport</ATCWaypointType>");
@@ -184,13 +183,13 @@ namespace TormeLia.Helpers
             sec = 60 * (min - min3);
             retLon = retLon + deg.ToString() + "° " + min3.ToString() + "' " + sec.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "\"";
 
-            // Altitude is truncated and zero-padded to six digits; the "+" prefix is fixed, so a
-            // negative altitude gives "+-00012.00".
-            retAlt = Math.Truncate(alt).ToString() ?? "";
+            // Altitude is truncated and zero-padded to six digits; the sign prefix follows the
+            // altitude, so a negative altitude gives "-000012.00".
+            retAlt = Math.Truncate(Math.Abs(alt)).ToString() ?? "";
             while (retAlt.Length < 6) retAlt = "0" + retAlt;
             retAlt += ".00";
 
-            ret = retLat + "," + retLon + ",+" + retAlt;
+            ret = retLat + "," + retLon + (alt < 0 ? ",-" : ",+") + retAlt;
             return ret;
         }
 
