@@ -28,8 +28,8 @@ namespace TormeLia.Helpers
         }
 
         /// <summary>
-        /// Copies pixel by pixel with GetPixel and SetPixel, which is slow on large images. Color
-        /// == also compares name state, so pixels equal only in ARGB value may not match.
+        /// Copies pixel by pixel with GetPixel and SetPixel, which is slow on large images. Pixels
+        /// are compared by ARGB value only.
         /// </summary>
         public static Bitmap ReplaceColor(Bitmap source, Color toReplace, Color replacement)
         {
@@ -39,7 +39,7 @@ namespace TormeLia.Helpers
                 for (int y = 0; y < source.Height; y++)
                 {
                     Color pixel = source.GetPixel(x, y);
-                    if (pixel == toReplace)
+                    if (pixel.ToArgb() == toReplace.ToArgb())
                     {
                         newImage.SetPixel(x, y, replacement);
                     }
