@@ -282,10 +282,10 @@ namespace TormeLia.Hotkeys
                             cbVPOvs.Items.Add(i + "");
                             if (currentAxis.vButton != null && currentAxis.vButton.type == VJOY_BUTTON_TYPE.POV && (long)currentAxis.vButton.buttonId == i)
                             {
-                                cbVPOvs.SelectedItem = i + "";
                                 // povVal is the index into cbVDirs: 0 North, 1 East, 2 South, 3
                                 // West.
                                 cbVDirs.SelectedIndex = currentAxis.vButton.povVal;
+                                cbVPOvs.SelectedItem = i + "";
                             }
                         }
 
@@ -494,7 +494,7 @@ namespace TormeLia.Hotkeys
             if (cbViGemAxis.SelectedIndex > 0)
             {
                 //force axis change even if the axis number remains the same.
-                suppressChange = true;
+                suppressChange = cbViGemSlider.SelectedIndex != 0;
                 cbViGemSlider.SelectedIndex = 0;
 
                 BClearVirtual_Click(null, null);
@@ -526,7 +526,7 @@ namespace TormeLia.Hotkeys
             if (cbViGemSlider.SelectedIndex > 0)
             {
                 //force axis change even if the axis number remains the same.
-                suppressChange = true;
+                suppressChange = cbViGemAxis.SelectedIndex != 0;
                 cbViGemAxis.SelectedIndex = 0;
 
                 BClearVirtual_Click(null, null);
