@@ -61,7 +61,7 @@ namespace TormeLia
 
         private void cbJoystickHighSens_Click(object sender, RoutedEventArgs e)
         {
-            profile.AxisHighSensitivityMode = cbJoystickHighSens.IsChecked;
+            profile.AxisHighSensitivityMode = cbJoystickHighSens.IsChecked == true;
             // Mirrors the mode into the simulator as 1 or 0 so gauges can read it.
             SimVarCache.AddOrUpdateLvar("(L:AaoJoystickHighSensitivity)", (double)(profile.AxisHighSensitivityMode ? 1 : 0));
             // The timer is stopped around the interval change and restarted only if it was
