@@ -194,8 +194,8 @@ namespace TormeLia
                 // Only DOUBLE-typed input events are cached, so only those can be matched by hash
                 // later.
                 if (evt.eType == SIMCONNECT_INPUT_EVENT_TYPE.DOUBLE) {
-                    // Add throws on a duplicate name.
-                    SimVarCache.InputEvents.Add(evt.Name, evt.Hash);
+                    // A repeated name keeps the latest hash.
+                    SimVarCache.InputEvents[evt.Name] = evt.Hash;
                 }
             }
         }
