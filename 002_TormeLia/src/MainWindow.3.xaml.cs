@@ -77,10 +77,16 @@ namespace TormeLia
                 case DATA_REQUESTS.FLIGHTPLAN_ACTIVE:
                     // The event can name a file that no longer exists, and in that case the
                     // previous plan and button state are kept unchanged.
-                    if (System.IO.File.Exists(recEvent.szString)) // a flightplan is active
+                    try
                     {
-                        currentPlan = new FlightPlan(recEvent.szString); // process the new flight plan
-                        bFlightPlan.IsEnabled = true;
+                        if (System.IO.File.Exists(recEvent.szString)) // a flightplan is active
+                        {
+                            currentPlan = new FlightPlan(recEvent.szString); // process the new flight plan
+                            bFlightPlan.IsEnabled = true;
+                        }
+                    }
+                    catch
+                    {
                     }
                     break;
                 default:
