@@ -33,7 +33,7 @@ namespace TormeLia
         return;
       }
 
-      if (AaoMessageBox.Show(this, "Do you really want to reassign all controls for this aircraft?", "Reassign configuration", MessageBoxButton.YesNo) == MessageBoxResult.No)
+      if (AaoMessageBox.Show(this, "Do you really want to reassign all controls for this aircraft?", "Reassign configuration", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
       {
         return;
       }
@@ -439,7 +439,7 @@ namespace TormeLia
 
     private void bGetHtmlVars_Click(object sender, RoutedEventArgs e)
     {
-      if (profile.MsfsPackagesPath != null)
+      if (profile.MsfsPackagesPath != null && !hvarWorker.IsBusy)
       {
         lvarDefMsg = new TimedMessageBox("Collecting H: and B: variables, please wait", 0);
         lvarDefMsg.Owner = this;
@@ -453,7 +453,7 @@ namespace TormeLia
 
     private void HvarWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      if (e.Result != null)
+      if (e.Error == null && e.Result != null)
       {
         List<string> gvlist = e.Result as List<string>;
 
@@ -565,11 +565,10 @@ namespace TormeLia
         MsfsHTMLEvents.Instance.bvars.Sort();
         MsfsHTMLEvents.Instance.simEvents.Sort();
         MsfsHTMLEvents.Instance.simVars.Sort();
-
-        // The wait message is closed only when a result arrived, so after a failed scan it stays
-        // open.
-        lvarDefMsg.Close();
       }
+
+      // The wait message is closed whether or not a result arrived.
+      lvarDefMsg.Close();
 
       if (e.Error != null)
       {
@@ -591,9 +590,10 @@ namespace TormeLia
       }
       catch (Exception excp)
       {
-        // Scan exceptions are logged and swallowed, so e.Error stays null and the completion
-        // handler still reports success.
+        // Scan exceptions are logged and passed on, so the completion handler reports them
+        // through e.Error.
         profile.logIt("Exception when scanning files: " + excp.Message);
+        throw;
       }
     }
 
