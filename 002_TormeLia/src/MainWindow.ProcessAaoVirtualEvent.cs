@@ -1202,6 +1202,7 @@ namespace TormeLia
                         System.Threading.Thread.Sleep(100);
                     }
                 }
+                if (voiceRecog == null) return;
                 // A timeout of 0 or less leaves the microphone open without an automatic stop. The
                 // timer counts in seconds.
                 if (profile.SpeechRecognizerMicTimeout > 0)
@@ -1210,8 +1211,8 @@ namespace TormeLia
                     voiceRecTimer.Interval = new TimeSpan(0, 0, profile.SpeechRecognizerMicTimeout);
                     voiceRecTimer.Start();
                 }
-                // The start is queued to the recogniser's control queue. This line runs even if
-                // the wait above timed out.
+                // The start is queued to the recogniser's control queue. This line runs only if
+                // the recogniser exists after the wait above.
                 voiceRecog._control.Enqueue(TormeLia.VoiceControl.VoiceRecCmd.START);
                 voiceRecognitionOn = true;
                 voiceRecognitionRelease = false;
@@ -1254,7 +1255,7 @@ namespace TormeLia
                     if (profile.SpeechRecognizerMicTimeout > 0)
                     {
                         voiceRecTimer.Stop();
-                        voiceRecTimer.Interval = new TimeSpan(0, 0, profile.SpeechRecognizerMicTimeout, 0);
+                        voiceRecTimer.Interval = new TimeSpan(0, 0, profile.SpeechRecognizerMicTimeout);
                         voiceRecTimer.Start();
                     }
                     voiceRecog._control.Enqueue(TormeLia.VoiceControl.VoiceRecCmd.START);
