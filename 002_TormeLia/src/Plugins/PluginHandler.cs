@@ -54,6 +54,7 @@ namespace TormeLia.Plugins {
 
       private void ShutdownTimer_Elapsed(object sender, ElapsedEventArgs e) {
          if (_stop) {
+            _stop = false;
             Stop();
          }
       }
@@ -74,6 +75,7 @@ namespace TormeLia.Plugins {
                      List<String> cmds;
                      // Moves every command queued for this device into the response, oldest first,
                      // leaving the queue empty.
+                     lock (WebAPIAjaxServer.sendCommands)
                      if (WebAPIAjaxServer.sendCommands.TryGetValue(pi.deviceId, out cmds)) {
                         pi.commands = new List<String>();
                         int cnt = cmds.Count();
