@@ -25,10 +25,13 @@ namespace TormeLia.PortUpdater
                 {
                     num += 7;
                     int num2 = this.content.IndexOf(":", num) + 1;
-                    int length = this.content.IndexOf("/", num2);
-                    this.ipAddress = this.content.Substring(num, num2 - num - 1);
-                    this.port = this.content.Substring(num2, length - num2);
-                    this.oldUrl = this.ipAddress + ":" + this.port;
+                    int length = this.content.IndexOf("/", num);
+                    if (num2 > 0 && num2 <= length)
+                    {
+                        this.ipAddress = this.content.Substring(num, num2 - num - 1);
+                        this.port = this.content.Substring(num2, length - num2);
+                        this.oldUrl = this.ipAddress + ":" + this.port;
+                    }
                 }
             }
         }
