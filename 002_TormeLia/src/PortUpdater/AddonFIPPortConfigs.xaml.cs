@@ -82,7 +82,7 @@ namespace TormeLia.PortUpdater
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string folderPath2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string text = this.ReadSimulatorPaths();
-            if (text != null)
+            if (text != null && Directory.Exists(text))
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(text);
                 // Only folders whose name contains "lorbysi" are treated as add-ons; the first .js
@@ -284,11 +284,11 @@ namespace TormeLia.PortUpdater
 
         private void bSave_Click(object sender, RoutedEventArgs e)
         {
-            // Throws outside the try if the box is empty or out of int range, so nothing is
-            // written.
-            Definitions.Instance.WebFipPort = int.Parse(this.tbWebFipPort.Text);
+            // Throws inside the try if the box is empty or out of int range, so nothing is
+            // written and the error is shown.
             try
             {
+                Definitions.Instance.WebFipPort = int.Parse(this.tbWebFipPort.Text);
                 foreach (CheckableItem checkableItem in this.treeContent)
                 {
                     if (checkableItem.IsChecked)
@@ -338,8 +338,12 @@ namespace TormeLia.PortUpdater
         {
             // The left 40 units of the box step by 100, the rest by 10.
             Point position = System.Windows.Input.Mouse.GetPosition((TextBox)sender);
-            // Throws if the box is empty.
-            int num = int.Parse(this.tbWebFipPort.Text);
+            // Does nothing if the box is empty or not a number.
+            int num;
+            if (!int.TryParse(this.tbWebFipPort.Text, out num))
+            {
+                return;
+            }
             if (e.Delta > 0)
             {
                 if (position.X < 40.0)
