@@ -114,7 +114,7 @@ namespace TormeLia.PortUpdater {
             } catch { }
          }
          String simPath = ReadSimulatorPaths();
-         if (simPath != null) {
+         if (simPath != null && Directory.Exists(simPath)) {
             DirectoryInfo dInfo = new DirectoryInfo(simPath);
             // Only Community sub-folders whose name contains "lorbysi" are searched, and only the
             // first .js file found in each is used.
@@ -293,19 +293,25 @@ namespace TormeLia.PortUpdater {
       private void bSave_Click(object sender, RoutedEventArgs e) {
          try {
             // The main port is stored before any file is written. Each file is written in its own
-            // try, so one failure does not stop the others, and the success message is still
-            // shown.
+            // try, so one failure does not stop the others, and the success message is shown
+            // only if every file was written.
             Definitions.Instance.WebAPIPort = currentPort;
+            string failed = "";
             foreach (CheckableItem ci in treeContent) {
                if (ci.IsChecked == true) {
                   try {
                      AddonConfigFile acfg = (AddonConfigFile)ci.Tag;
                      acfg.Write();
-                  } catch {
+                  } catch (Exception we) {
+                     failed += ci.Value + ": " + we.Message + "\n";
                   }
                }
             }
-            AaoMessageBox.Show(this, "Saved all changes - make sure to restart the modules!", "AAO", MessageBoxButton.OK);
+            if (failed.Length > 0) {
+               AaoMessageBox.Show(this, "Error when saving changes: " + failed, "AAO", MessageBoxButton.OK);
+            } else {
+               AaoMessageBox.Show(this, "Saved all changes - make sure to restart the modules!", "AAO", MessageBoxButton.OK);
+            }
          } catch (Exception ee) {
             if (AaoMessageBox.Show(this, "Error when saving changes: " + ee.Message, "AAO", MessageBoxButton.OK) == MessageBoxResult.OK) {
                // On an outer error the tree is reloaded from disk, which drops edits that were not
@@ -342,7 +348,10 @@ namespace TormeLia.PortUpdater {
       /// when scrolling down, and there is no upper bound.
       /// </summary>
       private void TbAPIPort_MouseWheel(object sender, MouseWheelEventArgs e) {
-         currentPort = int.Parse(tbWebAPIPort.Text);
+         int parsedPort;
+         if (int.TryParse(tbWebAPIPort.Text, out parsedPort)) {
+            currentPort = parsedPort;
+         }
          System.Windows.Point curMouseDownPoint = Mouse.GetPosition(sender as TextBox);
          if (e.Delta > 0) {
             if (curMouseDownPoint.X > 40) {
