@@ -12,15 +12,17 @@ namespace TormeLia.PortUpdater
             source = src;
             content = System.IO.File.ReadAllText(source);
             int idx = content.IndexOf("http://");
-            // A match at index 0 is treated the same as no match.
-            if (idx > 0)
+            // A match at index 0 is a valid match.
+            if (idx >= 0)
             {
                 // Get IP Address
                 idx += "http://".Length;
-                // The host ends at the next colon; with no colon, IndexOf gives -1 and Substring
-                // throws.
+                // The host ends at the next colon; with no colon the address stays unparsed.
                 int nextIdx = content.IndexOf(":", idx)+1;
-                ipAddress = content.Substring(idx, nextIdx-idx-1);
+                if (nextIdx > 0)
+                {
+                    ipAddress = content.Substring(idx, nextIdx-idx-1);
+                }
 
                 // Get port
                 port = null;
