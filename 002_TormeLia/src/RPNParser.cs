@@ -1328,6 +1328,10 @@ namespace TormeLia
                                     // body.
                                     if (inner.Equals("}next"))
                                     {
+                                        if (levels > 1)
+                                        {
+                                            calcs.Add(inner);
+                                        }
                                         levels--;
                                         if (levels != 0) { 
                                             continue; 
@@ -1401,11 +1405,11 @@ namespace TormeLia
                 p = result.IndexOf("{");
                 if (p > 0)
                 {
-                    p = result.IndexOf("{end}", p + 1);
+                    p = result.IndexOf("{ end }", p + 1);
                     while (p < 0 && tks.Count > 0)
                     {
                         result = result + " " + tks.Pop();
-                        p = result.IndexOf("{end}", 1);
+                        p = result.IndexOf("{ end }", 1);
                     }
                 }
             }
@@ -2160,7 +2164,7 @@ namespace TormeLia
             double max = dblStack.Pop();
             double min = dblStack.Pop();
             double value = dblStack.Pop();
-            dblStack.Push(Convert.ToDouble((value < max && max < min) || (min < max  && max < value)));
+            dblStack.Push(Convert.ToDouble((max < value && value < min) || (min < value && value < max)));
         }
 
         /// <summary>
@@ -3534,9 +3538,9 @@ namespace TormeLia
                         }
                         else
                         {
-                            if (RPNGlobal.internalStacks.ContainsKey(varName))
+                            if (RPNGlobal.internalStacks.ContainsKey(v))
                             {
-                                stackStack.Push(varName);
+                                stackStack.Push(v);
                             }
                             else
                             {
@@ -4168,7 +4172,7 @@ namespace TormeLia
                                     }
                                     else
                                     {
-                                        if (fmt[1] != '.')
+                                        if (fmt.Length > 0 && !char.IsDigit(fmt[0]) && fmt[0] != '.')
                                         {
                                             fmt = fmt.Substring(1);
                                         }
@@ -4178,7 +4182,7 @@ namespace TormeLia
                                             // Without zero fill, "5.2f" builds "{0,5:###.00}", so
                                             // 3.14159 becomes " 3.14". Values below 1 lose the
                                             // leading zero, e.g. 0.5 becomes ".50".
-                                            string form = "{0," + lr[0] + ":###.";
+                                            string form = (lr[0].Length > 0 ? "{0," + lr[0] : "{0") + ":###.";
                                             for (int ind = 0; ind < int.Parse(lr[1]); ind++)
                                             {
                                                 form += "0";
