@@ -169,6 +169,7 @@ namespace TormeLia
 
 				// empty the stacks
 				this.dblStack = new Stack<double>();
+				this.strStack = new Stack<string>();
 				this.assiList = new List<RPNAssignment>();
 
 				this.evalrpn(st);
@@ -987,8 +988,6 @@ namespace TormeLia
 							{
 								break;
 							}
-
-							continue;
 						}
 						else if (arg.Equals("iterate{"))
 						{
@@ -2890,7 +2889,7 @@ namespace TormeLia
 									}
 									else
 									{
-										if (numFmt[1] != '.')
+										if (numFmt.Length > 0 && !char.IsDigit(numFmt[0]) && numFmt[0] != '.')
 										{
 											// just strip of the format leading char
 											numFmt = numFmt.Substring(1);
@@ -2900,7 +2899,7 @@ namespace TormeLia
 										if (numParms.Length == 2)
 										{
 											// add leading zeroes
-											string longerStr = "{0," + numParms[0] + ":###.";
+											string longerStr = (numParms[0].Length > 0 ? "{0," + numParms[0] : "{0") + ":###.";
 											for (int i = 0; i < int.Parse(numParms[1]); i++)
 											{
 												longerStr += "0";
