@@ -24,6 +24,7 @@ namespace TormeLia.Recording
         public volatile bool _autosave;
 
         private List<string> recordingList;
+        private readonly object recordingLock = new object();
         private string fileName;
         private long lastActionTs;
         private long totalMilliseconds;
@@ -123,7 +124,7 @@ namespace TormeLia.Recording
             {
                 // No space after ")" here because str already starts with one, giving the
                 // "(WAIT:n) " form that RecEvent.ScriptString cuts at.
-                recordingList.Add("(WAIT:" + totalMilliseconds.ToString() + ")" + str);
+                lock (recordingLock) recordingList.Add("(WAIT:" + totalMilliseconds.ToString() + ")" + str);
             }
         }
 
@@ -137,12 +138,12 @@ namespace TormeLia.Recording
                 string var = "(L:" + script.scriptId + ")";
                 str = str.Replace(var, script.scriptVarValue.ToString(CultureInfo.InvariantCulture));
             }
-            recordingList.Add("(WAIT:" + totalMilliseconds.ToString() + ") " + str);
+            lock (recordingLock) recordingList.Add("(WAIT:" + totalMilliseconds.ToString() + ") " + str);
         }
 
         void recordEventCounter(EventCounter evcnt)
         {
-            recordingList.Add("(WAIT:" + totalMilliseconds.ToString() + ") " + evcnt.ScriptString);
+            lock (recordingLock) recordingList.Add("(WAIT:" + totalMilliseconds.ToString() + ") " + evcnt.ScriptString);
         }
 
         public bool Start()
@@ -168,6 +169,7 @@ namespace TormeLia.Recording
                      Definitions.make2Digits(DateTime.Now.Second) +
                      ".txt");
 
+                _stop = false;
                 recordingList = new List<string>();
                 lastActionTs = DateTime.Now.Ticks;
                 totalMilliseconds = 0;                
@@ -186,6 +188,7 @@ namespace TormeLia.Recording
             IsStarted = false;
             processingTimer.Stop();
             // The file is written only with autosave on and at least one line left in the list.
+            lock (recordingLock)
             if (_autosave && recordingList.Count > 0)
             {
                 using (StreamWriter writer = new StreamWriter(fileName, false))
@@ -205,6 +208,7 @@ namespace TormeLia.Recording
         public List<string> DumpAllRecordings()
         {
             List<string> currentList = new List<string>();
+            lock (recordingLock)
             while (recordingList.Count > 0)
             {
                 currentList.Add(recordingList[0] ?? "");
