@@ -24,6 +24,7 @@ namespace TormeLia
         private List<GlobalHotkey> buttons;
         private List<AutoScript> autoScripts;
         private ItemsChangeObservableCollection<AvailableJoystick> availJoysticks = new ItemsChangeObservableCollection<AvailableJoystick>();
+        private HashSet<AvailableJoystick> midiOutputJoysticks = new HashSet<AvailableJoystick>();
 
         private Definitions profile = Definitions.Instance;
         /// <summary>
@@ -47,7 +48,9 @@ namespace TormeLia
             }
             foreach (MidiDeviceInfo mdi in MainWindow.Instance.midiOutputDevices)
             {
-                availJoysticks.Add(new AvailableJoystick(mdi, "OUT"));
+                AvailableJoystick outDevice = new AvailableJoystick(mdi, "OUT");
+                midiOutputJoysticks.Add(outDevice);
+                availJoysticks.Add(outDevice);
             }
 
             var view = CollectionViewSource.GetDefaultView(availJoysticks);
@@ -190,9 +193,9 @@ namespace TormeLia
 
             string msg = "Do you really want to apply\n";
             msg += newDevice.DisplayText + "?\n";
-            // Replace goes ahead on any answer except No, so closing the dialog with the window's
-            // close box also confirms.
-            if (AaoMessageBox.Show(this, msg, "Replace device", MessageBoxButton.YesNo) == MessageBoxResult.No)
+            // Replace goes ahead only on Yes, so closing the dialog with the window's close box
+            // cancels.
+            if (AaoMessageBox.Show(this, msg, "Replace device", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 return;
 
             foreach (CheckableItem ci in tvTemplate.Items)
@@ -230,7 +233,7 @@ namespace TormeLia
                                 gh.midiDeviceId = newDevice.midiDeviceId;
                             }
                         }
-                        else if (c.Tag != null && c.Tag is Script)
+                        else if (c.Tag != null && c.Tag is Script && midiOutputJoysticks.Contains(newDevice))
                         {
                             Script s = (Script)c.Tag;
                             // Substring(9) removes the 9-character "MIDI OUT " prefix to get the
@@ -249,8 +252,8 @@ namespace TormeLia
     public partial class AaoMessageBox : Window
     { 
         /// <summary>
-        /// Static field shared by every dialog; it is never reset, so a dialog closed without a
-        /// button returns the previous dialog's answer.
+        /// Static field shared by every dialog; it is reset before each dialog is shown, so a
+        /// dialog closed without a button returns None.
         /// </summary>
         private static MessageBoxResult dlgResult;
         public delegate void ButtonClicked();
@@ -333,6 +336,7 @@ namespace TormeLia
 
             dlg.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             dlg.Owner = parent;
+            dlgResult = MessageBoxResult.None;
             dlg.ShowDialog();
             return dlgResult;
         }
