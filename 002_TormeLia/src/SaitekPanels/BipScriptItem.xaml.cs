@@ -154,7 +154,7 @@ namespace TormeLia.SaitekPanels
             int caret = this.tbCondition.CaretIndex;
 
             //replace all "where we should have spaces, if there are none" by a replacement char which is still understood by MSFS RPN
-            this.tbCondition.Text = this.tbCondition.Text.Replace("  ", "·").Replace(" ", "·").Replace(")(", "·");
+            this.tbCondition.Text = this.tbCondition.Text.Replace("  ", "·").Replace(" ", "·").Replace(")(", ")·(");
 
             this.tbCondition.CaretIndex = caret;
         }
