@@ -294,6 +294,7 @@ namespace TormeLia.SaitekPanels.DirectOutputAPI
                                     if (element.Image != null)
                                 {
                                     Bitmap btmp = myImgManager.GetImage(IMAGE_REQUESTER.HARDWARE_FIP, gaugeDef.Name, element.Image.Name);
+                                    Bitmap ownedBmp = null;
                                     System.Windows.Vector origin = new System.Windows.Vector(1, 0);
                                     if (element.Image.PointsTo != null)
                                     {
@@ -473,6 +474,7 @@ namespace TormeLia.SaitekPanels.DirectOutputAPI
                                         angleRadians = System.Windows.Vector.AngleBetween(origin, displacement);
                                         rotationRadians = angleRadians;
                                         btmp = RotateImage(btmp, angleRadians, false, true, Color.Black);
+                                        ownedBmp = btmp;
                                         // The rotated bitmap has the source size because clipping
                                         // is on, so taking off half its size centres it on the
                                         // position.
@@ -525,7 +527,10 @@ namespace TormeLia.SaitekPanels.DirectOutputAPI
                                                 offsetY -= Convert.ToInt32(element.MaskImage.Axis.Y);
                                             }
 
-                                            btmp = MaskImage(btmp, offsetX, offsetY, element.MaskImage);
+                                            Bitmap maskedBmp = MaskImage(btmp, offsetX, offsetY, element.MaskImage);
+                                            if (ownedBmp != null) ownedBmp.Dispose();
+                                            btmp = maskedBmp;
+                                            ownedBmp = btmp;
                                         }
                                         else
                                         {
@@ -628,6 +633,10 @@ namespace TormeLia.SaitekPanels.DirectOutputAPI
                                             gr.DrawImage(btmp, shiftX, shiftY, btmp.Width, btmp.Height);
                                         }
                                         catch { }
+                                        finally
+                                        {
+                                            if (ownedBmp != null) ownedBmp.Dispose();
+                                        }
                                     }
                                 }
                             }
