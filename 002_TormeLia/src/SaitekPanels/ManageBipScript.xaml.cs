@@ -136,7 +136,7 @@ namespace TormeLia.SaitekPanels
 
         /// <summary>
         /// Shared by save and update: reloads the list once the confirmation closes, and sets
-        /// currentScript from newScr, which after an update may be an earlier save or null.
+        /// currentScript from newScr, which after an update holds the updated script.
         /// </summary>
         private void Tmb_Closed(object sender, EventArgs e)
         {
@@ -180,6 +180,7 @@ namespace TormeLia.SaitekPanels
                 // renames it instead of creating a new one.
                 Definitions.Instance.UpdateScript(this.currentScript.scriptId, updScr, false);
 
+                newScr = updScr;
                 TimedMessageBox tmb = new TimedMessageBox("Script updated", 2);
                 tmb.Closed += Tmb_Closed;
                 tmb.Owner = this;
