@@ -386,6 +386,18 @@ namespace TormeLia.SaitekPanels
                                 ((SaitekEvent)lvAssign.SelectedItem).downEvent = fsv;
                                 break;
                             }
+
+                            if (sevent.Contains("(>K"))
+                            {
+                                string cevent = "(>K:" + sevent.Substring(0, sevent.IndexOf(":")) + ")";
+                                SaitekFlightSimEvent fsv = new SaitekFlightSimEvent();
+                                // K: targets are sent by their plain event name, like the known
+                                // events above.
+                                fsv.SimulatorEventName = sevent.Substring(0, sevent.IndexOf(":"));
+                                fsv.Label = cevent;
+                                ((SaitekEvent)lvAssign.SelectedItem).downEvent = fsv;
+                                break;
+                            }
                             // Only the first selected child is handled, even if it matches no
                             // branch.
                             break;
