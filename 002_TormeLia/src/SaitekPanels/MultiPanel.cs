@@ -688,6 +688,7 @@ namespace TormeLia.SaitekPanels
             }
             else
             {
+                RotSpeed = 1;
                 if (RotSpeedCounter - LastRotSpeedCounter > 4) { RotSpeed = 5; }
                 if (RotSpeedCounter - LastRotSpeedCounter > 8) { RotSpeed = 10; }
                 if (RotSpeedCounter - LastRotSpeedCounter > 12) { RotSpeed = 20; }
@@ -713,6 +714,7 @@ namespace TormeLia.SaitekPanels
             }
             else
             {
+                TrimSpeed = 1;
                 if (TrimSpeedCounter - LastTrimSpeedCounter > 2) { TrimSpeed = 5; }
                 if (TrimSpeedCounter - LastTrimSpeedCounter > 4) { TrimSpeed = 10; }
                 if (TrimSpeedCounter - LastTrimSpeedCounter > 6) { TrimSpeed = 20; }
