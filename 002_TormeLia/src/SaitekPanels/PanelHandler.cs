@@ -42,6 +42,7 @@ namespace TormeLia.SaitekPanels
         private SimConnectWrapper Sim = null;
         private userDataStruct currentAircraftData;
         private bool initializeSaitek = false;
+        private bool configApplied = false;
         private System.Windows.Forms.Timer connectionTimer;
         private System.Windows.Forms.Timer dataTimer;
         private System.Windows.Forms.Timer displayTimer;
@@ -117,6 +118,7 @@ namespace TormeLia.SaitekPanels
                 if (offlineMode)
                 {
                     Sim = new SimConnectWrapperOffline();
+                    ScanSaitek();
                     InitializeConfig();
                 }
                 else
@@ -412,15 +414,15 @@ namespace TormeLia.SaitekPanels
 
                     }
                 }
-                // Runs only once per start. This way the panels are initialized after the data
-                // store holds real values and the overrides have been applied.
-                if (initializeSaitek)
+            }
+            // Runs only once per start. This way the panels are initialized after the data
+            // store holds real values and the overrides have been applied.
+            if (initializeSaitek && configApplied)
+            {
+                initializeSaitek = false;
+                foreach (SaitekPanel panel in activeSaitekPanels)
                 {
-                    initializeSaitek = false;
-                    foreach (SaitekPanel panel in activeSaitekPanels)
-                    {
-                        panel.Initialize();
-                    }
+                    panel.Initialize();
                 }
             }
         }
@@ -937,10 +939,10 @@ namespace TormeLia.SaitekPanels
                         dataStore.engine2Deice = currentAircraftData.engineDeice_2 > 0;
                         dataStore.engine3Deice = currentAircraftData.engineDeice_3 > 0;
                         dataStore.engine4Deice = currentAircraftData.engineDeice_4 > 0;
-                        dataStore.cowlFlap1Open = (currentAircraftData.cowlFlapOpen_1 == 0);
-                        dataStore.cowlFlap2Open = (currentAircraftData.cowlFlapOpen_2 == 0);
-                        dataStore.cowlFlap3Open = (currentAircraftData.cowlFlapOpen_3 == 0);
-                        dataStore.cowlFlap4Open = (currentAircraftData.cowlFlapOpen_4 == 0);
+                        dataStore.cowlFlap1Open = (currentAircraftData.cowlFlapOpen_1 > 0);
+                        dataStore.cowlFlap2Open = (currentAircraftData.cowlFlapOpen_2 > 0);
+                        dataStore.cowlFlap3Open = (currentAircraftData.cowlFlapOpen_3 > 0);
+                        dataStore.cowlFlap4Open = (currentAircraftData.cowlFlapOpen_4 > 0);
                         dataStore.pitotHeat = (currentAircraftData.pitotHeat > 0);
                         dataStore.panelLights = currentAircraftData.panelLights > 0;
                         dataStore.beaconLights = currentAircraftData.beaconLights > 0;
@@ -1035,6 +1037,7 @@ namespace TormeLia.SaitekPanels
                     ((RadioPanel)panel).defaultKohlsman = iskohlDefault;
                 }
             }
+            configApplied = true;
         }
         /// <summary>
         /// Divides the simulator value by 10, for example 1234.0 gives 123.4. The panels expect
