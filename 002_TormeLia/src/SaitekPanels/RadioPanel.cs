@@ -604,7 +604,7 @@ namespace TormeLia.SaitekPanels
                 LastRotUp[Rotary] = CurrentTime;
                 // Counts raw pulses for the turn-rate timers, whether or not this pulse ends up
                 // sending anything.
-                RotSpeedCounter[Rotary]++;
+                RotSpeedCounter[Rotary >= 2 ? 1 : 0]++;
 
                 TriggerRotUp[Rotary] = true;
             }
@@ -627,6 +627,7 @@ namespace TormeLia.SaitekPanels
                         // rotary bit plus the selector position, so each knob gets a separate note
                         // for each dial mode.
                         MainWindow.Instance.EnqueueMIDIEvent(new MidiEvent(device.Attributes.ProductId, myConfig.channel, (int)CurrentRot + SelectorPosition[SelectorIndex], 65, MidiEncoderType.TURN_RIGHT));
+                        WaitingRotUp[Rotary] = false;
                         return;
                     }
                     else
@@ -841,7 +842,7 @@ namespace TormeLia.SaitekPanels
             if ((NewInputs & (int)CurrentRot) > 0)
             {
                 LastRotDown[Rotary] = CurrentTime;
-                RotSpeedCounter[Rotary]++;
+                RotSpeedCounter[Rotary >= 2 ? 1 : 0]++;
                 TriggerRotDown[Rotary] = true;
             }
             if (TriggerRotDown[Rotary] && ((NewInputs & (int)CurrentRot) == 0))
@@ -858,6 +859,7 @@ namespace TormeLia.SaitekPanels
                         // 63 means one step counter-clockwise, just below the 64 centre that 65
                         // mirrors.
                         MainWindow.Instance.EnqueueMIDIEvent(new MidiEvent(device.Attributes.ProductId, myConfig.channel, (int)CurrentRot + SelectorPosition[SelectorIndex], 63, MidiEncoderType.TURN_LEFT));
+                        WaitingRotDown[Rotary] = false;
                         return;
                     }
                     else
@@ -1396,6 +1398,10 @@ namespace TormeLia.SaitekPanels
                 // Resetting to zero keeps the counter small while idle. Last is then stored as 0,
                 // so the next difference is measured from zero.
                 RotSpeedCounter[index] = 0;
+                RotSpeed[index] = 1;
+            }
+            if ((RotSpeedCounter[index] - LastRotSpeedCounter[index]) <= 5)
+            {
                 RotSpeed[index] = 1;
             }
             if ((RotSpeedCounter[index] - LastRotSpeedCounter[index]) > 5)
