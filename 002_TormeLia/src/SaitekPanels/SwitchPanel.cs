@@ -203,6 +203,7 @@ namespace TormeLia.SaitekPanels
         /// </summary>
         protected override void Revive()
         {
+            buttonState.Clear();
             firstInput = true;
             firstOutput = true;
         }
@@ -686,22 +687,22 @@ namespace TormeLia.SaitekPanels
                         case SPButtons.SWITCH_COWL:
                             if (!dataStore.cowlFlap1Open && dataStore.IsEngineSelected(1) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_1_OPEN))
                             {
-                                // The cowl event value is 0 when the switch is on and 16383 when
+                                // The cowl event value is 16383 when the switch is on and 0 when
                                 // it is off. Both fall within the 0 to 16383 range in the default
                                 // assignment.
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_1_OPEN, 0));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_1_OPEN, 16383));
                             }
                             if (!dataStore.cowlFlap2Open && dataStore.IsEngineSelected(2) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_2_OPEN))
                             {
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_2_OPEN, 0));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_2_OPEN, 16383));
                             }
                             if (!dataStore.cowlFlap3Open && dataStore.IsEngineSelected(3) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_3_OPEN))
                             {
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_3_OPEN, 0));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_3_OPEN, 16383));
                             }
                             if (!dataStore.cowlFlap4Open && dataStore.IsEngineSelected(4) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_4_OPEN))
                             {
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_4_OPEN, 0));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_4_OPEN, 16383));
                             }
                             break;
                         case SPButtons.SWITCH_PANEL_LIGHTS:
@@ -834,21 +835,21 @@ namespace TormeLia.SaitekPanels
                         case SPButtons.SWITCH_COWL:
                             if (dataStore.cowlFlap1Open && dataStore.IsEngineSelected(1) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_1_CLOSE))
                             {
-                                // Switch off sends 16383 to COWLFLAPn_SET, the other end of the
-                                // range from the 0 sent on switch on.
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_1_CLOSE, 16383));
+                                // Switch off sends 0 to COWLFLAPn_SET, the other end of the
+                                // range from the 16383 sent on switch on.
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_1_CLOSE, 0));
                             }
                             if (dataStore.cowlFlap2Open && dataStore.IsEngineSelected(2) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_2_CLOSE))
                             {
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_2_CLOSE, 16383));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_2_CLOSE, 0));
                             }
                             if (dataStore.cowlFlap3Open && dataStore.IsEngineSelected(3) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_3_CLOSE))
                             {
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_3_CLOSE, 16383));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_3_CLOSE, 0));
                             }
                             if (dataStore.cowlFlap4Open && dataStore.IsEngineSelected(4) || overrideEvents.Contains(SAITEK_EVENTS.SP_COWLING_SET_4_CLOSE))
                             {
-                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_4_CLOSE, 16383));
+                                PanelHandler._SaitekEventQueue.Enqueue(new SaitekEvent(SAITEK_EVENTS.SP_COWLING_SET_4_CLOSE, 0));
                             }
                             break;
 
