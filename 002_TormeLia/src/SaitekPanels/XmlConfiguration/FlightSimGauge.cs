@@ -55,8 +55,8 @@ namespace TormeLia.SaitekPanels.XmlConfiguration
             };
             // Shares the button objects; only the list is new.
             k.buttons.AddRange(this.buttons);
-            // Throws if gaugeDef is null.
-            k.gaugeDef = this.gaugeDef.Clone();
+            // Copies the definition only when one is loaded.
+            k.gaugeDef = this.gaugeDef != null ? this.gaugeDef.Clone() : null;
             k.baseFolder = this.baseFolder;
             return k;
         }
