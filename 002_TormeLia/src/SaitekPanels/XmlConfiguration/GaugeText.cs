@@ -73,7 +73,7 @@ namespace TormeLia.SaitekPanels.XmlConfiguration
         public String displayString;
 
         /// <summary>
-        /// Copies style and value, but not the scroll settings, which fall back to their defaults.
+        /// Copies style, value and scroll settings.
         /// </summary>
         public GaugeText Clone()
         {
@@ -90,7 +90,10 @@ namespace TormeLia.SaitekPanels.XmlConfiguration
                 VerticalAlign = VerticalAlign,
                 HorizontalAlignScript = HorizontalAlignScript != null ? HorizontalAlignScript.Clone() : null,
                 VerticalAlignScript = VerticalAlignScript != null ? VerticalAlignScript.Clone() : null,
-                Value = this.Value != null ? this.Value.Clone() : null
+                Value = this.Value != null ? this.Value.Clone() : null,
+                ScrollDirection = ScrollDirection,
+                ScrollSpeed = ScrollSpeed,
+                ScrollWrap = ScrollWrap
             };
         }
     }
