@@ -34,7 +34,7 @@ namespace TormeLia
                     // ReadWrite sharing lets the file open while the writer still holds it.
                     using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        using (StreamReader sr = new StreamReader(filename, Encoding.UTF8, true))
+                        using (StreamReader sr = new StreamReader(fs, Encoding.UTF8, true))
                         {
                             this.fltdoc = new XmlDocument();
                             this.fltdoc.Load(sr);
