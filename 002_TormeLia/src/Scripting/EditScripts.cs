@@ -437,7 +437,7 @@ namespace TormeLia.Scripting
 			// unchanged.
 			if ((this.currentScript != null && !this.currentScript.scriptId.Equals(newScr.scriptId)) &&
 				AaoMessageBox.Show(this, "Do you really want to rename the script?\nThis will invalidate all external references to this script.",
-					"Update Script", MessageBoxButton.YesNo) == MessageBoxResult.No)
+					"Update Script", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
 			{
 				return;
 			}
@@ -1053,6 +1053,7 @@ namespace TormeLia.Scripting
 				else
 				{
 					filter = tbFilter.Text.ToLower();
+					_regex = null;
 				}
 			}
 			else
@@ -1077,7 +1078,7 @@ namespace TormeLia.Scripting
 		{
 			if (filter != null && testStr != null)
 			{
-				if (this.cbRegEx.IsChecked.Value)
+				if (this._regex != null)
 				{
 					return this._regex.IsMatch(testStr);
 				}
