@@ -127,7 +127,8 @@ namespace TormeLia.Scripting
         private void TbDelayValue_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             Point mousePos = System.Windows.Input.Mouse.GetPosition((TextBox)sender);
-            int val = int.Parse(this.tbDelayValue.Text);
+            int val;
+            if (!int.TryParse(this.tbDelayValue.Text, out val)) { return; }
             if (e.Delta > 0)
             {
                 // Right of x = 25 px the wheel steps by 1, at the left edge by 100. Upwards, 50
@@ -178,6 +179,8 @@ namespace TormeLia.Scripting
         {
             if (selectedScript!=null)
             {
+                int delay;
+                if (!int.TryParse(this.tbDelayValue.Text, out delay)) { return; }
                 // look for existing scriptId in config
                 foreach(AutoScript ascr in myConfig.autoScripts)
                 {
@@ -188,7 +191,7 @@ namespace TormeLia.Scripting
                         // Loop takes precedence over the Begin/End choice. Otherwise Begin gives
                         // START and End gives FINALLY.
                         ascr.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.ONCE : AUTOSCRIPT_TYPE.FINALLY;
-                        ascr.delayMilliseconds = int.Parse(this.tbDelayValue.Text);
+                        ascr.delayMilliseconds = delay;
                         // Updated entries are clamped to a delay of at least 50 ms.
                         if (ascr.delayMilliseconds < 50) { ascr.delayMilliseconds = 50; }
                         myConfig.ResetAutoscripts();
@@ -201,7 +204,7 @@ namespace TormeLia.Scripting
                 AutoScript newScript = new AutoScript();
 
                 newScript.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.ONCE : AUTOSCRIPT_TYPE.FINALLY;
-                newScript.delayMilliseconds = int.Parse(this.tbDelayValue.Text);
+                newScript.delayMilliseconds = delay;
                 newScript.scriptId = selectedScript.scriptId;
                 Definitions.Instance.configChanged = true;
                 myConfig.autoScripts.Add(newScript);
