@@ -83,8 +83,10 @@ namespace TormeLia.Scripting {
     
         private void TbDelayValue_MouseWheel(object sender, MouseWheelEventArgs e) {
             Point position = Mouse.GetPosition((System.Windows.Controls.TextBox)sender);
-            // Throws if the box holds non-numeric text.
-            int val = int.Parse(tbDelayValue.Text);
+            // Ignores the wheel if the box holds non-numeric text.
+            int val;
+            if (!int.TryParse(tbDelayValue.Text, out val))
+                return;
 
             if (e.Delta > 0) {
                 // The left 25 pixels of the box step by 100 and the rest by 1. For example, 150
@@ -124,13 +126,16 @@ namespace TormeLia.Scripting {
 
         private void BKeyAdd_Click(object sender, RoutedEventArgs e) {
             if (selectedScript != null) {
+                int delay;
+                if (!int.TryParse(tbDelayValue.Text, out delay))
+                    return;
                 // Each script id appears at most once; adding it again updates the existing entry
                 // instead.
                 foreach (var ascr in profile.GlobalScripts) {
                     if (ascr.scriptId.Equals(selectedScript.scriptId)) {
                         // Loop takes priority; otherwise Begin gives ONCE and End gives FINALLY.
                         ascr.type = (rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.ONCE : AUTOSCRIPT_TYPE.FINALLY);
-                        ascr.delayMilliseconds = int.Parse(tbDelayValue.Text);
+                        ascr.delayMilliseconds = delay;
                         // Delays below 50 ms are raised to 50.
                         if (ascr.delayMilliseconds < 50)
                             ascr.delayMilliseconds = 50;
@@ -143,7 +148,7 @@ namespace TormeLia.Scripting {
                 }
                 AutoScript newAscr = new AutoScript();
                 newAscr.type = rbLoop.IsChecked.Value ? AUTOSCRIPT_TYPE.LOOP : rbBegin.IsChecked.Value ? AUTOSCRIPT_TYPE.ONCE : AUTOSCRIPT_TYPE.FINALLY;
-                newAscr.delayMilliseconds = int.Parse(tbDelayValue.Text);
+                newAscr.delayMilliseconds = delay;
                 if (newAscr.delayMilliseconds < 50)
                     newAscr.delayMilliseconds = 50;
                 newAscr.scriptId = selectedScript.scriptId;
