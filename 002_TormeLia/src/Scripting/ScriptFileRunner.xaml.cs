@@ -104,14 +104,15 @@ namespace TormeLia.Scripting
 
         private void ExecuteRecursive(CheckableItem parnt, string scriptHeader)
         {
-            // Parsed on every call, including each recursive one; it throws if the box holds a
-            // value int.Parse rejects.
-            int line = int.Parse(tbLine.Text);
+            // Parsed on every call, including each recursive one; a value that does not parse
+            // counts as 0.
+            int line;
+            int.TryParse(tbLine.Text, out line);
 
             string script_line = "";
             // A start line of 0 adds no suffix, so the tag carries "|n" only for a nonzero start
             // line.
-            if(tbLine.Text != "0")
+            if(line != 0)
             {
                 script_line = "|" + tbLine.Text;
             }
@@ -159,12 +160,13 @@ namespace TormeLia.Scripting
         }
 
         /// <summary>
-        /// The wheel steps the start line by one and stops at 0; it relies on the text always
-        /// holding a parseable integer.
+        /// The wheel steps the start line by one and stops at 0; text that does not parse
+        /// counts as 0.
         /// </summary>
         private void TbDownValue_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            int val = int.Parse(tbLine.Text);
+            int val;
+            int.TryParse(tbLine.Text, out val);
             if(e.Delta > 0)
             {
                 val += 1;
