@@ -312,8 +312,8 @@ namespace TormeLia.Scripting
                                 // the single ">" write form for the checks below.
                                 var getVar = varStr.Replace(">>", "");
                                 AddGetVariable(getVar, varHeader.Replace(">>", ""));
-                                // varHeader keeps this single-">" value for the rest of the loop,
-                                // including the IndexOf that finds the next reference.
+                                // varHeader keeps this single-">" value for the rest of this pass,
+                                // and is restored before the IndexOf that finds the next reference.
                                 varHeader = varHeader.Replace(">>", ">");
                                 varStr = varStr.Replace(">>", ">");
                             }
@@ -461,6 +461,7 @@ namespace TormeLia.Scripting
                                 }
                             }
                         }
+                        varHeader = varHeaderFar;
                         varPos = scriptStr.IndexOf(varHeader, closingPos);
                     }
                 }
