@@ -91,7 +91,7 @@ namespace TormeLia.Scripting {
                         }
 
                         // Parse Inputevents
-                        if (Sim.Connect != null) {
+                        if (Sim != null && Sim.Connect != null) {
                             // The result stack is rebuilt in the same order the input-event
                             // requests are sent, so replies can be matched to LVars by position.
                             InputEventResultStack.Clear();
