@@ -59,10 +59,11 @@ namespace TormeLia.Scripting
                 var sFile = new Uri(new Uri(soundFiles[soundIndex].FullName).AbsoluteUri);
                 // The task is not awaited. The wrapper is registered right after starting, so
                 // StopSound can find it by the same absolute URI.
-                _ = PlayAudioAsync(sFile, devicenum, soundvol, soundbalance, effectsCsv, wrap, 0, false);
+                var playTask = PlayAudioAsync(sFile, devicenum, soundvol, soundbalance, effectsCsv, wrap, 0, false);
                 // Add throws on a duplicate key. If the same file is already playing from a
                 // different folder match, this is silently caught.
                 mediaPlayerTasks.Add(sFile, wrap);
+                _ = playTask.ContinueWith(t => mediaPlayerTasks.Remove(sFile), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch { }
         }
