@@ -11,11 +11,13 @@ namespace TormeLia.Scripting {
     public partial class ScriptHandlerWorker : Window {
         /// <summary>
         /// Looks in Community first, so a package found there shadows one of the same name under
-        /// Official. Returns null when neither holds it. A null packages path makes Path.Combine
-        /// throw here.
+        /// Official. Returns null when neither holds it, or when no packages path is found.
         /// </summary>
         private string FindPackage(string tofind) {
             string packagesPath = ReadPackagesPath();
+            if (packagesPath == null) {
+                return null;
+            }
             DirectoryInfo directory = new DirectoryInfo(Path.Combine(packagesPath, "Community"));
             if (directory.Exists) {
                 foreach (var vFolder in directory.GetDirectories()) {
