@@ -216,7 +216,7 @@ namespace TormeLia.Scripting
                         }
                     }
 
-                    if (localGetVarComm.HasLvars())
+                    if (localGetVarComm.HasLvars() && index <= CLIENT_DATA_AREAS.JSON_GET_CLIENT_AREA_END)
                     {
                         
                         cdaCounter.Add((uint)index, localGetVarComm.lvars.Count);
@@ -281,6 +281,7 @@ namespace TormeLia.Scripting
                 LVarCommObject localSetVarComm = new LVarCommObject();
 
                 int lengthWritten = 0;
+                int sentVars = 0, sentScripts = 0;
                 if (lVarSetComm.HasLvars())
                 {
 
@@ -302,6 +303,7 @@ namespace TormeLia.Scripting
 
                         localSetVarComm.ForceAddVar(svar);
                         lengthWritten += svar.length();
+                        sentVars++;
                     }
                 }
 
@@ -314,6 +316,7 @@ namespace TormeLia.Scripting
 
                         localSetVarComm.AddScript(s);
                         lengthWritten += s.length();
+                        sentScripts++;
                     }
                 }
 
@@ -331,9 +334,13 @@ namespace TormeLia.Scripting
 
                     Sim.SetClientData(CLIENT_DATA_AREAS.JSON_SET_CLIENT_AREA, DEFINITIONS.JSON_STRING, SIMCONNECT_CLIENT_DATA_SET_FLAG.DEFAULT, tmpStruct); // ASCII JSON
 
-                    // The entire pending list is cleared, including variables and scripts skipped
-                    // for lack of room, so those are not resent.
+                    // The pending list is cleared, and variables and scripts skipped for lack of
+                    // room are queued again for the next write.
+                    List<SimVar> skippedVars = lVarSetComm.HasLvars() ? lVarSetComm.lvars.Skip(sentVars).ToList() : new List<SimVar>();
+                    List<TormeLia.WebAPI.JSON.Script> skippedScripts = lVarSetComm.HasScripts() ? lVarSetComm.scripts.Skip(sentScripts).ToList() : new List<TormeLia.WebAPI.JSON.Script>();
                     lVarSetComm.Clear();
+                    foreach (SimVar sv in skippedVars) lVarSetComm.ForceAddVar(sv);
+                    foreach (TormeLia.WebAPI.JSON.Script sc in skippedScripts) lVarSetComm.AddScript(sc);
                 }
             }
             catch (Exception e)
