@@ -79,7 +79,7 @@ namespace TormeLia.Scripting
                     break;
             }
 
-            return value;
+            return stackPos < _stack.Count ? value : null;
         }
 
         /// <summary>
