@@ -38,16 +38,16 @@ namespace TormeLia.Scripting
         }
 
         /// <summary>
-        /// Unlike getnumval, the lookups and the remote call use the bare name, not the
-        /// parenthesised remoteVarStr.
+        /// Like getnumval, the lookups and the remote call use the parenthesised remoteVarStr,
+        /// not the bare name.
         /// </summary>
         public string getstrval(string variable)
         {
             string remoteVarStr = "(" + variable + ")";
-            if (!(SimVarCache.LocalVariables.TryGetValue(variable, out LVarValue variableData) ||
-                SimVarCache.SimulatorVariablesByName.TryGetValue(variable, out variableData)))
+            if (!(SimVarCache.LocalVariables.TryGetValue(remoteVarStr, out LVarValue variableData) ||
+                SimVarCache.SimulatorVariablesByName.TryGetValue(remoteVarStr, out variableData)))
             {
-                return ScriptHandler.Instance.GetRemoteScriptStringValue(variable);
+                return ScriptHandler.Instance.GetRemoteScriptStringValue(remoteVarStr);
             }
             return variableData.strVal;
         }
