@@ -28,12 +28,12 @@ namespace TormeLia.Scripting
                 }
                 else return variable.dVal;
             }
-            // Writes go through variable.varStr, so a write before any successful read needs
-            // variable already set. Substring(1) drops the first character of varStr, so "(L:X)"
+            // Writes go through variable.varStr once resolved, and through varStr before any
+            // successful read. Substring(1) drops the first character of varStr, so "(L:X)"
             // becomes "L:X)" and the emitted code is "5 (>L:X)".
             set
             {
-                ScriptHandler.Instance.ExecuteRemoteScriptCode(value.ToString(CultureInfo.InvariantCulture) + " (>" + variable.varStr.Substring(1));
+                ScriptHandler.Instance.ExecuteRemoteScriptCode(value.ToString(CultureInfo.InvariantCulture) + " (>" + (variable != null ? variable.varStr : varStr).Substring(1));
             }
         }
 
