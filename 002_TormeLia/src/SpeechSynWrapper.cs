@@ -147,6 +147,11 @@ namespace TormeLia
                             sigGen.AddEffect(i);
                         sigGen.Play();
                     }
+                    else if (!sound)
+                    {
+                        lastSignalString = null;
+                        if (sigGen != null) { try { sigGen.Cancel(); sigGen = null; } catch { } }
+                    }
                 }
                 else
                 {
@@ -189,6 +194,13 @@ namespace TormeLia
                 // Waits until the player's token is cancelled. Cancellation ends the delay with
                 // TaskCanceledException, and the finally block still stops and closes the player.
                 await Task.Delay(new TimeSpan(10, 0, 0), mWrap.GetToken());
+            }
+            catch (Exception ex) when (!(ex is OperationCanceledException))
+            {
+                isReady = true;
+                if (profile.PreventVoiceRecLoopback)
+                    MainWindow.Instance.UnPauseVoiceRecognition();
+                SpeakCompleted?.Invoke(this, this.outputStack.Count > 0);
             }
             finally
             {
