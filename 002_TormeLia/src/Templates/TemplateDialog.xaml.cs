@@ -25,7 +25,7 @@ namespace TormeLia.Templates
         /// </summary>
         private void OnItemMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (tvTemplate.SelectedItem != null)
+            if (tvTemplate.SelectedItem != null && sender == tvTemplate.SelectedItem)
             {
                 if (OnItemSelected != null)
                 {
