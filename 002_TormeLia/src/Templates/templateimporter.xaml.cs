@@ -194,7 +194,7 @@ namespace TormeLia.Templates
                     // Once the user cancels one rebind dialog, the remaining buttons keep their
                     // unmatched bindings without asking. Axes have their own flag.
                     chbcancelled = false;
-                    foreach (GlobalHotkey ghk in toImport.template.buttons)
+                    foreach (GlobalHotkey ghk in toImport.template.buttons ?? Enumerable.Empty<GlobalHotkey>())
                     {
                         // Voice and unknown buttons have no device to remap, so they are skipped.
                         if (ghk.ButtonType == BUTTON_TYPE.VOICE || ghk.ButtonType == BUTTON_TYPE.UNKNOWN)
@@ -235,7 +235,7 @@ namespace TormeLia.Templates
                         }
                     }
                     chacancelled = false;
-                    foreach (GlobalAxis ga in toImport.template.axis)
+                    foreach (GlobalAxis ga in toImport.template.axis ?? Enumerable.Empty<GlobalAxis>())
                     {
                         HandleComboKey(ga.combinedKey, replaceMidiIds, systemJoysticks, replaceJoysticks);
                         if (ga.midiChannel >= 0)
@@ -296,8 +296,9 @@ namespace TormeLia.Templates
                             foreach (TemplateDevice tmd in toImport.midiOutDevicesUsed)
                             {
                                 if (replaceMidiIds.ContainsKey(tmd.id))
-                                    script.script = script.script.Replace(">MIDI:" + tmd.id + ":", ">MIDI:" + replaceMidiIds[tmd.id] + ":");
+                                    script.script = script.script.Replace(">MIDI:" + tmd.id + ":", ">\u0000MIDI:" + replaceMidiIds[tmd.id] + ":");
                             }
+                            script.script = script.script.Replace(">\u0000MIDI:", ">MIDI:");
                             // Scripts are matched by scriptId; an existing script with that id is
                             // overwritten by the imported one.
                             if (profile.GetScript(script.scriptId) == null)
