@@ -1426,14 +1426,13 @@ namespace TormeLia.VirtualGauges
                         if (but.Event != null && but.Event.Trim().Length > 0 && !eventList.ContainsKey(but.Event))
                         {
                             profile.StartupLog("SetEvt: " + but.Event + " - " + (sendIdCounter++).ToString());
-                            // Every event string is recorded here, but only K-events get mapped
-                            // and take a new id. A non-K entry shares the current fipEvt value
-                            // with the next K-event mapped. DeskFip_OnMouseAction sends through
-                            // TransmitClientEvent whatever id it finds here.
-                            eventList.Add(but.Event, fipEvt);
+                            // Only K-events are recorded here, each mapped with a new id.
+                            // DeskFip_OnMouseAction sends through TransmitClientEvent whatever
+                            // id it finds here.
 
                             if (GaugeHelper.isKEvent(but.Event))
                             {
+                                eventList.Add(but.Event, fipEvt);
                                 Sim.MapClientEventToSimEvent(fipEvt, but.Event);
                                 Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false);
                                 fipEvt++;
@@ -1507,9 +1506,9 @@ namespace TormeLia.VirtualGauges
                                         {
                                             if (!eventList.ContainsKey(area2.Click.Event))
                                             {
-                                                eventList.Add(area2.Click.Event, fipEvt);
                                                 if (GaugeHelper.isKEvent(area2.Click.Event))
                                                 {
+                                                    eventList.Add(area2.Click.Event, fipEvt);
                                                     Sim.MapClientEventToSimEvent(fipEvt, area2.Click.Event);
                                                     Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false);
                                                     fipEvt++;
@@ -1525,9 +1524,9 @@ namespace TormeLia.VirtualGauges
                                         {
                                             if (!eventList.ContainsKey(area2.Release.Event))
                                             {
-                                                eventList.Add(area2.Release.Event, fipEvt);
                                                 if (GaugeHelper.isKEvent(area2.Release.Event))
                                                 {
+                                                    eventList.Add(area2.Release.Event, fipEvt);
                                                     Sim.MapClientEventToSimEvent(fipEvt, area2.Release.Event);
                                                     Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false);
                                                     fipEvt++;
@@ -1543,9 +1542,9 @@ namespace TormeLia.VirtualGauges
                                             if (!eventList.ContainsKey(area2.Wheel.UpEvent))
                                             {
                                                 profile.StartupLog("SetEvt: " + area2.Wheel.UpEvent + " - " + (sendIdCounter++).ToString());
-                                                eventList.Add(area2.Wheel.UpEvent, fipEvt);
                                                 if (GaugeHelper.isKEvent(area2.Wheel.UpEvent))
                                                 {
+                                                    eventList.Add(area2.Wheel.UpEvent, fipEvt);
                                                     Sim.MapClientEventToSimEvent(fipEvt, area2.Wheel.UpEvent);
                                                     Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false);
                                                     fipEvt++;
@@ -1561,9 +1560,9 @@ namespace TormeLia.VirtualGauges
                                             if (!eventList.ContainsKey(area2.Wheel.DownEvent))
                                             {
                                                 profile.StartupLog("SetEvt: " + area2.Wheel.DownEvent + " - " + (sendIdCounter++).ToString());
-                                                eventList.Add(area2.Wheel.DownEvent, fipEvt);
                                                 if (GaugeHelper.isKEvent(area2.Wheel.DownEvent))
                                                 {
+                                                    eventList.Add(area2.Wheel.DownEvent, fipEvt);
                                                     Sim.MapClientEventToSimEvent(fipEvt, area2.Wheel.DownEvent);
                                                     Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false);
                                                     fipEvt++;
@@ -2180,7 +2179,7 @@ namespace TormeLia.VirtualGauges
                         }
                     }
                 }
-                if (_args.myFip.Left == _args.xPos)
+                if (_args.myFip.Left == _args.xPos && highestX != 1000000)
                 {
                     _args.xPos = highestX;
                 }
@@ -2213,7 +2212,7 @@ namespace TormeLia.VirtualGauges
                         }
                     }
                 }
-                if (_args.myFip.Left == _args.xPos)
+                if (_args.myFip.Left == _args.xPos && highestX != -1000000)
                 {
                     _args.xPos = highestX;
                 }
@@ -2246,7 +2245,7 @@ namespace TormeLia.VirtualGauges
                         }
                     }
                 }
-                if (_args.myFip.Top == _args.yPos)
+                if (_args.myFip.Top == _args.yPos && highestY != 1000000)
                 {
                     _args.yPos = highestY;
                 }
@@ -2278,7 +2277,7 @@ namespace TormeLia.VirtualGauges
                         }
                     }
                 }
-                if (_args.myFip.Top == _args.yPos)
+                if (_args.myFip.Top == _args.yPos && highestY != -1000000)
                 {
                     _args.yPos = highestY;
                 }
