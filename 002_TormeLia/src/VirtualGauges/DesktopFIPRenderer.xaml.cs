@@ -241,7 +241,7 @@ namespace TormeLia.VirtualGauges
                 if (toSave != null)
                 {
                     saveCounter++;
-                    toSave.UpdateWPF(sus, variableList, stringList, new SimFacilitiesList(), IMAGE_REQUESTER.DESKTOP_FIP);
+                    toSave.UpdateWPF(sus, variableList, stringList, facilities, IMAGE_REQUESTER.DESKTOP_FIP);
                     // Pushing an empty Background-priority call through the dispatcher lets
                     // pending layout and render work run before the next step, so the saved canvas
                     // reflects this update.
@@ -404,7 +404,16 @@ namespace TormeLia.VirtualGauges
             // WM_USER_SIMCONNECT to this handle.
             this.handleSource.AddHook(new HwndSourceHook(HandleSimConnectEvents));
 
-            SimConnect simconnect = new SimConnect("DesktopFipRenderer", this.handle, WM_USER_SIMCONNECT, null, 0);
+            SimConnect simconnect;
+            try
+            {
+                simconnect = new SimConnect("DesktopFipRenderer", this.handle, WM_USER_SIMCONNECT, null, 0);
+            }
+            catch (COMException)
+            {
+                this.Close();
+                return;
+            }
 
             Sim = new SimConnectWrapper(simconnect);
             this.initDataRequest();
