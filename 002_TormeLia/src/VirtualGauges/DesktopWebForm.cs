@@ -42,7 +42,7 @@ namespace TormeLia.VirtualGauges
         const int SW_SHOW = 5;
         const int SW_MINIMIZE = 6;
         const int SW_SHOWNA = 8;
-        const int SW_RESTORE = 8;
+        const int SW_RESTORE = 9;
 
         const int TOPOFFSET = 30;
 
@@ -148,7 +148,9 @@ namespace TormeLia.VirtualGauges
                 {
                     // If the definition still names the running program, it is only raised and not
                     // restarted.
-                    if (myDefinition.url.ToLower().Contains(myApp.ProcessName.ToLower()))
+                    bool sameApp = false;
+                    try { sameApp = myDefinition.url.ToLower().Contains(myApp.ProcessName.ToLower()); } catch { }
+                    if (sameApp)
                     {
                         BringAppToFront();
                         return;
@@ -464,9 +466,9 @@ namespace TormeLia.VirtualGauges
         {
             if (!viz)
             {
-                // Acts only on a real change, so repeated calls do not re-show or re-hide the app
-                // window.
-                if (this.Visible)
+                // Acts only on a real change, or when an app is attached since lock mode may have
+                // hidden the form already, so repeated calls do not re-show the app window.
+                if (this.Visible || (myApp != null))
                 {
                     this.Visible = false;
                     if (myApp != null)
