@@ -87,11 +87,12 @@ namespace TormeLia.VirtualGauges.Editor
             {
                 this.imgFile = new FileInfo(dlg.FileName);
                 this.tbImgName.Text = this.imgFile.Name;
-                // Bitmap needs its source stream for its lifetime; this one is closed once the
-                // using block ends, and later use of bimg depends on GDI+ having decoded it.
+                // Bitmap needs its source stream for its lifetime; a copy is taken before the
+                // stream is closed so bimg does not depend on it.
                 using (FileStream fs = this.imgFile.OpenRead())
+                using (Bitmap loaded = new Bitmap(fs))
                 {
-                    this.bimg = new Bitmap(fs);
+                    this.bimg = new Bitmap(loaded);
                 }
                 if (this.imgFile.Name.ToLower().EndsWith("bmp"))
                     this.img.Source = this.myHelper.BmpToImageSource(this.bimg);
