@@ -185,7 +185,7 @@ namespace TormeLia.VirtualGauges.Editor
     {
       lbType.Visibility = Visibility.Hidden;
       tbType.Visibility = Visibility.Visible;
-      lbType.Focus();
+      tbType.Focus();
     }
 
     private void tbType_LostFocus(object sender, RoutedEventArgs e)
@@ -220,7 +220,7 @@ namespace TormeLia.VirtualGauges.Editor
       {
         lbType.Visibility = Visibility.Hidden;
         tbType.Visibility = Visibility.Visible;
-        lbType.Focus();
+        tbType.Focus();
       }
     }
   }
