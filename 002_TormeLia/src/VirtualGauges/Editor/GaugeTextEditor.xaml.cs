@@ -83,10 +83,10 @@ namespace TormeLia.VirtualGauges.Editor
             lbShiftBNonLin.Items.Clear();
 
             // disable optional things in the UI
-            DisableGridChildren(grdVisibility);
-            DisableGridChildren(grdScroll);
-            DisableGridChildren(grdShift);
-            DisableGridChildren(grdShiftB);
+            if (cbVisibility.IsChecked != true) DisableGridChildren(grdVisibility);
+            if (cbScroll.IsChecked != true) DisableGridChildren(grdScroll);
+            if (cbShift.IsChecked != true) DisableGridChildren(grdShift);
+            if (cbShiftB.IsChecked != true) DisableGridChildren(grdShiftB);
 
             // set UI values
             if (myEle.GaugeText != null)
@@ -152,13 +152,12 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.GaugeText.VerticalAlign != null)
                 {
                     rbVA.IsChecked = true;
-                    // Vertical alignment is matched on the same first letters as horizontal, so
-                    // only a value starting with "c" selects an item here.
-                    if (myEle.GaugeText.VerticalAlign.ToLower().StartsWith("l"))
+                    // Vertical alignment is matched on its first letter: t, b or c.
+                    if (myEle.GaugeText.VerticalAlign.ToLower().StartsWith("t"))
                     {
                         cbVerticalAlign.SelectedIndex = 0;
                     }
-                    else if (myEle.GaugeText.VerticalAlign.ToLower().StartsWith("r"))
+                    else if (myEle.GaugeText.VerticalAlign.ToLower().StartsWith("b"))
                     {
                         cbVerticalAlign.SelectedIndex = 2;
                     }
@@ -355,7 +354,7 @@ namespace TormeLia.VirtualGauges.Editor
                 else
                 {
                     myEle.GaugeText.FontHeightScript = null;
-                    // A non-numeric or empty height throws here; the catch below swallows it and
+                    // A non-numeric or empty height throws here; the catch below reports it and
                     // the later fields of this Apply are left unchanged.
                     myEle.GaugeText.FontHeight = Int32.Parse(tbFontHeight.Text, CultureInfo.InvariantCulture);
                 }
@@ -409,6 +408,8 @@ namespace TormeLia.VirtualGauges.Editor
                     {
                         Visible v = new Visible();
                         v.RPN = tbVisibleValue.Text;
+                        v.Value = new Value();
+                        v.Value.RPN = tbVisibleValue.Text;
                         myEle.Visible = v;
                     }
                 }
@@ -564,6 +565,7 @@ namespace TormeLia.VirtualGauges.Editor
             catch (Exception exc)
             {
                 Console.WriteLine(exc.Message ?? "");
+                new TimedMessageBox(exc.Message ?? "", 2) { Owner = this }.ShowDialog();
             }
         }
 
@@ -669,6 +671,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.Shift == null)
                 {
                     myEle.Shift = new Shift();
+                    myEle.Shift.Value = new Value();
                 }
                 if (myEle.Shift.nonLinearity == null)
                 {
@@ -703,6 +706,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.ShiftB == null)
                 {
                     myEle.ShiftB = new Shift();
+                    myEle.ShiftB.Value = new Value();
                 }
                 if (myEle.ShiftB.nonLinearity == null)
                 {
@@ -758,8 +762,9 @@ namespace TormeLia.VirtualGauges.Editor
                 // Each tick moves the value one 36th of the configured range, so at 100 ms per
                 // tick a sweep from minimum to maximum takes about 3.6 seconds and ends on the
                 // first value past the maximum.
-                shiftVal += (double.Parse(myEle.Shift.Value._maximum, CultureInfo.InvariantCulture) - double.Parse(myEle.Shift.Value._minimum, CultureInfo.InvariantCulture)) / 36;
-                if (shiftVal > double.Parse(myEle.Shift.Value._maximum, CultureInfo.InvariantCulture))
+                double shiftStep = (double.Parse(myEle.Shift.Value._maximum, CultureInfo.InvariantCulture) - double.Parse(myEle.Shift.Value._minimum, CultureInfo.InvariantCulture)) / 36;
+                shiftVal += shiftStep;
+                if (shiftStep <= 0 || shiftVal > double.Parse(myEle.Shift.Value._maximum, CultureInfo.InvariantCulture))
                 {
                     testShiftTimer.Stop();
                     bTestShift.IsEnabled = true;
@@ -817,8 +822,9 @@ namespace TormeLia.VirtualGauges.Editor
             {
                 // Each tick adds one 36th of the range, matching the first shift's sweep, e.g. 0
                 // to 72 gives steps of 2.
-                shiftBVal += (double.Parse(myEle.ShiftB.Value._maximum, CultureInfo.InvariantCulture) - double.Parse(myEle.ShiftB.Value._minimum, CultureInfo.InvariantCulture)) / 36;
-                if (shiftBVal > double.Parse(myEle.ShiftB.Value._maximum, CultureInfo.InvariantCulture))
+                double shiftBStep = (double.Parse(myEle.ShiftB.Value._maximum, CultureInfo.InvariantCulture) - double.Parse(myEle.ShiftB.Value._minimum, CultureInfo.InvariantCulture)) / 36;
+                shiftBVal += shiftBStep;
+                if (shiftBStep <= 0 || shiftBVal > double.Parse(myEle.ShiftB.Value._maximum, CultureInfo.InvariantCulture))
                 {
                     testShiftBTimer.Stop();
                     bTestShiftB.IsEnabled = true;
@@ -841,8 +847,12 @@ namespace TormeLia.VirtualGauges.Editor
         // show the RPN Creator
         private void bCreateRPN_Click(object sender, RoutedEventArgs e)
         {
-            // This expects GaugeText to exist already; on an element that has never been applied
-            // it is null.
+            // On an element that has never been applied GaugeText is created here, as Apply does.
+            if (myEle.GaugeText == null)
+            {
+                myEle.GaugeText = new GaugeText();
+                myEle.GaugeText.Value = new Value();
+            }
             RPNTextEditor rte = new RPNTextEditor(myEle.GaugeText.Value);
             rte.OnApplyChanges += Rte_OnApplyChanges;
             rte.WindowStartupLocation = WindowStartupLocation.CenterOwner;
