@@ -404,7 +404,7 @@ namespace TormeLia.VirtualGauges.Editor
                 // built.
                 using (FileStream fs = imgFile.OpenRead())
                 {
-                    bimg = new Bitmap(fs);
+                    using (Bitmap loaded = new Bitmap(fs)) bimg = new Bitmap(loaded);
                 }
 
                 if (imgFile.Name.ToLower().EndsWith("bmp"))
@@ -553,11 +553,11 @@ namespace TormeLia.VirtualGauges.Editor
 
             try
             {
-                // The bitmap is looked up under the name currently stored on the element, before
-                // the name from the text box is copied in. If the lookup returns null, none of the
+                // When a new file was picked, its bitmap is used. Otherwise the bitmap is looked up
+                // under the name currently stored on the element. If this yields null, none of the
                 // sections below are written, but listeners are still notified and the form is
                 // reloaded.
-                Bitmap img = myImgManager.GetImage(IMAGE_REQUESTER.DESKTOP_FIP, gaugeName, myEle.Image.Name);
+                Bitmap img = imgFile != null ? bimg : myImgManager.GetImage(IMAGE_REQUESTER.DESKTOP_FIP, gaugeName, myEle.Image.Name);
                 if (img != null)
                 {
                     #region checkelement
@@ -620,6 +620,8 @@ namespace TormeLia.VirtualGauges.Editor
                             {
                                 Visible v = new Visible();
                                 v.RPN = tbVisibleValue.Text;
+                                v.Value = new Value();
+                                v.Value.RPN = tbVisibleValue.Text;
                                 myEle.Visible = v;
                             }
                         }
@@ -651,11 +653,11 @@ namespace TormeLia.VirtualGauges.Editor
                                     // Text that does not parse throws. The catch at the end then
                                     // abandons the rest of apply, so sections already written stay
                                     // changed and no notification is raised.
-                                    s.Value._minimum = float.Parse(tbShiftMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    s.Value._minimum = float.Parse(tbShiftMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 if (!string.IsNullOrEmpty(tbShiftMaxValue.Text))
                                 {
-                                    s.Value._maximum = float.Parse(tbShiftMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    s.Value._maximum = float.Parse(tbShiftMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 if (s.Value._minimum != null && s.Value._maximum != null)
@@ -737,11 +739,11 @@ namespace TormeLia.VirtualGauges.Editor
 
                                 if (!string.IsNullOrEmpty(tbShiftBMinValue.Text))
                                 {
-                                    s.Value._minimum = float.Parse(tbShiftBMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    s.Value._minimum = float.Parse(tbShiftBMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 if (!string.IsNullOrEmpty(tbShiftBMaxValue.Text))
                                 {
-                                    s.Value._maximum = float.Parse(tbShiftBMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    s.Value._maximum = float.Parse(tbShiftBMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 if (s.Value._minimum != null && s.Value._maximum != null)
@@ -812,11 +814,11 @@ namespace TormeLia.VirtualGauges.Editor
 
                                 if (!string.IsNullOrEmpty(tbRotateMinValue.Text))
                                 {
-                                    r.Value._minimum = float.Parse(tbRotateMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    r.Value._minimum = float.Parse(tbRotateMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 if (!string.IsNullOrEmpty(tbRotateMaxValue.Text))
                                 {
-                                    r.Value._maximum = float.Parse(tbRotateMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    r.Value._maximum = float.Parse(tbRotateMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 if (r.Value._minimum != null && r.Value._maximum != null)
@@ -868,11 +870,11 @@ namespace TormeLia.VirtualGauges.Editor
 
                                 if (!string.IsNullOrEmpty(tbRollMinValue.Text))
                                 {
-                                    r.Value._minimum = float.Parse(tbRollMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    r.Value._minimum = float.Parse(tbRollMinValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 if (!string.IsNullOrEmpty(tbRollMaxValue.Text))
                                 {
-                                    r.Value._maximum = float.Parse(tbRollMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString();
+                                    r.Value._maximum = float.Parse(tbRollMaxValue.Text, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 if (r.Value._minimum != null && r.Value._maximum != null)
@@ -972,12 +974,20 @@ namespace TormeLia.VirtualGauges.Editor
                 // This reloads the form from the updated element. The loader clears the lists and
                 // disables all groups, then re-checks only the parts the element now has.
                 ImageEditor_Loaded(null, null);
+                if (cbVisibility.IsChecked.Value) EnableGridChildren(grdVisibility);
+                if (cbRotate.IsChecked.Value) EnableGridChildren(grdRotate);
+                if (cbShift.IsChecked.Value) EnableGridChildren(grdShift);
+                if (cbShiftB.IsChecked.Value) EnableGridChildren(grdShiftB);
+                if (cbRoll.IsChecked.Value) EnableGridChildren(grdRoll);
+                if (cbAxis.IsChecked.Value) EnableGridChildren(grdAXis);
+                if (cbMask.IsChecked.Value) EnableGridChildren(grdMask);
             }
             catch (Exception ex)
             {
-                // A failure is only written to the console. The window stays open and the element
-                // may be partly updated.
+                // A failure is written to the console and shown to the user. The window stays
+                // open and the element may be partly updated.
                 Console.WriteLine(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -1152,6 +1162,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.Shift == null)
                 {
                     myEle.Shift = new Shift();
+                    myEle.Shift.Value = new Value();
                 }
                 if (myEle.Shift.nonLinearity == null)
                 {
@@ -1187,6 +1198,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.ShiftB == null)
                 {
                     myEle.ShiftB = new Shift();
+                    myEle.ShiftB.Value = new Value();
                 }
                 if (myEle.ShiftB.nonLinearity == null)
                 {
@@ -1210,6 +1222,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.Rotate == null)
                 {
                     myEle.Rotate = new Rotate();
+                    myEle.Rotate.Value = new Value();
                 }
                 if (myEle.Rotate.nonLinearity == null)
                 {
@@ -1233,6 +1246,7 @@ namespace TormeLia.VirtualGauges.Editor
                 if (myEle.Roll == null)
                 {
                     myEle.Roll = new Roll();
+                    myEle.Roll.Value = new Value();
                 }
                 if (myEle.Roll.nonLinearity == null)
                 {
@@ -1293,8 +1307,9 @@ namespace TormeLia.VirtualGauges.Editor
                 // ticks, or 3.7 seconds at 100 ms. For example, min 0 and max 270 gives a step of
                 // 7.5. The value is written before it is advanced, so the first frame shows the
                 // minimum. The test stops once the next value would pass the maximum.
-                rotDeg += (double.Parse(myEle.Rotate.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.Rotate.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
-                if (rotDeg > double.Parse(myEle.Rotate.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
+                double rotateStep = (double.Parse(myEle.Rotate.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.Rotate.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
+                rotDeg += rotateStep;
+                if (rotateStep <= 0 || rotDeg > double.Parse(myEle.Rotate.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
                 {
                     testRotateTimer.Stop();
                     bTestRotate.IsEnabled = true;
@@ -1354,8 +1369,9 @@ namespace TormeLia.VirtualGauges.Editor
             myEle.Shift.Value.RPN = shiftVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (myEle.Shift.Value._minimum != null && myEle.Shift.Value._maximum != null)
             {
-                shiftVal += (double.Parse(myEle.Shift.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.Shift.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
-                if (shiftVal > double.Parse(myEle.Shift.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
+                double shiftStep = (double.Parse(myEle.Shift.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.Shift.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
+                shiftVal += shiftStep;
+                if (shiftStep <= 0 || shiftVal > double.Parse(myEle.Shift.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
                 {
                     testShiftTimer.Stop();
                     bTestShift.IsEnabled = true;
@@ -1410,8 +1426,9 @@ namespace TormeLia.VirtualGauges.Editor
             myEle.ShiftB.Value.RPN = shiftBVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (myEle.ShiftB.Value._minimum != null && myEle.ShiftB.Value._maximum != null)
             {
-                shiftBVal += (double.Parse(myEle.ShiftB.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.ShiftB.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
-                if (shiftBVal > double.Parse(myEle.ShiftB.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
+                double shiftBStep = (double.Parse(myEle.ShiftB.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.ShiftB.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
+                shiftBVal += shiftBStep;
+                if (shiftBStep <= 0 || shiftBVal > double.Parse(myEle.ShiftB.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
                 {
                     testShiftBTimer.Stop();
                     bTestShiftB.IsEnabled = true;
@@ -1465,8 +1482,9 @@ namespace TormeLia.VirtualGauges.Editor
             myEle.Roll.Value.RPN = rollVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (myEle.Roll.Value._minimum != null && myEle.Roll.Value._maximum != null)
             {
-                rollVal += (double.Parse(myEle.Roll.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.Roll.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
-                if (rollVal > double.Parse(myEle.Roll.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
+                double rollStep = (double.Parse(myEle.Roll.Value._maximum, System.Globalization.CultureInfo.InvariantCulture) - double.Parse(myEle.Roll.Value._minimum, System.Globalization.CultureInfo.InvariantCulture)) / 36;
+                rollVal += rollStep;
+                if (rollStep <= 0 || rollVal > double.Parse(myEle.Roll.Value._maximum, System.Globalization.CultureInfo.InvariantCulture))
                 {
                     testRollTimer.Stop();
                     bTestRoll.IsEnabled = true;
