@@ -28,6 +28,7 @@ namespace TormeLia.VirtualGauges.Editor
 
         private void InputEditor_Loaded(object sender, RoutedEventArgs e)
         {
+            if (myEle == null) return;
             // With no Input, every input box stays blank, but the visibility condition is still
             // loaded.
             if (myEle.Input != null) { 
@@ -171,6 +172,8 @@ namespace TormeLia.VirtualGauges.Editor
                     {
                         SaitekPanels.XmlConfiguration.Visible visible = new SaitekPanels.XmlConfiguration.Visible();
                         visible.RPN = tbVisibleValue.Text;
+                        visible.Value = new SaitekPanels.XmlConfiguration.Value();
+                        visible.Value.RPN = tbVisibleValue.Text;
                         myEle.Visible = visible; 
                     }
                 }
