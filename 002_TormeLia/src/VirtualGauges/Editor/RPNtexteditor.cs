@@ -30,7 +30,7 @@ namespace TormeLia.VirtualGauges.Editor
         int p2 = _RPN.IndexOf("%!");
         // Searching from p2 + 3 skips "%!" and one format character, so a '!' directly after "%!"
         // is never taken as the end.
-        int p3 = _RPN.IndexOf("!", p2 + 3);
+        int p3 = p2 + 3 <= _RPN.Length ? _RPN.IndexOf("!", p2 + 3) : -1;
 
         if (p1 < p2 && p2 > 0 && p2 < p3)
         {
