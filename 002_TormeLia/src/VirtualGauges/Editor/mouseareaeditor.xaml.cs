@@ -123,6 +123,8 @@ namespace TormeLia.VirtualGauges.Editor
                     {
                         Visible vis = new Visible();
                         vis.RPN = tbVisibleValue.Text;
+                        vis.Value = new Value();
+                        vis.Value.RPN = tbVisibleValue.Text;
                         myEle.Visible = vis;
                     }
                 }
@@ -162,6 +164,10 @@ namespace TormeLia.VirtualGauges.Editor
                     // Repeat is only rewritten when Click is ticked.
                     myEle.Repeat = cbRepeat.IsChecked.Value;
                 }
+                else
+                {
+                    myEle.Click = null;
+                }
                 if (cbRelease.IsChecked.Value)
                 {
                     myEle.Wheel = null;
@@ -172,6 +178,10 @@ namespace TormeLia.VirtualGauges.Editor
                         myEle.Release.Value = new Value();
                         myEle.Release.Value.RPN = tbReleaseValue.Text;
                     }
+                }
+                else
+                {
+                    myEle.Release = null;
                 }
                 // Runs last, so choosing Wheel overrides whatever the Click/Release blocks just
                 // set.
