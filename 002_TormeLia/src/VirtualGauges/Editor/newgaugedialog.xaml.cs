@@ -49,7 +49,7 @@ namespace TormeLia.VirtualGauges.Editor
                 newGauge.background.Name = imgFile.Name;
                 using (System.IO.FileStream fs = imgFile.OpenRead())
                 {
-                    bimg = new Bitmap(fs);
+                    using (Bitmap loaded = new Bitmap(fs)) bimg = new Bitmap(loaded);
                 }
                 // Chosen by file extension, case-insensitive. Anything not ending in "bmp" goes
                 // through the PNG conversion.
