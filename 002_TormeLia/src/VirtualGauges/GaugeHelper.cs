@@ -863,12 +863,13 @@ namespace TormeLia.VirtualGauges
                         if (v.StartsWith("(A:") || v.StartsWith("(P:") || v.StartsWith("(E:")) {
                             if (v.ToLower().Contains("string")) {
                                 doubleResult = false;
-                                // A string A:/P:/E: variable must be in stringList, or the lookup
-                                // throws; numeric ones that are not listed are left in place,
-                                // which makes the Get*Value callers return a default.
-                                UInt32 intVar = stringList[v];
-                                string valStr = GetStringFromSus(intVar);
-                                scriptStr = scriptStr.Replace(v, "'" + (valStr == null ? "" : valStr) + "'");
+                                // String and numeric A:/P:/E: variables that are not listed are
+                                // left in place, which makes the Get*Value callers return a default.
+                                UInt32 intVar;
+                                if (stringList.TryGetValue(v, out intVar)) {
+                                    string valStr = GetStringFromSus(intVar);
+                                    scriptStr = scriptStr.Replace(v, "'" + (valStr == null ? "" : valStr) + "'");
+                                }
                             }
                             else {
                                 if (variableList.ContainsKey(v)) {
