@@ -159,10 +159,10 @@ namespace TormeLia.VirtualGauges
             Image jpg = null;
             using (MemoryStream ms = new MemoryStream())
             {
-                // The first stream is closed before the decoded image is saved again, which GDI+
-                // may need; keep this step order if the code is reworked.
+                // The decoded image reads from its own copy of the bytes, which stays open while
+                // GDI+ saves it again; keep this step order if the code is reworked.
                 img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                jpg = Image.FromStream(ms);
+                jpg = Image.FromStream(new MemoryStream(ms.ToArray()));
             }
             if (jpg != null)
             {
@@ -257,9 +257,8 @@ namespace TormeLia.VirtualGauges
         }
 
         /// <summary>
-        /// Builds JSON by hand with every value quoted as a string; text fields are inserted
-        /// without escaping, so quotes or backslashes in gaugeText, textFont, textColor or redirect
-        /// produce invalid JSON.
+        /// Builds JSON by hand with every value quoted as a string; gaugeText, textFont, textColor
+        /// and redirect are escaped as JavaScript string content.
         /// </summary>
         public string GetJSON()
         {
@@ -292,16 +291,16 @@ namespace TormeLia.VirtualGauges
             r += "\"maskPosY\": \"" + this.maskPosY.ToString() + "\",";
             r += "\"maskSizeX\": \"" + this.maskSizeX.ToString() + "\",";
             r += "\"maskSizeY\": \"" + this.maskSizeY.ToString() + "\",";
-            r += "\"gaugeText\": \"" + this.gaugeText + "\",";
-            r += "\"textFont\": \"" + this.textFont + "\",";
-            r += "\"textColor\": \"" + this.textColor + "\",";
+            r += "\"gaugeText\": \"" + HttpUtility.JavaScriptStringEncode(this.gaugeText) + "\",";
+            r += "\"textFont\": \"" + HttpUtility.JavaScriptStringEncode(this.textFont) + "\",";
+            r += "\"textColor\": \"" + HttpUtility.JavaScriptStringEncode(this.textColor) + "\",";
             r += "\"textSize\": \"" + this.textSize.ToString() + "\",";
             r += "\"textBold\": \"" + this.textBold + "\",";
             r += "\"textItalic\": \"" + this.textItalic + "\",";
             r += "\"textAlign\": \"" + this.textAlign + "\",";
             r += "\"verticalTextAlign\": \"" + this.verticalTextAlign + "\",";
             r += "\"visible\": \"" + this.visible + "\",";
-            r += "\"redirect\": \"" + this.redirect + "\",";
+            r += "\"redirect\": \"" + HttpUtility.JavaScriptStringEncode(this.redirect) + "\",";
             r += "\"gaugeviz\": \"" + this.gaugeviz + "\"";
             r += "}";
             return r;
@@ -401,7 +400,7 @@ namespace TormeLia.VirtualGauges
                 using (MemoryStream ms = new MemoryStream())
                 {
                     img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                    jpg = Image.FromStream(ms);
+                    jpg = Image.FromStream(new MemoryStream(ms.ToArray()));
                 }
                 if (jpg != null)
                 {
