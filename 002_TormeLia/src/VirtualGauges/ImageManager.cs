@@ -198,7 +198,8 @@ namespace TormeLia.VirtualGauges
                         {
                             byte[] bytes = Convert.FromBase64String(lv.strVal);
                             using (var ms = new MemoryStream(bytes, 0, bytes.Length))
-                                return (Bitmap)System.Drawing.Image.FromStream(ms, true);
+                            using (var src = System.Drawing.Image.FromStream(ms, true))
+                                return new Bitmap(src);
                         }
                         catch { }
                     }
@@ -237,7 +238,8 @@ namespace TormeLia.VirtualGauges
                     {
                         byte[] bytes = Convert.FromBase64String(lv.strVal);
                         using (var ms = new MemoryStream(bytes, 0, bytes.Length))
-                            return (Bitmap)System.Drawing.Image.FromStream(ms, true);
+                        using (var src = System.Drawing.Image.FromStream(ms, true))
+                            return new Bitmap(src);
                     }
                     return missingPic;
                 }
