@@ -117,13 +117,16 @@ namespace TormeLia.VirtualGauges
                         MyMapGraphics.FillRectangle(brs, 0, 0, myMapBitmap.Width, myMapBitmap.Height);
                     }
 
-                    // (-1, -1) means no previous point. A point projected left of the bitmap
-                    // resets the chain in the same way.
+                    // A leg is drawn only between route neighbours, also where one of them lies
+                    // off the bitmap.
                     PointF oldPt = new Point(-1, -1);
                     PointF newPt = new Point(-1, -1);
 
+                    int ptPos = 0;
                     foreach (GeoLocation myGL in renderPts)
                     {
+                        bool adjacent = ptPos > 0 && renderIdx[ptPos] == renderIdx[ptPos - 1] + 1;
+                        ptPos++;
                         double curNMdist = (GeoCalc.distanceFeet(userLoc, myGL) / Definitions.NmInFeet) * PixelFactor;
                         double curDegree = GeoCalc.degreeBearing(userLoc, myGL);
                         curDegree = GeoCalc.DegreesToRadians(GeoCalc.GetAngleBetween(userLoc.Heading, curDegree));
@@ -139,7 +142,7 @@ namespace TormeLia.VirtualGauges
                             newPt.X = X;
                             newPt.Y = Y;
 
-                            if (oldPt.X >= 0)
+                            if (adjacent)
                             {
                                 // Each leg takes the colour of the waypoint it leads to, so the
                                 // leg into the active waypoint is white.
