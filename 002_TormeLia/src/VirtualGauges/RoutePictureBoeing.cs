@@ -124,13 +124,16 @@ namespace TormeLia.VirtualGauges
                         MyMapGraphics.FillRectangle(brs, 0, 0, myMapBitmap.Width, myMapBitmap.Height);
                     }
 
-                    // (-1, -1) marks that no previous point exists yet, so no leg is drawn before
+                    // (NaN, NaN) marks that no previous point exists yet, so no leg is drawn before
                     // the first waypoint.
-                    PointF oldPt = new Point(-1, -1);
+                    PointF oldPt = new PointF(float.NaN, float.NaN);
                     PointF newPt = new Point(-1, -1);
 
+                    int ptPos = 0;
                     foreach (GeoLocation myGL in renderPts)
                     {
+                       bool adjacent = ptPos > 0 && renderIdx[ptPos] == renderIdx[ptPos - 1] + 1;
+                       ptPos++;
                        double curNMdist = (GeoCalc.distanceFeet(userLoc, myGL) / Definitions.NmInFeet) * PixelFactor;
                        double curDegree = GeoCalc.degreeBearing(userLoc, myGL);
                        // The bearing is made relative to the aircraft heading, so the map is
@@ -174,9 +177,10 @@ namespace TormeLia.VirtualGauges
 
                         MyMapGraphics.DrawPolygon(myGL.myPen, polyPoints);
 
-                        // A leg is drawn only once a previous point exists. A waypoint projected
-                        // left of the bitmap (X < 0) also suppresses the leg ending there.
-                        if (oldPt.X >= 0)
+                        // A leg is drawn only once a previous point exists and only between
+                        // route neighbours. Off-map previous points still get their leg drawn
+                        // toward the next waypoint.
+                        if (!float.IsNaN(oldPt.X) && adjacent)
                         {
                             MyMapGraphics.DrawLine(magentaPen, oldPt, newPt);
                         }
