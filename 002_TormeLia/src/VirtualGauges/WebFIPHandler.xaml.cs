@@ -657,7 +657,7 @@ namespace TormeLia.VirtualGauges
                                 try
                                     {
                                     double _dtemp = Double.Parse( _winpt.value, CultureInfo.InvariantCulture );
-                                    _strtoSet = _dtemp.ToString() + " (>" + _setVar + ")";
+                                    _strtoSet = _dtemp.ToString( CultureInfo.InvariantCulture ) + " (>" + _setVar + ")";
                                     }
                                 catch
                                     {
@@ -1382,9 +1382,9 @@ namespace TormeLia.VirtualGauges
                             {
                             if( !eventList.ContainsKey( _btn.Event ) )
                                 {
-                                eventList.Add( _btn.Event, fipEvt );
                                 if( GaugeHelper.isKEvent( _btn.Event ) )
                                     {
+                                    eventList.Add( _btn.Event, fipEvt );
                                     Sim.MapClientEventToSimEvent( fipEvt, _btn.Event );
                                     Sim.AddClientEventToNotificationGroup( NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false );
                                     fipEvt++;
@@ -1461,9 +1461,9 @@ namespace TormeLia.VirtualGauges
                                             {
                                             if( !eventList.ContainsKey( _carea.Click.Event ) )
                                                 {
-                                                eventList.Add( _carea.Click.Event, fipEvt );
                                                 if( GaugeHelper.isKEvent( _carea.Click.Event ) )
                                                     {
+                                                    eventList.Add( _carea.Click.Event, fipEvt );
                                                     Sim.MapClientEventToSimEvent( fipEvt, _carea.Click.Event );
                                                     Sim.AddClientEventToNotificationGroup( NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false );
                                                     fipEvt++;
@@ -1477,9 +1477,9 @@ namespace TormeLia.VirtualGauges
                                             {
                                             if( !eventList.ContainsKey( _carea.Release.Event ) )
                                                 {
-                                                eventList.Add( _carea.Release.Event, fipEvt );
                                                 if( GaugeHelper.isKEvent( _carea.Release.Event ) )
                                                     {
+                                                    eventList.Add( _carea.Release.Event, fipEvt );
                                                     Sim.MapClientEventToSimEvent( fipEvt, _carea.Release.Event );
                                                     Sim.AddClientEventToNotificationGroup( NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false );
                                                     fipEvt++;
@@ -1493,9 +1493,9 @@ namespace TormeLia.VirtualGauges
                                             {
                                             if( !eventList.ContainsKey( _carea.Wheel.UpEvent ) )
                                                 {
-                                                eventList.Add( _carea.Wheel.UpEvent, fipEvt );
                                                 if( GaugeHelper.isKEvent( _carea.Wheel.UpEvent ) )
                                                     {
+                                                    eventList.Add( _carea.Wheel.UpEvent, fipEvt );
                                                     Sim.MapClientEventToSimEvent( fipEvt, _carea.Wheel.UpEvent );
                                                     Sim.AddClientEventToNotificationGroup( NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false );
                                                     fipEvt++;
@@ -1509,9 +1509,9 @@ namespace TormeLia.VirtualGauges
                                             {
                                             if( !eventList.ContainsKey( _carea.Wheel.DownEvent ) )
                                                 {
-                                                eventList.Add( _carea.Wheel.DownEvent, fipEvt );
                                                 if( GaugeHelper.isKEvent( _carea.Wheel.DownEvent ) )
                                                     {
+                                                    eventList.Add( _carea.Wheel.DownEvent, fipEvt );
                                                     Sim.MapClientEventToSimEvent( fipEvt, _carea.Wheel.DownEvent );
                                                     Sim.AddClientEventToNotificationGroup( NOTIFICATION_GROUPS.EVENTS_GROUP, fipEvt, false );
                                                     fipEvt++;
