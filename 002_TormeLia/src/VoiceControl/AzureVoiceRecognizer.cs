@@ -67,7 +67,7 @@ namespace TormeLia.VoiceControl
                             // start recognition.
                             if (gh.downEvent.SimulatorEventName.Equals("AAO_VOICEREC_TOGGLE") || gh.downEvent.SimulatorEventName.Equals("AAO_VOICEREC_ON") || gh.downEvent.SimulatorEventName.Equals("AAO_VOICEREC_OFF"))
                             {
-                                if (!pttGrammar.Contains(voiceCmd))
+                                if (!pttEvents.ContainsKey(voiceCmd.ToUpper()))
                                 {
                                     pttGrammar.Add(voiceCmd);
                                     // The key is upper-cased so it matches strPhrase, which is
@@ -463,7 +463,7 @@ namespace TormeLia.VoiceControl
                             MainWindow.Instance.EnqueueMIDIEvent(eventHolder.downEv.Clone());
                             // The up event is not sent at once. KeyReleaseTimer_Tick sends it
                             // later, so the key is seen as held.
-                            keyUps.Add(eventHolder.upEv.Clone());
+                            lock (keyUps) { keyUps.Add(eventHolder.upEv.Clone()); }
                         }
                         else if (eventHolder.holdForNumbers)
                         {
@@ -594,10 +594,13 @@ namespace TormeLia.VoiceControl
             // timestamp is over 100 ms old. At most one release is sent per tick, in the order
             // they were queued.
             long now = DateTime.Now.Ticks - (TimeSpan.TicksPerSecond / 10);
-            if (keyUps.Count > 0 && keyUps[0].timestamp < now)
+            lock (keyUps)
             {
-                MainWindow.Instance.EnqueueMIDIEvent(keyUps[0]);
-                keyUps.RemoveAt(0);
+                if (keyUps.Count > 0 && keyUps[0].timestamp < now)
+                {
+                    MainWindow.Instance.EnqueueMIDIEvent(keyUps[0]);
+                    keyUps.RemoveAt(0);
+                }
             }
         }
 
@@ -626,7 +629,7 @@ namespace TormeLia.VoiceControl
                     if (eventHolder.virtualKey)
                     {
                         MainWindow.Instance.EnqueueMIDIEvent(eventHolder.downEv.Clone());
-                        keyUps.Add(eventHolder.upEv.Clone());
+                        lock (keyUps) { keyUps.Add(eventHolder.upEv.Clone()); }
                     }
                     else if (eventHolder.holdForNumbers)
                     {
@@ -720,12 +723,29 @@ namespace TormeLia.VoiceControl
                     string chunk = split[i];
                     if (activeLetters.TryGetValue(chunk, out string numRecoNum2))
                     {
-                        natoSet += numRecoNum2;
+                        int alphaRec2 = int.Parse(numRecoNum2);
+                        if (alphaRec2 == 36)
+                        {
+                            if (natoSet.Length > 0)
+                            {
+                                natoSet = natoSet.Substring(0, natoSet.Length - 1);
+                            }
+                        }
+                        else if (alphaRec2 >= 26)
+                        {
+                            natoSet += (char)(48 + alphaRec2 - 26);
+                        }
+                        else
+                        {
+                            natoSet += (char)(65 + alphaRec2);
+                        }
                         split[i] = "";
                     }
                 }
                 //push the string
                 SimVarCache.AddOrUpdateLvar(AaoVoiceRecNatoVar, natoSet);
+                MainWindow.Instance.EnqueueMIDIEvent(activeHolder.downEv.Clone());
+                MainWindow.Instance.EnqueueMIDIEvent(activeHolder.upEv.Clone());
                 //build the remaining chunk, just in case there are more events to process
                 setVal = "";
                 for (int i = 0; i < split.Length; i++)
@@ -753,13 +773,13 @@ namespace TormeLia.VoiceControl
 
                     // Every script phrase contained in the text fires, and each one is removed so
                     // it cannot fire again.
-                    if (setVal.Contains(grammar))
+                    if (setVal.Contains(grammar.ToUpper()))
                     {
                         ScriptCall ev = new ScriptCall(grammar);
                         ev.scriptId = "AAO_CL_" + scriptId;
                         ev.direct = false;
                         ScriptHandler.Instance._scriptFiFo.Enqueue(ev);
-                        setVal = setVal.Replace(grammar, "");
+                        setVal = setVal.Replace(grammar.ToUpper(), "");
                     }
                 }
             }
