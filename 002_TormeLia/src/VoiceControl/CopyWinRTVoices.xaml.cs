@@ -13,6 +13,7 @@ namespace TormeLia.VoiceControl {
     {
         private Definitions profile = Definitions.Instance;
         private List<string> WinRTVoices = new List<string>();
+        private bool copyFailed;
 
         /// <summary>
         /// Copies the names so later changes to the caller's list do not alter what this window
@@ -61,11 +62,12 @@ namespace TormeLia.VoiceControl {
                 requestedVoices.Add(itm.ToString());
             }
 
+            copyFailed = false;
             try
             {
                 // Opening the destination with FullControl needs administrative rights; without
-                // them an exception is thrown and swallowed by the empty catch, so the method
-                // returns with nothing copied and no report.
+                // them an exception is thrown and caught below, which records the failure so
+                // the caller can report it.
                 using (RegistryKey rootKeyOrig = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Speech_OneCore\\Voices\\Tokens"))
                 using (RegistryKey rootKeyDest = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Speech\\Voices\\Tokens", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
                 {
@@ -116,7 +118,7 @@ namespace TormeLia.VoiceControl {
                     }
                 }
             }
-            catch { }
+            catch { copyFailed = true; }
         }
 
         private void bHack_Click(object sender, RoutedEventArgs e)
@@ -126,6 +128,11 @@ namespace TormeLia.VoiceControl {
             if(AaoMessageBox.Show(this, "Do you really want to add your WinRT voices to SAPI?", "AxisAndOhs", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 CopySpeechRegistryEntryFromOneCore();
+                if (copyFailed)
+                {
+                    AaoMessageBox.Show(this, "The voices could not be copied to SAPI.\nPlease run the program with administrative rights and try again.", "AxisAndOhs", MessageBoxButton.OK);
+                    return;
+                }
                 if (AaoMessageBox.Show(this, "Done!\nPlease restart your computer now.", "AxisAndOhs", MessageBoxButton.OK) == MessageBoxResult.OK)
                 {
                     Close();
