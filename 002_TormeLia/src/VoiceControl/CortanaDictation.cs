@@ -65,6 +65,7 @@ namespace TormeLia.VoiceControl
 			SimVarCache.AddOrUpdateLvar(IVoiceRecognitionEngineWrapper.AaoVoiceRecPhraseVar, "");
 			SimVarCache.AddOrUpdateLvar(IVoiceRecognitionEngineWrapper.AaoVoiceRecLevelVar, 0);
 			SimVarCache.AddOrUpdateLvar(dictationVar, 1);
+			controlTimer?.Dispose();
 			stopTimer = false;
 			AutoResetEvent timerMain = new AutoResetEvent(false);
 			controlTimer = new Timer(ControlTimer_Tick, timerMain, 55, 55);
