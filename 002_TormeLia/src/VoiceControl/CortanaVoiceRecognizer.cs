@@ -98,7 +98,7 @@ namespace TormeLia.VoiceControl
                     {
                         // A phrase added twice to a grammar is skipped, and pttEvents.Add would
                         // throw on a duplicate key.
-                        if (pttGrammar.Contains(phrase))
+                        if (pttEvents.ContainsKey(phrase.ToUpper()))
                             continue;
                         pttGrammar.Add(phrase);
                         pttEvents.Add(phrase.ToUpper(), gh.downEvent.SimulatorEventName);
@@ -465,6 +465,7 @@ namespace TormeLia.VoiceControl
                                 // ignored without a log entry.
                                 var grammarString = gram.gramNam + "|" + filepath2;
                                 SimVarCache.AddOrUpdateLvar(addGrammarVar, grammarString);
+                                scriptGrammars.Add(gram.gramNam, new List<string>());
                             }
                         }
                     }
@@ -565,7 +566,7 @@ namespace TormeLia.VoiceControl
                                             // KeyReleaseTimer_Tick, about 100 ms after the up
                                             // event's timestamp.
                                             MainWindow.Instance.EnqueueMIDIEvent(evtHld.downEv.Clone());
-                                            keyUps.Add(evtHld.upEv.Clone());
+                                            lock (keyUps) { keyUps.Add(evtHld.upEv.Clone()); }
                                         }
                                         else if (evtHld.holdForNumbers)
                                         {
@@ -712,7 +713,7 @@ namespace TormeLia.VoiceControl
                     if (evt.virtualKey)
                     {
                         MainWindow.Instance.EnqueueMIDIEvent(evt.downEv.Clone());
-                        keyUps.Add(evt.upEv.Clone());
+                        lock (keyUps) { keyUps.Add(evt.upEv.Clone()); }
 
                     }
                     else if (evt.holdForNumbers)
@@ -789,7 +790,7 @@ namespace TormeLia.VoiceControl
             }
             if (containsNatoEvent)
             {
-                // Each word that is a phonetic word is replaced by its pattern index string and
+                // Each word that is a phonetic word is replaced by its letter or digit and
                 // concatenated in order. Words that are not phonetic words stay for the script
                 // grammars.
                 string[] parts = cleanedString.Split(' ');
@@ -800,11 +801,22 @@ namespace TormeLia.VoiceControl
                     string c;
                     if (activeLetters.TryGetValue(s, out c))
                     {
-                        nato += c;
+                        int n = int.Parse(c);
+                        if (n == 36)
+                        {
+                            if (nato.Length > 0)
+                                nato = nato.Substring(0, nato.Length - 1);
+                        }
+                        else if (n >= 26)
+                            nato += ((char)('0' + (n - 26))).ToString();
+                        else
+                            nato += ((char)('A' + n)).ToString();
                         parts[i] = "";
                     }
                 }
                 SimVarCache.AddOrUpdateLvar(IVoiceRecognitionEngineWrapper.AaoVoiceRecNatoVar, nato);
+                MainWindow.Instance.EnqueueMIDIEvent(numericActiveEvent.downEv.Clone());
+                MainWindow.Instance.EnqueueMIDIEvent(numericActiveEvent.upEv.Clone());
                 cleanedString = "";
                 for (int i = 0; i < parts.Length; i++)
                 {
@@ -825,13 +837,13 @@ namespace TormeLia.VoiceControl
                 {
                     // Matching is by substring, and each matched phrase is removed so it fires
                     // only once.
-                    if (cleanedString.Contains(phrase))
+                    if (cleanedString.Contains(phrase.ToUpper()))
                     {
                         ScriptCall scriptCall = new ScriptCall(phrase);
                         scriptCall.scriptId = "AAO_CL_" + reco;
                         scriptCall.direct = false;
                         ScriptHandler.Instance._scriptFiFo.Enqueue(scriptCall);
-                        cleanedString = cleanedString.Replace(phrase, "");
+                        cleanedString = cleanedString.Replace(phrase.ToUpper(), "");
                     }
                 }
             }
@@ -842,10 +854,13 @@ namespace TormeLia.VoiceControl
             // DateTime ticks are 100 ns, so 1,000,000 ticks is 100 ms. An up event is released
             // once it is more than 100 ms old.
             long now = DateTime.Now.Ticks - 1000000L;
-            if (keyUps.Count > 0 && keyUps[0].timestamp < now)
+            lock (keyUps)
             {
-                MainWindow.Instance.EnqueueMIDIEvent(keyUps[0]);
-                keyUps.RemoveAt(0);
+                if (keyUps.Count > 0 && keyUps[0].timestamp < now)
+                {
+                    MainWindow.Instance.EnqueueMIDIEvent(keyUps[0]);
+                    keyUps.RemoveAt(0);
+                }
             }
         }
 
