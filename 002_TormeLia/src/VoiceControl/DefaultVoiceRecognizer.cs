@@ -30,6 +30,7 @@ namespace TormeLia.VoiceControl
 
         private bool listening = false;
         private bool paused = false;
+        private readonly object controlLock = new object();
 
 
         private Definitions profile = Definitions.Instance;
@@ -95,7 +96,7 @@ namespace TormeLia.VoiceControl
                             {
                                 // A repeated push-to-talk phrase keeps its first binding. Checking
                                 // here also stops pttEvents.Add from throwing on a duplicate key.
-                                if (pttGrammar.Contains(item))
+                                if (pttEvents.ContainsKey(item.ToUpper()))
                                     continue;
 
                                 pttGrammar.Add(item);
@@ -400,6 +401,8 @@ namespace TormeLia.VoiceControl
         /// </summary>
         public void ControlTimer_Tick(Object sender)
         {
+            if (!Monitor.TryEnter(controlLock))
+                return;
             try
             {
 
@@ -667,6 +670,10 @@ namespace TormeLia.VoiceControl
             {
                 profile.logIt("Error in voice recognizer " + ex.Message);
             }
+            finally
+            {
+                Monitor.Exit(controlLock);
+            }
         }
 
         /// <summary>
@@ -736,7 +743,7 @@ namespace TormeLia.VoiceControl
                             if (evHolder.virtualKey)
                             {
                                 MainWindow.Instance.EnqueueMIDIEvent(evHolder.downEv.Clone());
-                                keyUps.Add(evHolder.upEv.Clone());
+                                lock (keyUps) { keyUps.Add(evHolder.upEv.Clone()); }
                             }
                             else if (evHolder.holdForNumbers)
                             {
@@ -866,7 +873,7 @@ namespace TormeLia.VoiceControl
                             if (evHolder.virtualKey)
                             {
                                 MainWindow.Instance.EnqueueMIDIEvent(evHolder.downEv.Clone());
-                                keyUps.Add(evHolder.upEv.Clone());
+                                lock (keyUps) { keyUps.Add(evHolder.upEv.Clone()); }
                             }
                             else if (evHolder.holdForNumbers)
                             {
@@ -917,7 +924,7 @@ namespace TormeLia.VoiceControl
                     if (evHolder.virtualKey)
                     {
                         MainWindow.Instance.EnqueueMIDIEvent(evHolder.downEv.Clone());
-                        keyUps.Add(evHolder.upEv.Clone());
+                        lock (keyUps) { keyUps.Add(evHolder.upEv.Clone()); }
                     }
                     else if (evHolder.holdForNumbers)
                     {
@@ -989,7 +996,7 @@ namespace TormeLia.VoiceControl
             if (holdForNato)
             {
                 // Splits on single spaces only. Each word found in the letter table appends its
-                // slot index as text, so slots 0 and 1 give "01". Matched words are dropped and
+                // letter or digit, so slots 0 and 1 give "AB". Matched words are dropped and
                 // the rest is joined again.
                 String[] parts = stringCopy.Split(' ');
                 String frag = "";
@@ -999,11 +1006,26 @@ namespace TormeLia.VoiceControl
                     string natoCode;
                     if (activeLetters.TryGetValue(word,out natoCode))
                     {
-                        frag += natoCode;
+                        int intVal = int.Parse(natoCode);
+                        if (intVal == 36)
+                        {
+                            if (frag.Length > 0)
+                                frag = frag.Substring(0, frag.Length - 1);
+                        }
+                        else if (intVal >= 26)
+                        {
+                            frag += ((char)(48 + (intVal - 26))).ToString();
+                        }
+                        else
+                        {
+                            frag += ((char)(65 + intVal)).ToString();
+                        }
                         parts[i] = "";
                     }
                 }
                 SimVarCache.AddOrUpdateLvar(AaoVoiceRecNatoVar,frag);
+                MainWindow.Instance.EnqueueMIDIEvent(recEv.downEv.Clone());
+                MainWindow.Instance.EnqueueMIDIEvent(recEv.upEv.Clone());
                 stringCopy = "";
                 for (int i = 0; i < parts.Length; i++)
                 {
@@ -1024,13 +1046,13 @@ namespace TormeLia.VoiceControl
                 {
                     // Plain substring test: a word can match inside a longer word. Each hit queues
                     // the script and removes every occurrence of the word.
-                    if (stringCopy.Contains(word))
+                    if (stringCopy.Contains(word.ToUpper()))
                     {
                         ScriptCall runMeta = new ScriptCall(word);
                         runMeta.scriptId = "AAO_CL_" + key;
                         runMeta.direct = false;
                         TormeLia.Scripting.ScriptHandler.Instance._scriptFiFo.Enqueue(runMeta);
-                        stringCopy = stringCopy.Replace(word, "");
+                        stringCopy = stringCopy.Replace(word.ToUpper(), "");
                     }
                 }
             }
@@ -1041,12 +1063,15 @@ namespace TormeLia.VoiceControl
             // A tick is 100 ns, so 1,000,000 ticks is 100 ms. A key-up is sent only when its
             // timestamp is at least that old compared with DateTime.Now.
             var testVal = DateTime.Now.Ticks-1000000L;
-            if (keyUps.Count > 0)
+            lock (keyUps)
             {
-                if (keyUps[0].timestamp < testVal)
+                if (keyUps.Count > 0)
                 {
-                    MainWindow.Instance.EnqueueMIDIEvent(keyUps[0]);
-                    keyUps.RemoveAt(0);
+                    if (keyUps[0].timestamp < testVal)
+                    {
+                        MainWindow.Instance.EnqueueMIDIEvent(keyUps[0]);
+                        keyUps.RemoveAt(0);
+                    }
                 }
             }
         }
