@@ -21,13 +21,14 @@ namespace TormeLia.WearAndTear
 		public List<WTSystem> systems { get; set; }
 		public long lastUpdate { get; set; }
 		/// <summary>
-		/// The copy takes description and systems only: disabled and lastUpdate keep their
-		/// defaults, and systems must not be null.
+		/// The copy takes description, disabled and systems only: lastUpdate keeps its
+		/// default, and systems must not be null.
 		/// </summary>
 		public WTConfig clone()
 		{
 			WTConfig cln = new WTConfig();
 			cln.description = this.description ?? "";
+			cln.disabled = this.disabled;
 			cln.systems = new List<WTSystem>();
 			foreach (WTSystem sys in this.systems)
 			{
