@@ -176,9 +176,9 @@ namespace TormeLia.WearAndTear
             tmpSystem.description = "new";
             tmpSystem.rules = new System.Collections.Generic.List<WTRule>();
             tmpSystem.consequences = new System.Collections.Generic.List<WTConsequence>();
-            // The tree is not rebuilt here, so the new system shows up only on the next
-            // repopulation.
+            // The tree is rebuilt here, so the new system shows up at once.
             currentConfig.AddSystem(tmpSystem);
+            PopulateTreeView();
         }
 
         /// <summary>
@@ -215,14 +215,14 @@ namespace TormeLia.WearAndTear
         }
 
         /// <summary>
-        /// The systems list is handed over by reference, so later edits in this window reach the
-        /// live configuration without another Apply.
+        /// A copy of the systems list is handed over, so later edits in this window reach the
+        /// live configuration only through another Apply.
         /// </summary>
         private void bApply_Click(object sender, RoutedEventArgs e)
         {
             farConfig.description = currentConfig.description;
             farConfig.disabled = currentConfig.disabled;
-            farConfig.systems = currentConfig.systems;
+            farConfig.systems = currentConfig.clone().systems;
             // Applying also lifts the halt.
             farConfig.halted = false;
 
@@ -295,7 +295,7 @@ namespace TormeLia.WearAndTear
         /// </summary>
         private void bClearConfig_Click(object sender, RoutedEventArgs e)
         {
-            if (AaoMessageBox.Show(this, "Do you really want to delete the W+T configuration for this aircraft?", "Wear And Tear simulation", MessageBoxButton.YesNo) == MessageBoxResult.No)
+            if (AaoMessageBox.Show(this, "Do you really want to delete the W+T configuration for this aircraft?", "Wear And Tear simulation", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
             {
                 return;
             }
@@ -329,13 +329,14 @@ namespace TormeLia.WearAndTear
         }
 
         /// <summary>
-        /// The selected aircraft's system objects are added as they are, not copied, and the tree
-        /// is not rebuilt here.
+        /// The select dialog hands over a clone, so its system objects are added as they are, and
+        /// the tree is rebuilt here.
         /// </summary>
         private void SelDialog_OnSelect(WTConfig _args)
         {
             currentConfig.systems.Clear();
             currentConfig.systems.AddRange(_args.systems);
+            PopulateTreeView();
         }
 
         #endregion
