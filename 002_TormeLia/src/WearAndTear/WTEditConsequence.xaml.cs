@@ -23,11 +23,15 @@ namespace TormeLia.WearAndTear {
         }
 
         private void bApply_Click(object sender, RoutedEventArgs e) {
+            int threshold;
+            if (!int.TryParse(tbThreshold.Text, out threshold)) {
+                return;
+            }
             farConsq.description = tbDescr.Text;
             farConsq.script = tbScript.Text;
-            // int.Parse throws on empty or non-numeric text; the range limits of the box are not
+            // Empty or non-numeric text keeps the dialog open; the range limits of the box are not
             // rechecked here.
-            farConsq.thresholdMin = (int)int.Parse(tbThreshold.Text);
+            farConsq.thresholdMin = threshold;
             farConsq.continuous = cbContinuous.IsChecked.Value;
             Close();
         }
