@@ -31,6 +31,11 @@ namespace TormeLia.WearAndTear {
         }
 
         private void bApply_Click(object sender, RoutedEventArgs e) {
+            // int.TryParse rejects empty or non-numeric text before anything is written to the rule.
+            int frequency;
+            if (!int.TryParse(tbFrequency.Text, out frequency)) {
+                return;
+            }
             farRule.description = tbDescr.Text;
             // An unchecked box stores null, not the hidden text, so disabling a script clears it.
             if (cbValueScript.IsChecked.Value) {
@@ -43,8 +48,7 @@ namespace TormeLia.WearAndTear {
             } else {
                 farRule.updatescript = null;
             }
-            // int.Parse throws on empty or non-numeric text.
-            farRule.frequency = (int)int.Parse(tbFrequency.Text);
+            farRule.frequency = frequency;
             Close();
         }
 
