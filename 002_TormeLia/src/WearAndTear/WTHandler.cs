@@ -14,6 +14,7 @@ namespace TormeLia.WearAndTear
 		public volatile bool _stop = false;
 		private WTConfig currentConfig;
 		private Random rnd = new Random();
+		private readonly object tickLock = new object();
 		private System.Timers.Timer shutdownTimer = new System.Timers.Timer();
 
 		public WTHandler(WTConfig currentConfig)
@@ -61,6 +62,13 @@ namespace TormeLia.WearAndTear
 
 		private void ShutdownTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
+			// A tick that arrives while the previous one is still running is skipped.
+			if (!System.Threading.Monitor.TryEnter(tickLock))
+			{
+				return;
+			}
+			try
+			{
 			// While disabled or halted nothing advances, lastUpdate included, so the next catch-up
 			// also counts the paused time.
 			if (!currentConfig.disabled && ! currentConfig.halted)
@@ -131,6 +139,11 @@ namespace TormeLia.WearAndTear
 						}
 					}
 				}
+			}
+			}
+			finally
+			{
+				System.Threading.Monitor.Exit(tickLock);
 			}
 			// Stopping is checked after the work, so one more update can run after _stop is set.
 			if (_stop)
