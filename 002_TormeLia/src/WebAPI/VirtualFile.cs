@@ -84,13 +84,14 @@ namespace TormeLia.WebAPI
 			{
 				try
 				{
-					// Unlike the text path, a changed total never restarts the binary part list.
-					totalParts = Int32.Parse(of);
-					if (totalParts == 0) totalParts = 1;
-					if (binaryParts == null)
+					// As in the text path, a changed total restarts the binary part list.
+					int ttl = Int32.Parse(of);
+					if (ttl == 0) ttl = 1;
+					if ((binaryParts == null) || (totalParts != ttl) || (binaryParts.Count > ttl))
 					{
-						binaryParts = new List<byte[]>(totalParts);
+						binaryParts = new List<byte[]>(ttl);
 					}
+					totalParts = ttl;
 					currentPart = Int32.Parse(part);
 					if (currentPart < binaryParts.Count)
 					{
@@ -109,6 +110,8 @@ namespace TormeLia.WebAPI
 			}
 			else
 			{
+				if (binaryParts != null)
+					binaryParts.Clear();
 				binaryData = new byte[binDat.Length];
 				binDat.CopyTo(this.binaryData, 0);
 			}
