@@ -36,6 +36,7 @@ namespace TormeLia.WebAPI
             {
                 WebApiCommand cmd;
                 while(sendQueue.TryDequeue(out cmd))
+                lock(sendCommands)
                 {
                     if(sendCommands.TryGetValue(cmd.deviceId, out var list))
                     {
@@ -161,6 +162,7 @@ namespace TormeLia.WebAPI
                         WebAPI.JSON.CommObject cmd = JsonConvert.DeserializeObject<JSON.CommObject>(json, c);
                         if (cmd != null)
                         {
+                            lock (WebAPIAjaxServer.sendCommands)
                             if (cmd.deviceId != null && WebAPIAjaxServer.sendCommands.TryGetValue(cmd.deviceId, out var list))
                             {
                                 cmd.commands = new List<string>();
@@ -367,7 +369,7 @@ namespace TormeLia.WebAPI
                                                     strFile = Path.Combine(Definitions.Instance.documentsPath, strFile);
                                                 }
                                                 FileInfo info = new FileInfo(strFile);
-                                                if(info.Exists)
+                                                if(info.Exists && IsInsideFolder(Definitions.Instance.documentsPath, info.FullName))
                                                 {
                                                     if(convertToBinary)
                                                     {
@@ -489,7 +491,7 @@ namespace TormeLia.WebAPI
                             string callback = request.QueryString["callback"];
                             if (callback != null && callback.Length > 0)
                             {
-                                responseString = callback + "(" + JsonConvert.SerializeObject(cmd) + ")";
+                                responseString = HttpUtility.HtmlEncode(callback) + "(" + JsonConvert.SerializeObject(cmd) + ")";
                             }
                             else
                             {
@@ -573,7 +575,7 @@ namespace TormeLia.WebAPI
                 byte[] buffer = Encoding.UTF8.GetBytes("OK");
                 response.ContentType = "text/html";
                 response.ContentLength64 = buffer.Length;
-                response.Headers.Add("Access-Control-Allow-Origin", "*");
+                response.Headers.Set("Access-Control-Allow-Origin", "*");
                 response.Headers.Add("Access-Control-Allow-Methods", "POST, GET");
                 response.StatusCode = 200;
                 response.StatusDescription = "OK";
@@ -662,7 +664,7 @@ namespace TormeLia.WebAPI
                         response.ContentType = "image/svg+xml";
                     }
                     response.ContentLength64 = vf.binaryData.Length;
-                    response.Headers.Add("Access-Control-Allow-Origin", "*");
+                    response.Headers.Set("Access-Control-Allow-Origin", "*");
                     response.Headers.Add("Access-Control-Allow-Methods", "GET");
                     response.StatusCode = 200;
                     response.StatusDescription = "OK";
