@@ -78,7 +78,8 @@ namespace TormeLia.XPlane
 						string[] splitLine = line.Split(split, StringSplitOptions.RemoveEmptyEntries);
 						string fullDataref = splitLine[0];
 						// The third tab field is required; a line with a slash but fewer than
-						// three non-empty fields throws and stops the rest of this file.
+						// three non-empty fields is skipped.
+						if (splitLine.Length < 3) continue;
 						string function = splitLine[2].ToUpper();
 						string unitsFull = "";
 						if (splitLine.Length > 3)
