@@ -42,10 +42,12 @@ namespace TormeLia
             List<int> Keys = new List<int>();
             // Keys are copied because ReceiveData removes entries while this loop runs, and
             // TryGetValue covers an entry removed after the copy.
-            Keys.AddRange(this.RequestedDrefs.Keys);
+            lock (this.RequestedDrefs) { Keys.AddRange(this.RequestedDrefs.Keys); }
             foreach (int K in Keys) { 
                 DataRef D;
-                if (this.RequestedDrefs.TryGetValue(K, out D))
+                bool found;
+                lock (this.RequestedDrefs) { found = this.RequestedDrefs.TryGetValue(K, out D); }
+                if (found)
                 {
                     TimeSpan TS = new TimeSpan(DateTime.Now.Ticks - D.requested.Ticks);
                     if (TS.TotalSeconds > 0.5)
@@ -140,7 +142,7 @@ namespace TormeLia
             DataRefIndex.Clear();
             DataRefsByIndex.Clear();
             StringDataRefsByIndex.Clear();
-            this.RequestedDrefs.Clear();
+            lock (this.RequestedDrefs) { this.RequestedDrefs.Clear(); }
         }
         public void Quit()
         {
@@ -245,11 +247,14 @@ namespace TormeLia
                             // Index 0 ends the entries, which is why drefIndex starts at 1 and no
                             // subscription ever uses 0.
                             if (idx == 0) { break; }
+                            lock (this.RequestedDrefs)
+                            {
                             if (this.RequestedDrefs.ContainsKey(idx))
                             {
                                 // Any reply, numeric or string, removes the index so
                                 // QueueTimer_Elapsed stops re-sending it.
                                 this.RequestedDrefs.Remove(idx);
+                            }
                             }
                             DataRef D;
                             if (DataRefsByIndex.TryGetValue(idx, out D))
@@ -287,11 +292,15 @@ namespace TormeLia
                         }
                     }
                 }
-                // Receiving is re-armed only after a packet has been handled without an exception.
-                this.receiver.BeginReceive(ReceiveData, null);
             }
 			catch
 			{ }
+            // Receiving is re-armed after every packet, even one whose handling failed.
+            if (!this.StopListening)
+            {
+                try { this.receiver.BeginReceive(ReceiveData, null); }
+                catch { }
+            }
         }
         private void SendData(byte[] data)
         {
@@ -380,9 +389,12 @@ namespace TormeLia
                     this.RequestDataRef(D.drefName, this.profile.XPlaneNumUpdate, idx);
                     // Set after sending; the timer measures the 0.5 s from this value.
                     D.requested = DateTime.Now;
+                    lock (this.RequestedDrefs)
+                    {
                     if (!this.RequestedDrefs.ContainsKey(idx))
                     {
                         this.RequestedDrefs.Add(idx, D);
+                    }
                     }
                 }
             }
