@@ -402,11 +402,16 @@ namespace TormeLia
                                     if (ignoredButtons.Contains(dummyHotkey.Assigned)) continue;
                                 }
 
-                                // A target with no input yet is unregistered and reset before the
-                                // new joystick input is written.
+                                // A target with no input yet is unregistered, and a target holding
+                                // any other input type is reset before the new joystick input is
+                                // written.
                                 if (toProcess.ButtonType == BUTTON_TYPE.NONE)
                                 {
                                     toProcess.Unregister();
+                                    toProcess.Clear();
+                                }
+                                if (toProcess.ButtonType != BUTTON_TYPE.JOYSTICK)
+                                {
                                     toProcess.Clear();
                                 }
 
