@@ -380,8 +380,8 @@ namespace TormeLia
                 bool wasAaoVarNull=false;
 
                 // lvarTi was already set above, so in practice this branch never runs and
-                // wasAaoVarNull stays false. That is why this block does not add the group a
-                // second time.
+                // wasAaoVarNull stays false. That is why this block checks whether the group is
+                // already in the tree before adding it.
                 if (lvarTi==null) {
                     lvarTi=new System.Windows.Controls.TreeViewItem();
                     lvarTi.Header=Definitions.LVAR_GROUP;
@@ -400,7 +400,7 @@ namespace TormeLia
                         }
                     }
                 }
-                if (wasAaoVarNull && lvarTi.Items.Count > 0) {
+                if ((wasAaoVarNull || !tvEvents.Items.Contains(lvarTi)) && lvarTi.Items.Count > 0) {
                     tvEvents.Items.Add(lvarTi);
                 }
             }
