@@ -147,7 +147,7 @@ namespace TormeLia.Hotkeys
             // confirmation.
             if (iDidSomething)
             {
-                if (AaoMessageBox.Show(this, "There are unsaved changes!\nDo you really want to exit?", "Pending changes detected", MessageBoxButton.YesNo) == MessageBoxResult.No)
+                if (AaoMessageBox.Show(this, "There are unsaved changes!\nDo you really want to exit?", "Pending changes detected", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 {
                     return;
                 }
