@@ -156,6 +156,9 @@ namespace TormeLia.Tests
             hat.SetJoystick(stick, "Stick", 0, 9000, false);
             Assert.Equal(hat.AssignmentId, new JoystickEvent(stick, 0, 9000, BUTTON_ACTION.DOWN).EventId());
             Assert.NotEqual(hat.AssignmentId, new JoystickEvent(stick, 0, 18000, BUTTON_ACTION.DOWN).EventId());
+            // A key pressed for a hat button replaces the hat.
+            hat.SetKey(Keys.B);
+            Assert.Equal(BUTTON_TYPE.KEYBOARD, hat.ButtonType);
         }
 
         // While an assignment dialog captures input, an axis counts as moved only beyond the
