@@ -125,6 +125,8 @@ namespace TormeLia.Tests
                     Assert.Equal("sim/test/panels_alt\0", Encoding.UTF8.GetString(rref, 13, 20));
                     int idx = BitConverter.ToInt32(rref, 9);
 
+                    // A datagram too short to carry a header must not stop the replies after it.
+                    replier.Send(new byte[2], 2, from);
                     replier.Send(Reply(idx, 1234.5f), 13, from);
                     LVarValue alt = SimVarCache.LocalVariables["(DREF:sim/test/panels_alt)"];
                     WaitFor(() => alt.dVal == 1234.5);
