@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using TormeLia.CAN;
+using TormeLia.XPlane;
 using Xunit;
 
 namespace TormeLia.Tests
@@ -152,6 +154,23 @@ namespace TormeLia.Tests
                 {
                     xpi.Close();
                 }
+            }
+        }
+
+        [Fact]
+        public void XPlaneDataRefsLineWithTwoFieldsDoesNotEndTheScan()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "sim/test/short\tfloat\nsim/test/full\tfloat\ty\tfeet\n");
+            try
+            {
+                XPlaneFinderResult res = new XPlaneFinderResult();
+                new DataRefsFile(new FileInfo(path)).Scan(res);
+                Assert.Equal("sim/test/full", Assert.Single(res.vars).SimulatorVariableName);
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
     }
