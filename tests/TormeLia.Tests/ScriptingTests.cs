@@ -27,9 +27,20 @@ namespace TormeLia.Tests
         [InlineData("3 3 ==", 1)]
         [InlineData("3 1 > if{ 10 } els{ 20 }", 10)]
         [InlineData("1 3 > if{ 10 } els{ 20 }", 20)]
+        [InlineData("5 0 10 rng", 1)]
+        [InlineData("0 2 iterate{ 3 iterate{ 1 + }next 10 + }next", 26)]
+        [InlineData("%1%{if}on{end} 2 3 +", 5)]
         public void NumbersComparisonsAndBranchesEvaluate(string script, double expected)
         {
             Assert.Equal(expected, Result(script).value, 6);
+        }
+
+        [Theory]
+        [InlineData("%3.14159%!10.2f!", "      3.14")]
+        [InlineData("%0.5%!.2f!", ".50")]
+        public void FloatDisplayFormatsKeepTheirWidth(string script, string expected)
+        {
+            Assert.Equal(expected, Result(script).strValue);
         }
 
         [Fact]
