@@ -163,6 +163,16 @@ namespace TormeLia.Tests
             Assert.Equal(3.0, rotate.Validate(parser.Parse(rotate.RPN)), 6);
         }
 
+        // A gauge entry whose definition did not load (gaugeDef null) still copies, without one.
+        [Fact]
+        public void GaugeEntry_WithoutDefinitionClones()
+        {
+            FlightSimGauge entry = new FlightSimGauge() { File = "missing.xml", buttons = new List<FlightSimGaugeButton>() };
+            FlightSimGauge copy = entry.Clone();
+            Assert.Equal("missing.xml", copy.File);
+            Assert.Null(copy.gaugeDef);
+        }
+
         // With "Transparent Web Pages" the layout the page loads says so and lists the gauge's
         // background (image 0) as nothing to show, so the page neither paints nor fetches it.
         [Fact]
