@@ -173,6 +173,31 @@ namespace TormeLia.Tests
             Assert.Null(copy.gaugeDef);
         }
 
+        // Gauge text goes to the browser inside a JSON update; a quote in it must not break it.
+        [Fact]
+        public void WebUpdate_TextWithQuoteGivesValidJson()
+        {
+            WebUpdateItem item = new WebUpdateItem(3, 1);
+            item.UpdateText("GAP 2\" \\ 3", "Arial", 12, "left", "top", "0xFFFFFF", false, false, true);
+            Assert.Equal("GAP 2\" \\ 3", (string)Newtonsoft.Json.Linq.JObject.Parse(item.GetJSON())["gaugeText"]);
+        }
+
+        // The route map joins only waypoints that follow each other in the flight plan: two near
+        // groups (north, south) with distant waypoints between them (east, far, west) show no leg
+        // from east to west across the map centre.
+        [Fact]
+        public void RouteMap_DrawsNoLegBetweenWaypointsThatAreNotNeighbours()
+        {
+            FlightPlan route = new FlightPlan() { MapZoom = 10 };
+            foreach (double[] p in new[] { new[] { 0.05, 0 }, new[] { 0, 1.0 }, new[] { 5.0, 0 }, new[] { 0, -1.0 }, new[] { -0.05, 0 } })
+                route.waypoints.Add(new GeoLocation(p[0], p[1]) { Icao = "" });
+            using (System.Drawing.Bitmap map = new RoutePicture().GetLiveCut(route, new GeoLocation(0, 0), new SimFacilitiesList(), "-", 200, 200))
+            {
+                for (int y = 98; y <= 102; y++)
+                    Assert.Equal(0, map.GetPixel(100, y).A);
+            }
+        }
+
         // With "Transparent Web Pages" the layout the page loads says so and lists the gauge's
         // background (image 0) as nothing to show, so the page neither paints nor fetches it.
         [Fact]
