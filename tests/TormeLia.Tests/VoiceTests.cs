@@ -1,4 +1,6 @@
 using NAudio.Wave.SampleProviders;
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -142,6 +144,63 @@ namespace TormeLia.Tests
         public void EffectCsvGivesTheEffectKindTheSpeechWrappersSortBy(string csv, EffectType expected)
         {
             Assert.Equal(expected, AudioEffectFactory.GetEffect(csv, 16000).Type);
+        }
+    }
+
+    /// <summary>
+    /// The chat queries scripts send: the prompt reaches the service as UTF-8.
+    /// </summary>
+    [Collection("Profile")]
+    public class ChatQueryTests
+    {
+        private static string BodyPostedBy(Action<string> call)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:" + port + "/");
+            listener.Start();
+            try
+            {
+                var context = listener.GetContextAsync();
+                call("http://localhost:" + port + "/q");
+                Assert.True(context.Wait(5000));
+                string body = new StreamReader(context.Result.Request.InputStream, System.Text.Encoding.UTF8).ReadToEnd();
+                context.Result.Response.Close();
+                return body;
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void ChatGptAndGeminiQueriesSendAccentedPromptsIntact()
+        {
+            Definitions profile = Definitions.Instance;
+            string oldChat = profile.ChatGptApiURL, oldGemini = profile.GoogleGeminiApiURL;
+            List<string> prompt = new List<string>() { "user:Météo à Québec ?" };
+            try
+            {
+                Assert.Contains("Météo à Québec ?", BodyPostedBy(url =>
+                {
+                    profile.ChatGptApiURL = url;
+                    new ChatGPT.ChatGptQueryHandler(prompt, "(L:Answer, String)", "key", "model").MakeCallAsync();
+                }));
+                Assert.Contains("Météo à Québec ?", BodyPostedBy(url =>
+                {
+                    profile.GoogleGeminiApiURL = url;
+                    new Gemini.GoogleGeminiQueryHandler(prompt, "(L:Answer, String)", "key").MakeCallAsync();
+                }));
+            }
+            finally
+            {
+                profile.ChatGptApiURL = oldChat;
+                profile.GoogleGeminiApiURL = oldGemini;
+            }
         }
     }
 }
