@@ -193,5 +193,13 @@ namespace TormeLia.Tests
 
             Assert.Equal(100, sys.stateOfWearPercent, 6);
         }
+
+        // The config editor works on a clone and Apply copies its flag back.
+        [Fact]
+        public void WTConfig_CloneKeepsTheDisabledFlag()
+        {
+            WTConfig cfg = new WTConfig() { description = "C172", disabled = true, systems = new List<WTSystem>() };
+            Assert.True(cfg.clone().disabled);
+        }
     }
 }
