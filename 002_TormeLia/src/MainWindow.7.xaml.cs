@@ -907,7 +907,7 @@ namespace TormeLia
 		private void BDeleteConfig_Click(object sender, RoutedEventArgs e)
 		{
 			if (currentConfig == null) return;
-			if (AaoMessageBox.Show(this, "Do you really want to delete all assignments for this aircraft?", "Clear configuration", MessageBoxButton.YesNo) == MessageBoxResult.No)
+			if (AaoMessageBox.Show(this, "Do you really want to delete all assignments for this aircraft?", "Clear configuration", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
 			{
 				return;
 			}

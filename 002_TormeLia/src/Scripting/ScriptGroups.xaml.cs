@@ -122,7 +122,7 @@ namespace TormeLia.Scripting
                         }
                     }
                 }
-                if (AaoMessageBox.Show(this, "Do you really want to change the group name?\nThis will invalidate all external references to the scripts in this group.", "Change group", MessageBoxButton.YesNo) == MessageBoxResult.No)
+                if (AaoMessageBox.Show(this, "Do you really want to change the group name?\nThis will invalidate all external references to the scripts in this group.", "Change group", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 {
                     return;
                 }
