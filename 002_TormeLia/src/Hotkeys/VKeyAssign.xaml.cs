@@ -239,10 +239,10 @@ namespace TormeLia.Hotkeys
                             cbVPOvs.Items.Add(i.ToString() ?? "");
                             if (currentHotkey.vButton != null && currentHotkey.vButton.type == VJOY_BUTTON_TYPE.POV && currentHotkey.vButton.buttonId == (uint)i)
                             {
-                                cbVPOvs.SelectedItem = i.ToString() ?? "";
                                 // povVal is used directly as the index into North, East, South,
                                 // West (0 to 3).
                                 cbVDirs.SelectedIndex = currentHotkey.vButton.povVal;
+                                cbVPOvs.SelectedItem = i.ToString() ?? "";
                             }
                         }
                         return;
