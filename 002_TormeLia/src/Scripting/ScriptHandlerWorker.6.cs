@@ -591,10 +591,11 @@ namespace TormeLia.Scripting
 
                 var m = new NAudioPlayerWrapper();
                 var sPath = new Uri(new Uri(Path.Combine(profile.soundPath, soundFile)).AbsoluteUri);
-                PlayAudioAsync(sPath, devicenum, soundvol, soundbalance, effectCsv, m, duration, loop);
+                var playTask = PlayAudioAsync(sPath, devicenum, soundvol, soundbalance, effectCsv, m, duration, loop);
                 // The player is registered after playback starts, under the same URI key that the
                 // volume and balance setters look up.
                 mediaPlayerTasks.Add(sPath, m);
+                _ = playTask.ContinueWith(t => mediaPlayerTasks.Remove(sPath), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
             }
             catch
             {
