@@ -675,8 +675,8 @@ namespace TormeLia.SaitekPanels
 
         /// <summary>
         /// Event IDs start at FIP_BUTTON_EVENTS_BASE and rise by one for each distinct K event,
-        /// across all gauges. Names that are not K events are still put in eventList, but they
-        /// reuse the current ID, which is not advanced.
+        /// across all gauges. Names that are not K events are not put in eventList, so they run
+        /// as scripts.
         /// </summary>
         private void PrepareGauges()
         {
@@ -696,9 +696,9 @@ namespace TormeLia.SaitekPanels
                             // one ID only.
                             if (fsgb.Event != null && fsgb.Event.Trim().Length > 0 && !eventList.ContainsKey(fsgb.Event))
                             {
-                                eventList.Add(fsgb.Event, eventCode);
                                 if (GaugeHelper.isKEvent(fsgb.Event))
                                 {
+                                    eventList.Add(fsgb.Event, eventCode);
                                     Sim.MapClientEventToSimEvent(eventCode, fsgb.Event);
                                     Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, eventCode, false);
                                     eventCode++;
@@ -772,9 +772,9 @@ namespace TormeLia.SaitekPanels
                                                 if (lArea.Click != null && lArea.Click.Event != null &&
                                                     lArea.Click.Event.Trim().Length > 0 && !eventList.ContainsKey(lArea.Click.Event))
                                                 {
-                                                    eventList.Add(lArea.Click.Event, eventCode);
                                                     if (GaugeHelper.isKEvent(lArea.Click.Event))
                                                     {
+                                                        eventList.Add(lArea.Click.Event, eventCode);
                                                         Sim.MapClientEventToSimEvent(eventCode, lArea.Click.Event);
                                                         Sim.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.EVENTS_GROUP, eventCode, false);
                                                         eventCode++;
