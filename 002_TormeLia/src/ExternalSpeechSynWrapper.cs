@@ -114,6 +114,11 @@ namespace TormeLia
                             sigGen.AddEffect(e);
                         }
                     }
+                    else if (!bSound)
+                    {
+                        lastSignalString = null;
+                        if (sigGen != null) { try { sigGen.Cancel(); sigGen = null; } catch { } }
+                    }
 
                 }
                 else
