@@ -714,7 +714,7 @@ namespace TormeLia.MsfsBvarHook
 
         private void bScan_Click(object sender, RoutedEventArgs e)
         {
-            if (profile.MsfsPackagesPath != null)
+            if (profile.MsfsPackagesPath != null && !hvarWorker.IsBusy)
             {
                 lvarDefMsg = new TimedMessageBox("Collecting BVars, please wait", 0);
                 lvarDefMsg.Owner = this;
