@@ -21,18 +21,18 @@ namespace TormeLia
         {
             InitializeComponent();
 
-            this.Loaded += EventTree_Loaded;
-            this.Closing += EventTree_Closing;
+            this.Loaded += ScriptTree_Loaded;
+            this.Closing += ScriptTree_Closing;
             filter = null;
 
             PopulateTreeView();
         }
 
-        private void EventTree_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void ScriptTree_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
         }
 
-        private void EventTree_Loaded(object sender, RoutedEventArgs e)
+        private void ScriptTree_Loaded(object sender, RoutedEventArgs e)
         {
             tbFilter.Focus();
         }

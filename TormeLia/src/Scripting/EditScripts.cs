@@ -1618,11 +1618,11 @@ namespace TormeLia.Scripting
 
 		private void bInsertScriptCall_Click(object sender, RoutedEventArgs e)
 		{
-			ScriptTree eventTreeDlg = new ScriptTree();
-			eventTreeDlg.OnItemSelected += new ScriptTree.ItemSelected(ScrTree_OnItemSelected);
-			eventTreeDlg.Closed += VarTree_Closed;
-			eventTreeDlg.Owner = this;
-			eventTreeDlg.ShowDialog();
+			ScriptTree scriptTreeDlg = new ScriptTree();
+			scriptTreeDlg.OnItemSelected += new ScriptTree.ItemSelected(ScrTree_OnItemSelected);
+			scriptTreeDlg.Closed += VarTree_Closed;
+			scriptTreeDlg.Owner = this;
+			scriptTreeDlg.ShowDialog();
 		}
 
 		private void ScrTree_OnItemSelected(EventTreeSelection _args)

@@ -31,12 +31,12 @@ namespace TormeLia.Scripting
 
             // Focus is set once the window has loaded, because the text box cannot take focus
             // before then.
-            this.Loaded += new RoutedEventHandler(EventTree_Loaded);
+            this.Loaded += new RoutedEventHandler(RpnOpsTree_Loaded);
             filter = null;
             PopulateTreeView();
         }
 
-        private void EventTree_Loaded(object sender, RoutedEventArgs e)
+        private void RpnOpsTree_Loaded(object sender, RoutedEventArgs e)
         {
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             // we want the filter text box to have focus to start.

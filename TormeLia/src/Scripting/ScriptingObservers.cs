@@ -492,13 +492,13 @@ namespace TormeLia.Scripting
         public BVarMapTree()
         {
             InitializeComponent();
-            Loaded += EventTree_Loaded;
+            Loaded += BVarMapTree_Loaded;
 
             filter = null;
             PopulateTreeView();
         }
 
-        private void EventTree_Loaded(object sender, RoutedEventArgs e)
+        private void BVarMapTree_Loaded(object sender, RoutedEventArgs e)
         {
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             tbFilter.Focus();
