@@ -27,7 +27,6 @@ using RadioButton = System.Windows.Controls.RadioButton;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using TextBox = System.Windows.Controls.TextBox;
 using Timer = System.Windows.Forms.Timer;
-using Timer1 = System.Timers.Timer;
 
 namespace TormeLia
 {

@@ -29,7 +29,6 @@ using SharpDX.DirectInput;
 using SharpDX.Win32;
 using SharpDX.XInput;
 using System.Windows.Interop;
-using Save = System.Windows.Forms.Screen;
 using Candle;
 using System.Net.Sockets;
 using System.Web;

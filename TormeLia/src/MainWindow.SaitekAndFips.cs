@@ -23,8 +23,6 @@ using Microsoft.FlightSimulator.SimConnect;
 using NAudio.Midi;
 using Nefarius.ViGEm.Client;
 using Newtonsoft.Json;
-using Formsx = System.Windows.Forms;
-using NAud = NAudio.Wave;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using Image = System.Windows.Controls.Image;
