@@ -240,7 +240,7 @@ namespace TormeLia
             /// The array is always exactly 7504 bytes when marshaled; the JSON payload must fit
             /// within that size and the client data area must be defined with the same length.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 7504)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = CLIENT_AREA_SIZE)]
             public byte[] json;
         }
 

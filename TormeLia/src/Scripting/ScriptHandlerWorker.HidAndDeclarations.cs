@@ -382,7 +382,7 @@ namespace TormeLia.Scripting {
             /// <summary>
             /// The payload is a fixed 7504-byte buffer regardless of the actual text length.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 7504)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = CLIENT_AREA_SIZE)]
             public byte[] json;
         }
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

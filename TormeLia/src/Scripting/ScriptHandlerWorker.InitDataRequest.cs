@@ -170,15 +170,15 @@ namespace TormeLia.Scripting {
                     // Each area is 7504 bytes. This must equal the size given to
                     // AddToClientDataDefinition and the length of the caJsonStruct buffer
                     // (CLIENT_AREA_SIZE), or reads and writes will not line up with the area.
-                    Sim.Connect.CreateClientData(caRequest, 7504, SIMCONNECT_CREATE_CLIENT_DATA_FLAG.DEFAULT);
+                    Sim.Connect.CreateClientData(caRequest, CLIENT_AREA_SIZE, SIMCONNECT_CREATE_CLIENT_DATA_FLAG.DEFAULT);
                 }
 
                 // create set variable client area
                 Sim.Connect.MapClientDataNameToID("MelbetraJsonSetContainer", CLIENT_DATA_AREAS.JSON_SET_CLIENT_AREA);
-                Sim.Connect.CreateClientData(CLIENT_DATA_AREAS.JSON_SET_CLIENT_AREA, 7504, SIMCONNECT_CREATE_CLIENT_DATA_FLAG.DEFAULT);
+                Sim.Connect.CreateClientData(CLIENT_DATA_AREAS.JSON_SET_CLIENT_AREA, CLIENT_AREA_SIZE, SIMCONNECT_CREATE_CLIENT_DATA_FLAG.DEFAULT);
 
                 //Lvar get and set string client area
-                Sim.Connect.AddToClientDataDefinition(DEFINITIONS.JSON_STRING, 0, 7504, 0.0f, 0);
+                Sim.Connect.AddToClientDataDefinition(DEFINITIONS.JSON_STRING, 0, CLIENT_AREA_SIZE, 0.0f, 0);
                 RegisterClientDataDefineStruct<caJsonStruct>(DEFINITIONS.JSON_STRING);
 
 
