@@ -554,7 +554,7 @@ namespace TormeLia
                     currentHotkey.IsSimKey = cbSimKey.IsChecked ?? false;
                     // Repeat is stored inverted: a checked box gives 0, and an unchecked box gives
                     // 0x4000.
-                    currentHotkey.repeat = (cbRepeat.IsChecked ?? false) ? 0 : 0x4000;
+                    currentHotkey.repeat = (cbRepeat.IsChecked ?? false) ? 0 : HotkeyConstants.NOREPEAT;
 
                     currentHotkey.skipActuations = Int32.Parse(tbSkipActuations.Text);
                     currentHotkey.adaptiveRepeat = (bool)cbAdaptive.IsChecked;

@@ -272,7 +272,7 @@ namespace TormeLia
                     globalAxis.assignedAxis.triggerHotkey.downEvent.SimulatorEventName = globalAxis.assignedAxis.SimulatorEventName;
                     // NONE (repeat off) stores 0x4000 in repeat. Every other trigger repeat setting stores
                     // 0.
-                    globalAxis.assignedAxis.triggerHotkey.repeat = globalAxis.assignedAxis.triggerRepeat == TRIGGER_REPEAT.NONE ? 0x4000 : 0;
+                    globalAxis.assignedAxis.triggerHotkey.repeat = globalAxis.assignedAxis.triggerRepeat == TRIGGER_REPEAT.NONE ? HotkeyConstants.NOREPEAT : 0;
                     globalAxis.assignedAxis.triggerHotkey.adaptiveRepeat = globalAxis.assignedAxis.triggerRepeat == TRIGGER_REPEAT.PROGRESSIVE;
                     // SLOW, MEDIUM and FAST set repeatFrequency to 8, 4 and 1. PROGRESSIVE and
                     // NONE leave the default.

@@ -742,7 +742,7 @@ namespace TormeLia
                     currentHotkey.IsSimKey = (bool)cbSimKey.IsChecked;
                     // Inverse of the mapping used when loading: checked gives 0, unchecked gives
                     // 0x4000.
-                    currentHotkey.repeat = (bool)cbRepeat.IsChecked ? 0 : 0x4000;
+                    currentHotkey.repeat = (bool)cbRepeat.IsChecked ? 0 : HotkeyConstants.NOREPEAT;
                     currentHotkey.skipActuations = Int32.Parse(tbSkipActuations.Text);
                     currentHotkey.adaptiveRepeat = (bool)cbAdaptive.IsChecked;
                     if ((bool)rbHigh.IsChecked)
