@@ -1323,7 +1323,7 @@ namespace TormeLia
             if (isolatedJoystick == null) return;
             if (!isolatedJoystick.Equals("Mouse")) return;
 
-            MidiEvent midiEvent = new MidiEvent(-9999, _args.mCode, _args.mAction, (int)1);
+            MidiEvent midiEvent = new MidiEvent(-9999, _args.mCode, _args.mAction, 1);
             midiEvent.eventType = MidiEventType.MOUSE;
             // 522 and 526 are the Windows vertical and horizontal wheel messages. A negative
             // action counts as wheel up, any other value as wheel down. Every other code is a

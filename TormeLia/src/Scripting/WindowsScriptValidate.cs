@@ -281,7 +281,7 @@ namespace TormeLia.Scripting
                                 }
                                 else
                                 {
-                                    iVar.variable = new LVarValue((double)1);
+                                    iVar.variable = new LVarValue(1);
                                 }
                                 sVars.Add(varName, iVar);
 
@@ -315,7 +315,7 @@ namespace TormeLia.Scripting
                                 // Is a SimVar - or - Out of scope variable - treat as a SimVar
                                 WshSimVariableEval sVar = new WshSimVariableEval();
                                 // The simulator name is kept on the value, which starts at 1.
-                                LVarValue tempVar = new LVarValue((double)1);
+                                LVarValue tempVar = new LVarValue(1);
                                 tempVar.varStr = varName;
                                 sVar.variable = tempVar;
                                 sVars.Add(varName, sVar);
