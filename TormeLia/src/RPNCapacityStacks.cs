@@ -55,8 +55,7 @@ namespace TormeLia
         {
             if (values.Count > 0)
             {
-                var val = values[values.Count - 1];
-                return val;
+                return values[values.Count - 1];
             }
             return "";
         }
@@ -198,8 +197,7 @@ namespace TormeLia
         {
             if (values.Count > 0)
             {
-                var val = values[values.Count - 1];
-                return val;
+                return values[values.Count - 1];
             }
             return 0;
         }

@@ -18,8 +18,7 @@ namespace TormeLia.CAN
             // back; the value is then payload bytes 1 and 0 read little-endian.
             Array.Reverse(data);
             UInt16 val = BitConverter.ToUInt16(data, 2);
-            MidiAxisEvent ev = new MidiAxisEvent(3000 + nodeId, channel, encoderId, val, 0, 65535);
-            return ev;
+            return new MidiAxisEvent(3000 + nodeId, channel, encoderId, val, 0, 65535);
         }
     }
 }

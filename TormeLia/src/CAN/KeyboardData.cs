@@ -14,8 +14,7 @@ namespace TormeLia.CAN
         {
             // Node IDs map to event IDs from 3000 up; the key value is payload byte 0 times 1000
             // plus byte 1, so 2 and 5 give 2005.
-            MidiEvent ev = new MidiEvent(3000 + nodeId,  channel, data[0] * 1000 + data[1], 127, true);
-            return ev;
+            return new MidiEvent(3000 + nodeId,  channel, data[0] * 1000 + data[1], 127, true);
         }
     }
 }

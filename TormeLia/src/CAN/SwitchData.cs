@@ -16,8 +16,7 @@ namespace TormeLia.CAN
         /// </summary>
         public override MidiEvent ToMidiEvent()
         {
-            MidiEvent ev = new MidiEvent(3000 + nodeId, channel, encoderId, data[0] != 0 ? 127 : 0);
-            return ev;
+            return new MidiEvent(3000 + nodeId, channel, encoderId, data[0] != 0 ? 127 : 0);
         }
     }
 }

@@ -37,14 +37,12 @@ namespace TormeLia.SaitekPanels
 
         public override List<SaitekEvent> GetDefaultAssignments()
         {
-            List<SaitekEvent> ret = new List<SaitekEvent>();
-            return ret;
+            return new List<SaitekEvent>();
         }
 
         public override List<SaitekVariable> GetAvailableVariables()
         {
-            List<SaitekVariable> ret = new List<SaitekVariable>();
-            return ret;
+            return new List<SaitekVariable>();
         }
 
        

@@ -1070,8 +1070,7 @@ namespace TormeLia.VirtualGauges
 
             if( val >= 0 )
                 {
-                UInt32 _ret = Convert.ToUInt32( val );
-                return _ret;
+                return Convert.ToUInt32( val );
                 }
             else
                 {
