@@ -13,23 +13,23 @@ namespace TormeLia.PortUpdater
             this.addonName = addonName;
             this.source = src;
             this.content = File.ReadAllText(this.source);
-            int num = this.content.IndexOf("/webapi");
+            int hostStart = this.content.IndexOf("/webapi");
             // A match at index 0 is ignored as well as no match at all.
-            if (num > 0)
+            if (hostStart > 0)
             {
-                while (num >= 0 && !this.content.Substring(num, 7).Equals("http://"))
+                while (hostStart >= 0 && !this.content.Substring(hostStart, 7).Equals("http://"))
                 {
-                    num--;
+                    hostStart--;
                 }
-                if (num >= 0)
+                if (hostStart >= 0)
                 {
-                    num += 7;
-                    int num2 = this.content.IndexOf(":", num) + 1;
-                    int length = this.content.IndexOf("/", num);
-                    if (num2 > 0 && num2 <= length)
+                    hostStart += 7;
+                    int portStart = this.content.IndexOf(":", hostStart) + 1;
+                    int hostPortEnd = this.content.IndexOf("/", hostStart);
+                    if (portStart > 0 && portStart <= hostPortEnd)
                     {
-                        this.ipAddress = this.content.Substring(num, num2 - num - 1);
-                        this.port = this.content.Substring(num2, length - num2);
+                        this.ipAddress = this.content.Substring(hostStart, portStart - hostStart - 1);
+                        this.port = this.content.Substring(portStart, hostPortEnd - portStart);
                         this.oldUrl = this.ipAddress + ":" + this.port;
                     }
                 }
