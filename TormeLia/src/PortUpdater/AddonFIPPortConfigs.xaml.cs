@@ -79,24 +79,24 @@ namespace TormeLia.PortUpdater
         {
             // Rebuilt from disk each time, so edits not yet saved are dropped.
             this.treeContent.Clear();
-            string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string folderPath2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string text = this.ReadSimulatorPaths();
-            if (text != null && Directory.Exists(text))
+            string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string communityPath = this.ReadSimulatorPaths();
+            if (communityPath != null && Directory.Exists(communityPath))
             {
-                DirectoryInfo directoryInfo = new DirectoryInfo(text);
+                DirectoryInfo communityFolder = new DirectoryInfo(communityPath);
                 // Only folders whose name contains "lorbysi" are treated as add-ons; the first .js
                 // file found in each is the config parsed.
-                foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories("*lorbysi*"))
+                foreach (DirectoryInfo addonFolder in communityFolder.GetDirectories("*lorbysi*"))
                 {
-                    string text2 = this.FindJsFileREcursively(directoryInfo2);
-                    if (text2 != null)
+                    string jsFile = this.FindJsFileREcursively(addonFolder);
+                    if (jsFile != null)
                     {
                         try
                         {
                             // An unreadable or unparsable file is skipped silently, as is one
                             // where no address was found.
-                            MsfsAddonConfigCfgWebAPI acfg = new MsfsAddonConfigCfgWebAPI("FlightSimulator", directoryInfo2.Name, text2);
+                            MsfsAddonConfigCfgWebAPI acfg = new MsfsAddonConfigCfgWebAPI("FlightSimulator", addonFolder.Name, jsFile);
                             if (acfg.ipAddress != null && acfg.ipAddress.Length > 0)
                             {
                                 this.AddElementToTree(acfg);
@@ -132,12 +132,12 @@ namespace TormeLia.PortUpdater
             {
                 return files[0].FullName;
             }
-            foreach (DirectoryInfo folder2 in folder.GetDirectories())
+            foreach (DirectoryInfo subfolder in folder.GetDirectories())
             {
-                string text = this.FindJsFileREcursively(folder2);
-                if (text != null)
+                string jsFile = this.FindJsFileREcursively(subfolder);
+                if (jsFile != null)
                 {
-                    return text;
+                    return jsFile;
                 }
             }
             return null;
@@ -151,54 +151,54 @@ namespace TormeLia.PortUpdater
         {
             try
             {
-                string path = null;
-                string path2 = null;
+                string userCfgFolder = null;
+                string userCfgPath = null;
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 if (Directory.Exists(folderPath))
                 {
                     folderPath = Path.Combine(folderPath, "Microsoft Flight Simulator");
                     if (Directory.Exists(folderPath))
                     {
-                        string text = Path.Combine(folderPath, "UserCfg.opt");
-                        if (File.Exists(text))
+                        string userCfgFile = Path.Combine(folderPath, "UserCfg.opt");
+                        if (File.Exists(userCfgFile))
                         {
-                            path2 = text ?? "";
-                            path = folderPath;
+                            userCfgPath = userCfgFile ?? "";
+                            userCfgFolder = folderPath;
                         }
                     }
                 }
                 // The package install under LocalAppData is checked second and, when present,
                 // overrides the roaming AppData location.
-                DirectoryInfo directoryInfo = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Packages"));
-                if (directoryInfo.Exists)
+                DirectoryInfo packagesFolder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Packages"));
+                if (packagesFolder.Exists)
                 {
-                    DirectoryInfo[] directories = directoryInfo.GetDirectories("Microsoft.FlightSimulator_*");
-                    foreach (DirectoryInfo directoryInfo2 in directories)
+                    DirectoryInfo[] directories = packagesFolder.GetDirectories("Microsoft.FlightSimulator_*");
+                    foreach (DirectoryInfo packageFolder in directories)
                     {
-                        string path3 = Path.Combine(directoryInfo2.FullName, "LocalCache");
-                        string text2 = Path.Combine(path3, "UserCfg.opt");
-                        if (File.Exists(text2))
+                        string localCachePath = Path.Combine(packageFolder.FullName, "LocalCache");
+                        string userCfgFile = Path.Combine(localCachePath, "UserCfg.opt");
+                        if (File.Exists(userCfgFile))
                         {
-                            path2 = text2 ?? "";
-                            path = path3;
+                            userCfgPath = userCfgFile ?? "";
+                            userCfgFolder = localCachePath;
                             break;
                         }
                     }
                 }
-                if (path != null && path2 != null)
+                if (userCfgFolder != null && userCfgPath != null)
                 {
-                    using (StreamReader streamReader = new StreamReader(path2))
+                    using (StreamReader streamReader = new StreamReader(userCfgPath))
                     {
-                        string text;
-                        while ((text = streamReader.ReadLine()) != null)
+                        string line;
+                        while ((line = streamReader.ReadLine()) != null)
                         {
-                            if (text.Trim().StartsWith("InstalledPackagesPath "))
+                            if (line.Trim().StartsWith("InstalledPackagesPath "))
                             {
                                 // Quotes are stripped, so "C:\Sim" and C:\Sim give the same path.
-                                string text3 = text.Substring("InstalledPackagesPath ".Length).Replace("\"", "");
-                                if (text3.Length > 0)
+                                string packagesPath = line.Substring("InstalledPackagesPath ".Length).Replace("\"", "");
+                                if (packagesPath.Length > 0)
                                 {
-                                    return Path.Combine(text3.Trim(), "Community");
+                                    return Path.Combine(packagesPath.Trim(), "Community");
                                 }
                             }
                         }
@@ -339,8 +339,8 @@ namespace TormeLia.PortUpdater
             // The left 40 units of the box step by 100, the rest by 10.
             Point position = System.Windows.Input.Mouse.GetPosition((TextBox)sender);
             // Does nothing if the box is empty or not a number.
-            int num;
-            if (!int.TryParse(this.tbWebFipPort.Text, out num))
+            int port;
+            if (!int.TryParse(this.tbWebFipPort.Text, out port))
             {
                 return;
             }
@@ -348,31 +348,31 @@ namespace TormeLia.PortUpdater
             {
                 if (position.X < 40.0)
                 {
-                    num += 100;
+                    port += 100;
                 }
                 else
                 {
-                    num += 10;
+                    port += 10;
                 }
             }
             else
             {
                 if (position.X < 40.0)
                 {
-                    num -= 100;
+                    port -= 100;
                 }
                 else
                 {
-                    num -= 10;
+                    port -= 10;
                 }
                 // The lower bound applies only when scrolling down; scrolling up has no upper
                 // limit.
-                if (num < 10)
+                if (port < 10)
                 {
-                    num = 10;
+                    port = 10;
                 }
             }
-            this.tbWebFipPort.Text = num.ToString("F0") ?? "";
+            this.tbWebFipPort.Text = port.ToString("F0") ?? "";
             this.SetIpLabel();
         }
 
@@ -381,7 +381,7 @@ namespace TormeLia.PortUpdater
         /// </summary>
         private void TbPort_TextChanged(object sender, KeyEventArgs e)
         {
-            string text = "";
+            string digits = "";
             if (this.tbWebFipPort.Text != null)
             {
                 for (int i = 0; i < this.tbWebFipPort.Text.Length; i++)
@@ -389,20 +389,20 @@ namespace TormeLia.PortUpdater
                     char c = this.tbWebFipPort.Text[i];
                     if (c >= '0' && c <= '9')
                     {
-                        text += c.ToString();
+                        digits += c.ToString();
                     }
                 }
             }
             // Setting Text this way moves the caret to the start.
-            this.tbWebFipPort.Text = text;
+            this.tbWebFipPort.Text = digits;
             this.SetIpLabel();
         }
 
         private void UpdateTreeView()
         {
-            foreach (object obj in this.tvItems.Items)
+            foreach (object item in this.tvItems.Items)
             {
-                CheckableItem checkableItem = (CheckableItem)obj;
+                CheckableItem checkableItem = (CheckableItem)item;
                 if (checkableItem.Tag != null)
                 {
                     AddonConfigFile addonConfigFile = (AddonConfigFile)checkableItem.Tag;
