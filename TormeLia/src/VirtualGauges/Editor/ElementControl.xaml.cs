@@ -199,11 +199,11 @@ namespace TormeLia.VirtualGauges.Editor
         /// </summary>
         private void lbXYSize_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            var num1 = ((Label)sender).ActualWidth / 2.0;
-            var num2 = e.GetPosition((Label)sender).X;
+            var halfWidth = ((Label)sender).ActualWidth / 2.0;
+            var mouseX = e.GetPosition((Label)sender).X;
             if (this.myElement.Image != null)
             {
-                if (num2 < num1)
+                if (mouseX < halfWidth)
                 {
                     if (e.Delta > 0)
                         this.myElement.Image.Width += 1;
@@ -243,8 +243,8 @@ namespace TormeLia.VirtualGauges.Editor
         {
             if (this.myElement.Position != null)
             {
-                var num1 = ((Label)sender).ActualWidth / 2.0;
-                if (e.GetPosition((Label)sender).X < num1)
+                var halfWidth = ((Label)sender).ActualWidth / 2.0;
+                if (e.GetPosition((Label)sender).X < halfWidth)
                 {
                     if (e.Delta > 0)
                         this.myElement.Position.X += 1f;
