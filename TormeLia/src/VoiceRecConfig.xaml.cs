@@ -100,18 +100,18 @@ namespace TormeLia
             TextBox tb = (TextBox)sender;
             if (tb.IsEnabled)
             {
-                int num = int.Parse(tb.Text);
+                int value = int.Parse(tb.Text);
                 if (e.Delta > 0)
                 {
-                    if (num < 100)
-                        num += 1;
+                    if (value < 100)
+                        value += 1;
                 }
                 else
                 {
-                    if (num > 0)
-                        num -= 1;
+                    if (value > 0)
+                        value -= 1;
                 }
-                tb.Text = "" + num.ToString("F0");
+                tb.Text = "" + value.ToString("F0");
             }
         }
 
