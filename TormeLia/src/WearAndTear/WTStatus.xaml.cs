@@ -30,9 +30,9 @@ namespace TormeLia.WearAndTear
 		{
 			// Each row's DispatcherTimer must be stopped or it keeps ticking after the window is
 			// gone.
-			foreach (Object obj in sysPanel.Children)
+			foreach (Object child in sysPanel.Children)
 			{
-				((WTSystemControl)obj).Close();
+				((WTSystemControl)child).Close();
 			}
 		}
 
@@ -78,9 +78,9 @@ namespace TormeLia.WearAndTear
 		private void bResetSelected_Click(object sender, RoutedEventArgs e)
 		{
 			// Each row resets only if its checkbox is ticked.
-			foreach (Object obj in sysPanel.Children)
+			foreach (Object child in sysPanel.Children)
 			{
-				((WTSystemControl)obj).Reset();
+				((WTSystemControl)child).Reset();
 			}
 		}
 
@@ -88,9 +88,9 @@ namespace TormeLia.WearAndTear
 		{
 			// Old rows are stopped before PopulatePanel clears them, so their timers do not keep
 			// running.
-			foreach (Object obj in sysPanel.Children)
+			foreach (Object child in sysPanel.Children)
 			{
-				((WTSystemControl)obj).Close();
+				((WTSystemControl)child).Close();
 			}
 			PopulatePanel();
 		}
