@@ -408,26 +408,26 @@ namespace TormeLia.Scripting
             return;
         }
 
-        private void StreamPMDGFmcScreen(string varname, string brtvarname, byte[] array)
+        private void StreamPMDGFmcScreen(string varname, string brtvarname, byte[] screenBytes)
         {
             StringBuilder sb = new StringBuilder();
             int numMessages = -1;
 
             int pos = 0;
-            while (pos < array.Length)
+            while (pos < screenBytes.Length)
             {
                 // Each screen cell is three bytes: the character, then two bytes shifted up by 48
                 // into printable digits. The array length must be a multiple of three, or the
                 // inner reads run past the end and throw.
-                char c = (char)array[pos++];
+                char c = (char)screenBytes[pos++];
                 // Counting 0xEB cells starts from -1, so the brightness variable is only written
                 // when at least one such cell occurs. Each further occurrence adds 1/22 to it; for
                 // example, 12 cells give 11 / 22.0 = 0.5.
                 if (c == 0xEB) numMessages++;
                 sb.Append(c);
-                c = (char)(48 + array[pos++]);
+                c = (char)(48 + screenBytes[pos++]);
                 sb.Append(c);
-                c = (char)(48 + array[pos++]);
+                c = (char)(48 + screenBytes[pos++]);
                 sb.Append(c);
             }
             if (numMessages >= 0)
@@ -448,7 +448,7 @@ namespace TormeLia.Scripting
             // unchanged screen by comparing the part before the '|'.
             using (var md5 = MD5.Create())
             {
-                key = Convert.ToBase64String(md5.ComputeHash(array));
+                key = Convert.ToBase64String(md5.ComputeHash(screenBytes));
             }
             if (SimVarCache.LocalVariables.TryGetValue(varname, out LVarValue tmpLvar))
             {
@@ -461,25 +461,25 @@ namespace TormeLia.Scripting
             }
         }
 
-        private void StreamAsCRJCduScreen(string varname, byte[] array)
+        private void StreamAsCRJCduScreen(string varname, byte[] screenBytes)
         {
             StringBuilder sb = new StringBuilder();
 
             int pos = 0;
-            while (pos < array.Length)
+            while (pos < screenBytes.Length)
             {
                 // Each CDU cell here is two bytes: the character, then one byte shifted by 48. An
                 // odd-length array makes the second read throw.
-                char c = (char)array[pos++];
+                char c = (char)screenBytes[pos++];
                 sb.Append(c);
-                c = (char)(48 + array[pos++]);
+                c = (char)(48 + screenBytes[pos++]);
                 sb.Append(c);
             }
 
             string key = "";
             using (var md5 = MD5.Create())
             {
-                key = Convert.ToBase64String(md5.ComputeHash(array));
+                key = Convert.ToBase64String(md5.ComputeHash(screenBytes));
             }
             if (SimVarCache.LocalVariables.TryGetValue(varname, out LVarValue tmpLvar))
             {
@@ -492,17 +492,17 @@ namespace TormeLia.Scripting
             }
         }
 
-        private void StreamLshMDCduScreen(string varname, byte[] array)
+        private void StreamLshMDCduScreen(string varname, byte[] screenBytes)
         {
             StringBuilder sb = new StringBuilder();
             // The first eight bytes are skipped. Every later zero byte becomes a space, so the
             // text length is always the array length minus eight.
-            for (int i = 8; i < array.Length; i++)
+            for (int i = 8; i < screenBytes.Length; i++)
             {
                 char c = ' ';
-                if (array[i] != 0)
+                if (screenBytes[i] != 0)
                 {
-                    c = (char)array[i];
+                    c = (char)screenBytes[i];
                 }
                 sb.Append(c);
             }
@@ -512,7 +512,7 @@ namespace TormeLia.Scripting
             {
                 // The hash covers the whole array, including the eight skipped bytes, so a change
                 // only in those bytes still changes the key.
-                key = Convert.ToBase64String(md5.ComputeHash(array));
+                key = Convert.ToBase64String(md5.ComputeHash(screenBytes));
             }
             if (SimVarCache.LocalVariables.TryGetValue(varname, out LVarValue tmpLvar))
             {
@@ -532,18 +532,18 @@ namespace TormeLia.Scripting
             return source.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("ê", "☐");
         }
 
-        private void PrintFmcScreen(byte[] array)
+        private void PrintFmcScreen(byte[] screenBytes)
         {
             Dictionary<int, StringBuilder> fmc = new Dictionary<int, StringBuilder>();
             for (int i = 0; i < 14; i++) fmc.Add(i, new StringBuilder());
             int pos = 0;
-            while (pos < array.Length)
+            while (pos < screenBytes.Length)
             {
                 // Cells are three bytes apart and are dealt round-robin to 14 rows. The array must
                 // hold a whole number of 14-cell groups (42 bytes each), or indexing throws.
                 for (int i = 0; i < 14; i++)
                 {
-                    char c = (char)array[pos];
+                    char c = (char)screenBytes[pos];
                     fmc[i].Append(c);
                     pos += 3;
                 }
