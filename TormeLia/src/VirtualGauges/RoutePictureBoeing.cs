@@ -124,9 +124,7 @@ namespace TormeLia.VirtualGauges
                         MyMapGraphics.FillRectangle(brs, 0, 0, myMapBitmap.Width, myMapBitmap.Height);
                     }
 
-                    // (NaN, NaN) marks that no previous point exists yet, so no leg is drawn before
-                    // the first waypoint.
-                    PointF oldPt = new PointF(float.NaN, float.NaN);
+                    PointF oldPt = new Point(-1, -1);
                     PointF newPt = new Point(-1, -1);
 
                     int ptPos = 0;
@@ -177,10 +175,9 @@ namespace TormeLia.VirtualGauges
 
                         MyMapGraphics.DrawPolygon(myGL.myPen, polyPoints);
 
-                        // A leg is drawn only once a previous point exists and only between
-                        // route neighbours. Off-map previous points still get their leg drawn
-                        // toward the next waypoint.
-                        if (!float.IsNaN(oldPt.X) && adjacent)
+                        // A leg is drawn only between route neighbours, so none before the first
+                        // waypoint, also where one of them lies off the bitmap.
+                        if (adjacent)
                         {
                             MyMapGraphics.DrawLine(magentaPen, oldPt, newPt);
                         }
