@@ -76,13 +76,13 @@ namespace TormeLia.Hotkeys {
         }
 
         /// <summary>
-        /// Here the event fires before the width is stored, so listeners still see the old width.
+        /// The width is stored before DetentsChanged is raised, so listeners see the new width.
         /// </summary>
         private void tbWidthRaw_TextChanged(object sender, TextChangedEventArgs e) {
             int newWidth;
             if (myDetent != null && int.TryParse(tbWidthRaw.Text, out newWidth)) {
-                if (this.DetentsChanged != null) { DetentsChanged(this, null); }
                 myDetent.width = newWidth;
+                if (this.DetentsChanged != null) { DetentsChanged(this, null); }
             }
         }
 
