@@ -126,9 +126,6 @@ namespace TormeLia
                         this.vJoystick.SetDiscPov(-1, (int)ghk.vButton.deviceId, (uint)ghk.vButton.buttonId);
                 }
                 catch { }
-                // After a vJoy release this method returns, so no mouse or keyboard release
-                // follows.
-                return;
             }
             if (ghk.vGEmButton != null && this.viGemWrapper != null)
             {
