@@ -145,7 +145,6 @@ namespace TormeLia
                 if (ghk.vMouseButton.button.Equals("Right"))
                     keyToSend = Helpers.MouseClicks.MOUSEEVENTF_RIGHTUP;
                 Helpers.MouseHook.SendKeyEvent(keyToSend);
-                return;
             }
             // Keys are released before modifiers, which is the reverse of the press order.
             foreach (VirtualKey vk in ghk.GetVirtualKeys())
