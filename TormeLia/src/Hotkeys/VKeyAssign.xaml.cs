@@ -300,7 +300,7 @@ namespace TormeLia.Hotkeys
 
         private void cbVDirs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (currentHotkey.vButton != null)
+            if (currentHotkey != null && currentHotkey.vButton != null)
             {
                 currentHotkey.vButton.povVal = cbVDirs.SelectedIndex;
             }

@@ -345,7 +345,7 @@ namespace TormeLia.Hotkeys
         {
             // A direction change with no button assigned is ignored. It is picked up when a POV is
             // chosen.
-            if (currentAxis.vButton != null)
+            if (currentAxis != null && currentAxis.vButton != null)
                 currentAxis.vButton.povVal = cbVDirs.SelectedIndex;
         }
 
