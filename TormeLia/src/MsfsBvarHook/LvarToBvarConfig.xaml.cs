@@ -88,10 +88,12 @@ namespace TormeLia.MsfsBvarHook
                         break;
                     }
                 }
-                // Without the input template activation cannot work, so the button is turned off.
+                // Without the input template activation cannot work, so the buttons are turned off.
                 if (InputTemplateFile == null)
                 {
                     bSave.IsEnabled = false;
+                    bEnable.IsEnabled = false;
+                    bDisable.IsEnabled = false;
                 }
                 // A non-empty BVar list from an earlier scan means the selection buttons can be
                 // used; their DarkBlue background marks them as active.
@@ -102,7 +104,10 @@ namespace TormeLia.MsfsBvarHook
                     bBvarSet.Background = Brushes.DarkBlue;
                 }
                 PopulateComboBox();
-                CheckHookEnabled();
+                if (InputTemplateFile != null)
+                {
+                    CheckHookEnabled();
+                }
             }
             catch(Exception ex)
             {
