@@ -334,9 +334,10 @@ namespace TormeLia.MsfsBvarHook
         {
             try
             {
-                // Activation injects the hook only when it is not already enabled, then refreshes
-                // the button state before writing the behaviour file.
-                if (bEnable.IsEnabled)
+                // Activation injects the hook only when it is not already enabled and the
+                // behaviour file it includes can be written, then refreshes the button state
+                // before writing the behaviour file.
+                if (bEnable.IsEnabled && melbetraTemplateFile != null)
                 {
                     InjectInInputTemplate();
                     CheckHookEnabled();
