@@ -393,8 +393,14 @@ namespace TormeLia.PortUpdater
                     }
                 }
             }
-            // Setting Text this way moves the caret to the start.
-            this.tbWebFipPort.Text = digits;
+            // Setting Text to other text moves the caret to the start, so it is put back behind
+            // the same digits.
+            if (!digits.Equals(this.tbWebFipPort.Text))
+            {
+                int caret = this.tbWebFipPort.CaretIndex - (this.tbWebFipPort.Text.Length - digits.Length);
+                this.tbWebFipPort.Text = digits;
+                this.tbWebFipPort.CaretIndex = Math.Max(caret, 0);
+            }
             this.SetIpLabel();
         }
 
