@@ -945,7 +945,7 @@ namespace TormeLia.Scripting
                                     if (pipe > 0)
                                     {
                                         var rs = evname.Substring(pipe + 1).Replace(")", "");
-                                        evname = evname.Substring(0, pipe) + ")";
+                                        evname = evname.Substring(0, pipe);
                                         int.TryParse(rs, out repeat);
                                     }
                                     for (int rc = 0; rc < repeat; rc++)
