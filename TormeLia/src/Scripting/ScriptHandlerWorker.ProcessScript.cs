@@ -829,7 +829,7 @@ namespace TormeLia.Scripting
                                                                 {0xf0, 0x00, 0x21, 0x1D, 0x01, 0x01});
                                                             midout.SendBuffer(
                                                                 BinaryStringOperator.StringToByteArrayFastest(
-                                                                    cmd[3]));
+                                                                    cmd[3].Substring(0, cmd[3].Length - 1)));
                                                             midout.SendBuffer(new byte[] {0xf7});
                                                         }
 
