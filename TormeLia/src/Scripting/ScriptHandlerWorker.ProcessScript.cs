@@ -536,6 +536,8 @@ namespace TormeLia.Scripting
                                             if (ass != null) {
                                                 if (ass.isAaoCommand) {
                                                     s2.code = s2.code + ass.varEvtId + " ";
+                                                } else if (ass.varEvtId.Contains("assiStrvar")) {
+                                                    s2.code = s2.code + "'" + ass.strValue + "' " + mapDict[ass.varEvtId] + " ";
                                                 } else if (ass.varEvtId.Contains("assiMultivar")) {
                                                     s2.code = s2.code ?? "";
                                                     foreach (var v in ass.multivalue) {
