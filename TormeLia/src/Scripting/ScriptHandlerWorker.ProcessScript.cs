@@ -540,8 +540,8 @@ namespace TormeLia.Scripting
                                                     s2.code = s2.code + "'" + ass.strValue + "' " + mapDict[ass.varEvtId] + " ";
                                                 } else if (ass.varEvtId.Contains("assiMultivar")) {
                                                     s2.code = s2.code ?? "";
-                                                    foreach (var v in ass.multivalue) {
-                                                        s2.code += v.ToString(CultureInfo.InvariantCulture);
+                                                    foreach (var v in Enumerable.Reverse(ass.multivalue)) {
+                                                        s2.code += v.ToString(CultureInfo.InvariantCulture) + " ";
                                                     }
                                                     s2.code = s2.code + " " + mapDict[ass.varEvtId] + " ";
                                                 } else if (ass.varEvtId.Equals("result")) {
