@@ -293,9 +293,8 @@ namespace TormeLia.Scripting
 						debugWhere = "TEST_SCRIPT";
 						variableDataStruct allTestSimvars = (variableDataStruct)data.dwData[0];
 						SyncNumSimvars(allTestSimvars);
-						// Each test script runs in debug mode. A script is removed only after
-						// ProcessScript returns. If it throws, the loop ends through the outer
-						// catch and the script stays first in the list.
+						// Each test script runs in debug mode. A script is removed before
+						// ProcessScript runs it, so one that throws does not stay first in the list.
 						while (testScripts.Count > 0)
 						{
 							try
@@ -307,9 +306,9 @@ namespace TormeLia.Scripting
 							{
 							}
 							ScriptCall callIt = new ScriptCall(testScripts[0]);
+							testScripts.RemoveAt(0);
 							callIt.debug = true;
 							ProcessScript(callIt);
-							testScripts.RemoveAt(0);
 						}
 						break;
 					case DATA_REQUESTS.CREATE_OBJECT_INIT:
