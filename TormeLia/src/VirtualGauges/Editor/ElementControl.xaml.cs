@@ -255,9 +255,9 @@ namespace TormeLia.VirtualGauges.Editor
                     this.myElement.Position.Y += 1f;
                 else if (this.myElement.Position.Y > 0.0)
                     this.myElement.Position.Y -= 1f;
+                this.nudXPos.Text = Convert.ToInt32(this.myElement.Position.X).ToString() ?? "";
+                this.nudYPos.Text = Convert.ToInt32(this.myElement.Position.Y).ToString() ?? "";
             }
-            this.nudXPos.Text = Convert.ToInt32(this.myElement.Position.X).ToString() ?? "";
-            this.nudYPos.Text = Convert.ToInt32(this.myElement.Position.Y).ToString() ?? "";
             e.Handled = true;
         }
 
