@@ -71,7 +71,8 @@ namespace TormeLia.SaitekPanels
 
                 if (!stillAdd)
                 {
-                    this.lvAssign.Items.Add(saiVar);
+                    // With an aircraft loaded a copy is listed, so row edits leave the default alone.
+                    this.lvAssign.Items.Add(this.currentAcConfig != null ? saiVar.Clone() : saiVar);
                 }
             }
         }
@@ -174,9 +175,9 @@ namespace TormeLia.SaitekPanels
                     }
                 }
 
-                // Rebuilding the list makes the changed lVar visible, since SaitekVariable raises
+                // Refreshing the list makes the changed lVar visible, since SaitekVariable raises
                 // no change notification.
-                this.PopulateListView();
+                this.lvAssign.Items.Refresh();
             }
         }
 
@@ -204,7 +205,7 @@ namespace TormeLia.SaitekPanels
             if (this.lvAssign.SelectedItem != null)
             {
                 ((SaitekVariable)this.lvAssign.SelectedItem).lVar = null;
-                this.PopulateListView();
+                this.lvAssign.Items.Refresh();
             }
         }
 
@@ -292,7 +293,7 @@ namespace TormeLia.SaitekPanels
             if (this.lvAssign.SelectedItem != null)
             {
                 ((SaitekVariable)this.lvAssign.SelectedItem).lVar = tbRpn.Text;
-                this.PopulateListView();
+                this.lvAssign.Items.Refresh();
             }
         }
 
