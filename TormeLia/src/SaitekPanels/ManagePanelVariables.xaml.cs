@@ -279,11 +279,11 @@ namespace TormeLia.SaitekPanels
                         // list and the override set.
                         this.currentAcConfig.overrideSaitekVariables.Add(var);
                     }
-
-                    Definitions.Instance.configChanged = true;
-                    this.currentAcConfig.ResetAllLists();
                 }
             }
+
+            Definitions.Instance.configChanged = true;
+            this.currentAcConfig.ResetAllLists();
 
             MessageBox.Show("Saved to " + this.currentAcConfig.aircraftId);
         }
