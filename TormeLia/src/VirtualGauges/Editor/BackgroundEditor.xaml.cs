@@ -139,7 +139,7 @@ namespace TormeLia.VirtualGauges.Editor
                     int newHeight = this.myEle.Height;
 
                     // If no image was loaded or found, bimg is null, this throws, and the catch
-                    // below only writes the message to the console.
+                    // below writes the message to the console and shows it to the user.
                     if (newWidth != this.bimg.Width ||
                         newHeight != this.bimg.Height)
                     {
@@ -167,6 +167,7 @@ namespace TormeLia.VirtualGauges.Editor
             catch (Exception e1)
             {
                 System.Console.WriteLine(e1.Message ?? "");
+                MessageBox.Show(e1.Message);
             }
         }
 
