@@ -102,9 +102,8 @@ namespace TormeLia
         }
 
         /// <summary>
-        /// The test mail is addressed to the sender address typed in the box, but it is sent from
-        /// the stored profile address. A parse or address error is swallowed, so the dialog gives
-        /// no feedback on bad input.
+        /// The test mail is sent from and addressed to the sender address typed in the box. A
+        /// parse or address error is swallowed, so the dialog gives no feedback on bad input.
         /// </summary>
         private void bTest_Click(object sender, RoutedEventArgs e)
         {
@@ -121,7 +120,7 @@ namespace TormeLia
                 // SmtpClient.Timeout is given in milliseconds, so this is 10 ms. Only the
                 // synchronous Send uses it; this call goes through SendAsync.
                 smtpClient.Timeout = 10;
-                System.Net.Mail.MailAddress fromAddress = new System.Net.Mail.MailAddress(profile.Sendaddress);
+                System.Net.Mail.MailAddress fromAddress = new System.Net.Mail.MailAddress(this.tbFromAddress.Text);
                 System.Net.Mail.MailAddress toAddress = new System.Net.Mail.MailAddress(this.tbFromAddress.Text);
                 var message = new System.Net.Mail.MailMessage(fromAddress, toAddress)
                 {
