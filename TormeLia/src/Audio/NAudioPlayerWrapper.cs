@@ -182,6 +182,17 @@ namespace TormeLia.Audio
         /// </summary>
         public void Close()
 		{
+            // The output is stopped first, so its playback thread no longer reads the streams
+            // disposed below.
+            try
+            {
+                if (shutdownTimer != null)
+                    shutdownTimer.Stop();
+                if (this.waveOut != null)
+                    this.waveOut.Stop();
+            }
+            catch
+            { }
             try
             {
                 if(this.lStream != null)
@@ -210,15 +221,6 @@ namespace TormeLia.Audio
                     this.mp3Reader.Close();
                     this.mp3Reader.Dispose();
                 }
-            }
-            catch
-            { }
-            try
-            {
-                if (shutdownTimer != null)
-                    shutdownTimer.Stop();
-                if (this.waveOut != null)
-                    this.waveOut.Stop();
             }
             catch
             { }
