@@ -182,14 +182,14 @@ namespace TormeLia.Audio
         /// </summary>
         public void Close()
 		{
-            // The output is stopped first, so its playback thread no longer reads the streams
-            // disposed below.
+            // The output is stopped and released first (Dispose stops it), so its playback thread
+            // no longer reads the streams disposed below.
             try
             {
                 if (shutdownTimer != null)
-                    shutdownTimer.Stop();
+                    shutdownTimer.Dispose();
                 if (this.waveOut != null)
-                    this.waveOut.Stop();
+                    this.waveOut.Dispose();
             }
             catch
             { }
