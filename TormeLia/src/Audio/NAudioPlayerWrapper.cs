@@ -109,18 +109,15 @@ namespace TormeLia.Audio
         }
 
         /// <summary>
-        /// Raised on a thread-pool thread by System.Timers.Timer. Disposing the reader makes the
-        /// next LoopStream read throw, and its catch block can then raise MediaEnded a second time.
+        /// Raised on a thread-pool thread by System.Timers.Timer. Only the output is stopped here;
+        /// the reader is left to Close, so it is never disposed while the playback thread reads it.
         /// </summary>
         private void ShutdownTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
-                if (this.mfReader != null)
-                {
-                    this.mfReader.Close();
-                    this.mfReader.Dispose();
-                }
+                if (this.waveOut != null)
+                    this.waveOut.Stop();
             }
             catch
             { }
