@@ -45,11 +45,12 @@ namespace TormeLia
         /// <summary>
         /// The wheel steps the port by 1 when the pointer is more than 40 units right of the
         /// control's left edge, and by 10 otherwise. Going down never leaves it below 10; going up
-        /// has no upper limit. Text that is not a whole number makes int.Parse throw here.
+        /// has no upper limit. Text that is not a whole number, such as an empty box, counts as 0.
         /// </summary>
         private void TbAPIPort_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            int value = int.Parse(this.tbServerPort.Text);
+            int value;
+            int.TryParse(this.tbServerPort.Text, out value);
             Point p = Mouse.GetPosition((IInputElement)sender);
             if (e.Delta > 0)
             {
